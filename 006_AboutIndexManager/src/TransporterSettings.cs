@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace AboutIndexManager
+{
+    /// <summary>
+    /// Each item is matched to a document source by Name.
+    /// </summary>
+    public class TransporterSettings
+    {
+        public List<TranspoterItem> Items;
+    }
+
+    public class TranspoterItem
+    {
+        public string Name;
+        public string Path;
+        public string Query;
+        public string Sort;
+        public bool Reverse;
+        /// <summary>
+        /// Page size passed to the searcher; zero is not replaced here.
+        /// </summary>
+        public int Rows;
+    }
+}

@@ -1,0 +1,6 @@
+using AboutUtil;
+using AboutPlugin;
+
+namespace GlueSetting
+{
+}

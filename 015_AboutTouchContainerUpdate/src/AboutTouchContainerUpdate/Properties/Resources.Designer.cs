@@ -1,0 +1,79 @@
+namespace AboutTouchContainerUpdate.Properties {
+    
+    
+    /// <summary>
+    ///   ローカライズされた文字列などを検索するための、厳密に型指定されたリソース クラスです。
+    /// </summary>
+    // このクラスは StronglyTypedResourceBuilder クラスが ResGen
+    // または Visual Studio のようなツールを使用して自動生成されました。
+    // メンバーを追加または削除するには、.ResX ファイルを編集して、/str オプションと共に
+    // ResGen を実行し直すか、または VS プロジェクトをビルドし直します。
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   このクラスで使用されているキャッシュされた ResourceManager インスタンスを返します。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if ((resourceMan == null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("AboutTouchContainerUpdate.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   このリソース型を使用して、すべての参照に対する現在のスレッドの CurrentUICulture プロパティを
+        ///   オーバーライドします。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        /// <summary>
+        /// {0}:{1:00}:{2:00} に類似したローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string TimeSpanFormatHours {
+            get {
+                return ResourceManager.GetString("TimeSpanFormatHours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        /// {0:00}:{1:00} に類似したローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string TimeSpanFormatMinutes {
+            get {
+                return ResourceManager.GetString("TimeSpanFormatMinutes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        /// {0:00} に類似したローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string TimeSpanFormatSeconds {
+            get {
+                return ResourceManager.GetString("TimeSpanFormatSeconds", resourceCulture);
+            }
+        }
+    }
+}

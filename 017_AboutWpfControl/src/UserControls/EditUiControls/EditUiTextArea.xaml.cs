@@ -1,0 +1,49 @@
+using System.Windows.Controls;
+using AboutWpfControl.Workers;
+
+namespace AboutWpfControl.UserControls.EditUiControls
+{
+    /// <summary>
+    /// EditUiTextArea.xaml の相互作用ロジック
+    /// </summary>
+    public partial class EditUiTextArea : UserControl, IEditUi
+    {
+        private readonly SugarCrmField m_field;
+        private SugarCrmEditConfig m_config;
+
+        public EditUiTextArea(SugarCrmField field)
+        {
+            m_field = field;
+            InitializeComponent();
+            LoadConfig(field.EditConfig);
+        }
+
+        private void LoadConfig(SugarCrmEditConfig config)
+        {
+            // m_config is kept for the Required check in GetValue.
+            m_config = config;
+            fieldTextBlock.Text = config.Label;
+            textBox.Text = config.DefaultValue;
+        }
+
+        public SugarCrmField EditField => m_field;
+
+        public string GetValue()
+        {
+            var result = textBox.Text;
+            // Only null or empty text fails the required check; whitespace-only text passes.
+            if (m_config.Required && string.IsNullOrEmpty(result))
+            {
+                throw new AboutWpfControl.Workers.EditUiException(
+                    AboutWpfControl.Workers.EditUiException.EditUiErrorType.InputRequired, EditField.Label + "を入力してください。");
+            }
+            // Text is returned unchanged, line breaks included; GetText returns the same string.
+            return result;
+        }
+
+        public string GetText()
+        {
+            return GetValue();
+        }
+    }
+}

@@ -1,0 +1,197 @@
+using AboutPlugin;
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace AboutWpfControl
+{
+    /// <summary>
+    /// Wizard search settings, read and written by XmlSerializer. Only public members are
+    /// serialized, so any new setting must be a public get/set property or a public field.
+    /// </summary>
+    public class HLCWizardSearchSetting
+    {
+        public string SearchDBName { get; set; }
+        public string SearchDBViewName { get; set; }
+        public string BoughtDBName { get; set; }
+
+        public string IndexPath { get; set; }
+        public bool DuplicationCheck { get; set; }
+        public bool InsertData { get; set; }
+
+        /// <summary>
+        /// Each rule is written as an HLCExtractionRule element inside QuerySettings. Renaming the
+        /// item name changes the file format and breaks existing files.
+        /// </summary>
+        [XmlArrayItem("HLCExtractionRule")]
+        public List<HLCExtractionLinkedRule> QuerySettings { get; set; }
+        
+        /// <summary>
+        /// Result column definition. IsKey and NonDisplay are public fields, and XmlSerializer
+        /// serializes these too.
+        /// </summary>
+        public class ResultField : AboutWpf.NPFieldInfo
+        {
+            public bool IsKey;
+            public bool NonDisplay;
+        }
+
+        /// <summary>
+        /// Items are written as NPFieldInfo elements, even though the list holds the derived
+        /// ResultField type.
+        /// </summary>
+        [XmlArrayItem("NPFieldInfo")]
+        public List<HLCWizardSearchSetting.ResultField> ResultFields { get; set; }
+
+        /// <summary>
+        /// The field used for the duplicate check, together with the values shown for duplicated
+        /// and non-duplicated rows.
+        /// </summary>
+        public class DuplicationCheckField : AboutWpf.NPFieldInfo
+        {
+            public int DisplayIndex { get; set; }
+            public string DuplicatedValue { get; set; }
+            public string UnDuplicatedValue { get; set; }
+        }
+        public HLCWizardSearchSetting.DuplicationCheckField DuplicationCheckedField { get; set; }
+    }
+    
+    /// <summary>
+    /// Connection settings for an external service. The password is held as a plain string in this
+    /// object.
+    /// </summary>
+    public class ServiceSetting
+    {
+        public string URL { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+    
+    #region ファイルのドロップ取込
+
+    /// <summary>
+    /// ファイルのドロップ取込の結果
+    /// </summary>
+    public class FileImportResult
+    {
+        /// <summary>
+        /// Documents taken from a file drop, plus the options the caller needs to create or update
+        /// them.
+        /// </summary>
+        public List<AboutPlugin.IAboutDocument> ImportDocs { get; set; }
+        public bool CreateMode { get; set; }
+        public List<string> UniqueLibraryFields { get; set; }
+        public int ImportLimitCount { get; set; }
+        public bool IsCancel { get; set; }
+
+    }
+    #endregion
+
+    /// <summary>
+    /// 明細書取得依頼の追加データ取得機能の設定
+    /// </summary>
+    public class MeishiAdditionalDataSetting
+    {
+        /// <summary>
+        /// 追加データ取得先として設定するフィールド
+        /// </summary>
+        public string TargetField { get; set; }
+
+        /// <summary>
+        /// 追加データの一時ファイル保存先
+        /// </summary>
+        public string TempPath { get; set; }
+
+        /// <summary>
+        /// FileBaseからファイルをコピーするオプション
+        /// </summary>
+        public bool FromFileOption { get; set; }
+
+        /// <summary>
+        /// FileBaseのフォルダパス
+        /// </summary>
+        public string FileBaseFolder { get; set; }
+
+        /// <summary>
+        /// 依頼IDが入ったフィールド
+        /// </summary>
+        public string RequestIdField { get; set; }
+
+        /// <summary>
+        /// Serializers that run the constructor keep "RequestId" when the element is absent from
+        /// the file.
+        /// </summary>
+        public MeishiAdditionalDataSetting()
+        {
+            this.RequestIdField = "RequestId";
+        }
+    }
+
+    /// <summary>
+    /// 外部ツールの呼び出し用データリスト
+    /// </summary>
+    public class ReportDataList
+    {
+        /// <summary>
+        /// 表示帳票のID
+        /// </summary>
+        public string DisplayTemplateId { get; set; }
+
+        /// <summary>
+        /// 自動生成データのバージョン
+        /// </summary>
+        public int Version { get; set; }
+
+        /// <summary>
+        /// 外部データのリスト
+        /// </summary>
+        public List<ReportData> Data { get; set; }
+
+        /// <summary>
+        /// class型での外部データのリスト
+        /// </summary>
+        public List<ReportListData> ListData { get; set; }
+    }
+
+    /// <summary>
+    /// 外部ツールの呼び出し用データ
+    /// </summary>
+    public class ReportData
+    {
+        /// <summary>
+        /// ファイルか
+        /// </summary>
+        public bool IsFile { get; set; }
+
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// 値
+        /// </summary>
+        public string Value { get; set; }
+    }
+
+    /// <summary>
+    /// 外部ツールの呼び出し用データ（oject型の値がListの場合）
+    /// </summary>
+    public class ReportListData
+    {
+        /// <summary>
+        /// 名称
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// 値
+        /// </summary>
+        public List<string> Values { get; set; }
+
+        /// <summary>
+        /// 選択状態
+        /// </summary>
+        public bool Select { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace AboutWpfControl.Workers
+{
+    /// <summary>
+    /// Normal is the zero value, so an unset field displays as Normal.
+    /// </summary>
+    public enum DetailViewType
+    {
+        Normal,
+        Phone,
+        Map,
+        Address,
+        BusinessCard,
+        Web,
+        Email,
+        Zip,
+        Image,
+        Invisible,
+        Relation,
+        Enum,
+    }
+}

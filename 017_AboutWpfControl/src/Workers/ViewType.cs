@@ -1,0 +1,17 @@
+namespace AboutWpfControl.Workers
+{
+    /// <summary>
+    /// 一覧で表示する時に、オレンジ文字か画像になるか
+    /// </summary>
+    public enum ViewType
+    {
+        /// <summary>
+        /// Text is the zero value, so list cells show text unless set otherwise.
+        /// </summary>
+        Text,
+        Image,
+        Report,
+        Bcuploader,
+        MeishiRequestStatus,
+    }
+}
