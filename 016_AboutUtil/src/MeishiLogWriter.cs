@@ -175,6 +175,16 @@ namespace AboutUtil
             Write( name, process, status, time, requestId, -1, -1, message );
         }
 
+        public static void Write( string name, string process, string status, string time, string requestId )
+        {
+            Write( name, process, status, time, requestId, -1, -1, "" );
+        }
+
+        public static void Write( string name, string process, string status, string time, string requestId, int successCount, int failCount )
+        {
+            Write( name, process, status, time, requestId, successCount, failCount, "" );
+        }
+
         //------------------------------------------
         // Core 
         //------------------------------------------
