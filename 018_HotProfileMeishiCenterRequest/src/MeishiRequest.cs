@@ -57,8 +57,8 @@ namespace HotProfile.MeishiCenter.Request
 
                     // Upload must finish before the request is filed, because the request carries
                     // the uploaded archive's name and location.
-                    await Extensions.TaskExtension.Retry(meishiRequestData.UploadAsync()).ConfigureAwait(false);
-                    await Extensions.TaskExtension.Retry(meishiRequestData.RequestAsync()).ConfigureAwait(false);
+                    await Extensions.TaskExtension.Retry(() => meishiRequestData.UploadAsync()).ConfigureAwait(false);
+                    await Extensions.TaskExtension.Retry(() => meishiRequestData.RequestAsync()).ConfigureAwait(false);
                 }
                 finally
                 {

@@ -15,6 +15,12 @@ namespace HotProfile.MeishiCenter.Request.Data
         /// OCR処理 + オペレーター入力処理(OCR/OPR)。
         /// <para>「OCRエンジン（Star）」 + 「OPRエンジン」とほぼ同等の機能を提供します。</para>
         /// </summary>
-        OCR = 1
+        OCR = 1,
+
+        /// <summary>
+        /// Requests as 004 sends them: bypass (BypassOption "1") or MC otherwise.
+        /// </summary>
+        BYPASS = 2,
+        MC = 3
     }
 }

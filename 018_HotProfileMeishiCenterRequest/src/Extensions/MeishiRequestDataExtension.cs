@@ -1,4 +1,5 @@
 using HotProfile.MeishiCenter.Request.Core;
+using HotProfile.MeishiCenter.Request.Core.HotProfile;
 using HotProfile.MeishiCenter.Request.Core.ScanServer;
 using HotProfile.MeishiCenter.Request.Data;
 using System;
@@ -65,6 +66,29 @@ namespace HotProfile.MeishiCenter.Request.Extensions
                 RequestDate = DateTimeOffset.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 CameraType = source.CameraType.GetStringValue()
             };
+        }
+
+        /// <summary>
+        /// Uploads the zip to the MCenter API and keeps the object path it answers; a transport failure
+        /// becomes a coded exception, an error status in the answer a FaildUploadFileException.
+        /// </summary>
+        public static async Task<MeishiRequestData> UploadAsync(this MeishiRequestData source)
+        {
+            MCenterApiSetRequestFilesResponse response;
+            try
+            {
+                response = await MCenterApi.SetRequestFiles(source.ScannedProfileZip).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                throw await ex.CreateMeishiRequestException<MCenterApiSetRequestFilesResponse>(CodePrefixType.HotProfile).ConfigureAwait(false);
+            }
+
+            var error = response.CreateFaildUploadFileException();
+            if (error != null) throw error;
+
+            source.ScannedProfileUri = response.ObjectPath;
+            return source;
         }
 
         /// <summary>

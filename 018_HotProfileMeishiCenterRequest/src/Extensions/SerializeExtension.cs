@@ -39,7 +39,7 @@ namespace HotProfile.MeishiCenter.Request.Extensions
 
     internal static class DeserializeExtension
     {
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, JsonConverterExtension.Settings);
+        public static T FromJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json, JsonConverterExtension.Settings);
     }
 
     internal static class JsonConverterExtension

@@ -14,6 +14,10 @@ namespace HotProfile.MeishiCenter.Request.Logger
         Info = 2,
         Debug = 1,
         Trace = 0,
-        Unknown = -1
+        Unknown = -1,
+        /// <summary>
+        /// Used by 004's log delegate (written there as Info).
+        /// </summary>
+        Alert = 6
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace HotProfile.MeishiCenter.Request.Exceptions
+{
+    public class NotSupportApplicationTypeException : Exception
+    {
+        public NotSupportApplicationTypeException(string message) : base(message)
+        {
+        }
+    }
+}
