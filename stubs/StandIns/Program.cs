@@ -10,6 +10,9 @@ namespace StandIns
         {
             return new StandIn[]
             {
+                new MCenterStandIn(),
+                new SugarCrmStandIn(),
+                new SugarCrmStandIn("/scanserver/"),
             };
         }
 
