@@ -13,6 +13,7 @@ namespace StandIns
                 new MCenterStandIn(),
                 new SugarCrmStandIn(),
                 new SugarCrmStandIn("/scanserver/"),
+                new GeocodingStandIn(),
                 new RestServiceStandIn(),
             };
         }
