@@ -281,7 +281,7 @@ namespace AboutAggregator
             {
                 // Keys sort in the given order of priority. This produces e.g. it["Date"]
                 // descending,it["Name"] ascending.
-                expression += string.Format("it[\"{0}\"] {1},", item.Field, item.Direction == AggregationSortInfo.DirectionType.Ascending ? "ascending" : "descending");
+                expression += string.Format("it[\"{0}\"] {1},", item.Field, item.Direction == AggregationSortType.Ascending ? "ascending" : "descending");
             }
             expression = expression.Substring(0, expression.Length - 1);
 
