@@ -4,7 +4,9 @@ namespace AboutUtil.UpdateTool
     {
         None,
         Manual,
-        Scheduled
+        Scheduled,
+        /// <summary>The target started after an update: the updater shows the result it saved.</summary>
+        AfterUpdate
     }
 
     /// <summary>State of the program to be updated, as the bridge reports it.</summary>
