@@ -264,5 +264,17 @@ namespace AboutTouchContainerUpdate.Properties {
                 this["UpdateConfigDirectory"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/production/releasenote.html")]
+        public string ReleaseNoteAddress {
+            get {
+                return ((string)(this["ReleaseNoteAddress"]));
+            }
+            set {
+                this["ReleaseNoteAddress"] = value;
+            }
+        }
     }
 }
