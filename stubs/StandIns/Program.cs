@@ -10,6 +10,7 @@ namespace StandIns
         {
             return new StandIn[]
             {
+                new UpdateServerStandIn(),
                 new MCenterStandIn(),
                 new SugarCrmStandIn(),
                 new SugarCrmStandIn("/scanserver/"),
