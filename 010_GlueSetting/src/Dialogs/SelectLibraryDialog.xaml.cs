@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Windows;
 using System.Collections.ObjectModel;
-using GlueSetting.Data;
 using AboutUtil;
 
 namespace GlueSetting.Dialogs

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AboutWpf;
 using System.Reflection;
-using GlueSetting.Data;
 using AboutUtil;
 using GlueSetting.Dialogs;
 using Microsoft.Win32;

@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-namespace AboutTransferTool.UserControls
+namespace AboutWpf.UserControls
 {
     /// <summary>
     /// LoadingControl.xaml の相互作用ロジック
@@ -36,8 +36,8 @@ namespace AboutTransferTool.UserControls
         public void StartAnimation()
         {
             // The storyboard repeats forever, so the spinner keeps turning until StopAnimation is
-            // called.
-            m_storyboard.Begin();
+            // called. Begun on this control (controllable) so TargetName resolves in its name scope.
+            m_storyboard.Begin(this, true);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace AboutTransferTool.UserControls
         /// </summary>
         public void StopAnimation()
         {
-            m_storyboard.Stop();
+            m_storyboard.Stop(this);
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
-namespace GlueSetting.Data
+namespace AboutWpf
 {
     /// <summary>
     /// アプリケーション ツリーノードクラス

@@ -3,7 +3,7 @@ using System.Windows.Media.Imaging;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-namespace GlueSetting.Data
+namespace AboutWpf
 {
     /// <summary>
     /// ツリーノードクラス
