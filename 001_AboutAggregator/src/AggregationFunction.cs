@@ -20,6 +20,12 @@ namespace AboutAggregator
         private static object m_lockObjectForGetGroupingBaseData = new object();
         private static object m_lockObjectForGetGroupingData = new object();
 
+        static AggregationFunction()
+        {
+            // The grouping expressions call ToString() on the rows' object values, which Dynamic LINQ refuses unless allowed.
+            ParsingConfig.Default.AllowEqualsAndToStringMethodsOnObject = true;
+        }
+
         /// <summary>
         /// GroupAggregatorの前方集計データを生成する
         /// </summary>
@@ -131,16 +137,16 @@ namespace AboutAggregator
                         switch (field.Type)
                         {
                             case AggregationField.SummaryType.Min:
-                                aggfield += string.Format("Min(Convert.ToDouble(it[\"{0}\"].ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
+                                aggfield += string.Format("Min(Convert.ToDouble((it[\"{0}\"] ?? \"\").ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
                                 break;
                             case AggregationField.SummaryType.Max:
-                                aggfield += string.Format("Max(Convert.ToDouble(it[\"{0}\"].ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
+                                aggfield += string.Format("Max(Convert.ToDouble((it[\"{0}\"] ?? \"\").ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
                                 break;
                             case AggregationField.SummaryType.Average:
-                                aggfield += string.Format("Convert.ToDouble(Average(Convert.ToDouble(it[\"{0}\"].ToString().Length <= 0 ? 0 : it[\"{0}\"]))) as {1},", aggregationField.Field, field.Name);
+                                aggfield += string.Format("Convert.ToDouble(Average(Convert.ToDouble((it[\"{0}\"] ?? \"\").ToString().Length <= 0 ? 0 : it[\"{0}\"]))) as {1},", aggregationField.Field, field.Name);
                                 break;
                             case AggregationField.SummaryType.Sum:
-                                aggfield += string.Format("Sum(Convert.ToDouble(it[\"{0}\"].ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
+                                aggfield += string.Format("Sum(Convert.ToDouble((it[\"{0}\"] ?? \"\").ToString().Length <= 0 ? 0 : it[\"{0}\"])) as {1},", aggregationField.Field, field.Name);
                                 break;
                             case AggregationField.SummaryType.Count:
                                 aggfield += string.Format("Count() as {0},", field.Name);
@@ -285,7 +291,22 @@ namespace AboutAggregator
             }
             expression = expression.Substring(0, expression.Length - 1);
 
-            return baseData.AsQueryable().OrderBy(expression).ToList();
+            return baseData.AsQueryable().OrderBy(expression, new NumberOrTextComparer()).ToList();
+        }
+
+        /// <summary>
+        /// Values that both read as numbers compare as numbers ("50" before "100"), others as before.
+        /// Public: Dynamic LINQ's generated comparer wrapper creates it.
+        /// </summary>
+        public class NumberOrTextComparer : System.Collections.IComparer
+        {
+            public int Compare(object x, object y)
+            {
+                double dx, dy;
+                if (x != null && y != null && double.TryParse(x.ToString(), out dx) && double.TryParse(y.ToString(), out dy))
+                    return dx.CompareTo(dy);
+                return System.Collections.Comparer.Default.Compare(x, y);
+            }
         }
 
         /// <summary>
