@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using RenroVan.Exceptions;
 using RenroVan.Lib;
+using AboutSugarCrm;
 using AboutUtil.Lib.Logs;
 using AboutWpfControl.Workers;
 using AboutWpfControl.Extensions;

@@ -1,6 +1,7 @@
 using AboutWpfControl.Converters;
 using AboutWpfControl.Workers;
 using AboutWpfControl.Workers.Module;
+using AboutSugarCrm;
 using System;
 using System.Collections.Generic;
 using System.Linq;

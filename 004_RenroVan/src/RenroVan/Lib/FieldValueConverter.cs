@@ -1,4 +1,5 @@
 using AboutWpfControl.Workers;
+using AboutSugarCrm;
 using System;
 using System.Collections.Generic;
 using System.Text;

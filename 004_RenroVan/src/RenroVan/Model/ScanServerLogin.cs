@@ -1,5 +1,6 @@
 using RenroVan.Exceptions;
 using RenroVan.Lib;
+using AboutSugarCrm;
 using AboutUtil;
 using AboutWpfControl.Workers;
 using System.Reflection;

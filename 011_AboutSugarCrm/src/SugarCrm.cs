@@ -11,12 +11,12 @@ using System.Security.Cryptography;
 using System.Runtime.Serialization.Json;
 using System.Text.RegularExpressions;
 
-namespace RenroVan.Lib
+namespace AboutSugarCrm
 {
   /// <summary>
   /// SugarCRMセッション
   /// </summary>
-  public class SugarCrmSession : IDisposable
+  public partial class SugarCrmSession : IDisposable
   {
     /// <summary>
     /// サーバURL
@@ -129,7 +129,7 @@ namespace RenroVan.Lib
         // error status from the server is rethrown as the original WebException.
         if (null == ex.Response)
         {
-          throw new About.Exceptions.DisconnectedException(AboutWpfControl.Properties.Resources.Disconnected, ex);
+          throw new About.Exceptions.DisconnectedException(About.Exceptions.DisconnectedException.DefaultMessage, ex);
         }
         else
         {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-namespace RenroVan.Lib
+namespace AboutSugarCrm
 {
 	/// <summary>
 	/// SugarCrmのCRUD処理のset_ メソッドで使用するデータ構造。

@@ -1,6 +1,6 @@
 using System;
 
-namespace RenroVan.Lib
+namespace AboutSugarCrm
 {
     /// <summary>
     /// Raised for API error number 11. Response keeps the whole reply for the handler.

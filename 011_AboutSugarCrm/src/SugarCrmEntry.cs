@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RenroVan.Lib
+namespace AboutSugarCrm
 {
 	/// <summary>
 	/// SugarCRMのCRUD処理の一件情報を表すクラス。

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace RenroVan.Lib
+namespace AboutSugarCrm
 {
     /// <summary>
     /// Wraps a get_entry_list reply. Entries are built from "entry_list" on first use and then
