@@ -4,7 +4,6 @@ using System.Net.Mail;
 using System.Reflection;
 using System.Threading;
 using System.Web;
-using AboutActiveSupport;
 using AboutUtil;
 using AboutPlugin;
 using AboutWinService;
