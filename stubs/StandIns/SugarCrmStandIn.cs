@@ -114,9 +114,9 @@ namespace StandIns
                 case "get_entries_count":
                     return new { result_count = Filter(module, Str(Arg(args, 2)), Bool(Arg(args, 3))).Count };
                 case "set_entry":
-                    return new { id = SetEntry(module, NameValues(Arg(args, 2))) };
+                    return new { id = Save(module, NameValues(Arg(args, 2))) };
                 case "set_entries":
-                    return new { ids = (Arg(args, 2) as JArray ?? new JArray()).Select(l => SetEntry(module, NameValues(l))).ToArray() };
+                    return new { ids = (Arg(args, 2) as JArray ?? new JArray()).Select(l => Save(module, NameValues(l))).ToArray() };
                 case "set_relationship":
                     return new { created = Relate(module, Str(Arg(args, 2)), Str(Arg(args, 3)), StrList(Arg(args, 4))), failed = 0, deleted = 0 };
                 case "set_relationships":
@@ -151,6 +151,15 @@ namespace StandIns
             return Error(1000, "Invalid Method", "No method " + method);
         }
 
+        /// <summary>set_entry(ies) as SugarCRM saves: an id it does not hold is created only with new_with_id, otherwise the save updates no row.</summary>
+        private string Save(string module, Dictionary<string, string> fields)
+        {
+            if (fields.TryGetValue("id", out string id) && !string.IsNullOrEmpty(id) && Module(module).All(e => e["id"] != id)
+                && !(fields.TryGetValue("new_with_id", out string withId) && new[] { "1", "-1", "true", "True" }.Contains(withId)))
+                return id;
+            return SetEntry(module, fields);
+        }
+
         private object Login(JObject auth)
         {
             string user = Str(auth?["user_name"]), password = Str(auth?["password"]);
@@ -176,8 +185,10 @@ namespace StandIns
                 var entry = Module(module).FirstOrDefault(e => e["id"] == id);
                 if (entry == null || entry["deleted"] == "1")
                 {
-                    // What SugarCRM answers for an id it can't give: the entry with a warning and deleted = 1.
-                    entries.Add(new JObject { ["id"] = id, ["module_name"] = module, ["name_value_list"] = NameValueList(new Dictionary<string, string> { ["warning"] = "Access to this object is denied since it has been deleted or does not exist", ["deleted"] = "1" }) });
+                    // What SugarCRM answers for an id it can't give: the entry with a warning and deleted = 1. Its id is the
+                    // one asked for when the entry exists but is deleted, and empty for an id never stored (stock SugarCRM
+                    // echoes it in both cases; 011's writer tells the two apart by it, as the server it was written for did).
+                    entries.Add(new JObject { ["id"] = entry == null ? "" : id, ["module_name"] = module, ["name_value_list"] = NameValueList(new Dictionary<string, string> { ["warning"] = "Access to this object is denied since it has been deleted or does not exist", ["deleted"] = "1" }) });
                     relationships.Add(new JArray());
                     continue;
                 }
