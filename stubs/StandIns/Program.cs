@@ -12,6 +12,7 @@ namespace StandIns
             {
                 new UpdateServerStandIn(),
                 new MCenterStandIn(),
+                new HotProfileStandIn(),
                 new SugarCrmStandIn(),
                 new SugarCrmStandIn("/scanserver/"),
                 new GeocodingStandIn(),
