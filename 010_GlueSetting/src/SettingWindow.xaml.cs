@@ -764,9 +764,9 @@ namespace GlueSetting
                 AboutPlugin.IAboutPlugin parentPackage = null;
                 try
                 {
-                    // Reading ParentNode may throw, for example at the root. That failure is
-                    // swallowed and the parent is treated as null.
-                    parentPackage = this.appContainer.ParentNode as AboutPlugin.IAboutPlugin;
+                    // ParentNode is the tree node above; the plug-in is the one it carries (null at
+                    // the root). A failure here is swallowed and the parent is treated as null.
+                    parentPackage = this.appContainer.ParentNode?.Tag as AboutPlugin.IAboutPlugin;
                 }
                 catch { }
                 if (package != null)
@@ -784,7 +784,7 @@ namespace GlueSetting
                     if (container != null)
                     {
                         //パッケージはコンテナの親にいる。
-                        package = this.appContainer.ParentNode as AboutPlugin.IAboutPlugin;
+                        package = this.appContainer.ParentNode?.Tag as AboutPlugin.IAboutPlugin;
                         title = container.Name;
                         image = GetBitmapImage(container.ImagePath, new Uri("../images/29.png", UriKind.Relative));
                     }

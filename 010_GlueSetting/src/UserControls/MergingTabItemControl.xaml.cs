@@ -74,12 +74,13 @@ namespace GlueSetting.UserControls
             if (m_editedFlag)
             {
                 // Display values were shifted by AdjustNumberForView on load, so they are shifted
-                // back here before the tables leave this control. This shift happens on the shared
-                // tables themselves, not on copies.
+                // back here before the tables leave this control. This shift happens on copies, so
+                // the tables shown stay as they are and a later save does not shift them back twice.
+                resultList = m_outPutFileInfoList.Select(CopyOutPutFileInfo).ToList();
                 foreach (MergingBlock block in MergingSetting.Blocks)
                 {
                     string targetFilePath = Path.Combine(ApplicationPath, block.UserList.Path);
-                    OutPutFileInfo targetItem = m_outPutFileInfoList.Find(s => s.FilePath == targetFilePath);
+                    OutPutFileInfo targetItem = resultList.Find(s => s.FilePath == targetFilePath);
                     if (targetItem != null)
                     {
                         DataTable dt = targetItem.Table;
@@ -91,10 +92,7 @@ namespace GlueSetting.UserControls
                     }
                 }
 
-                resultList = m_outPutFileInfoList;
-                // Clearing the flag means a second call returns null, and a second subtraction
-                // cannot run unless there has been a new edit. The tables do stay in their
-                // subtracted state, though, and the grids still show them.
+                // Clearing the flag means a second call returns null until there is a new edit.
                 m_editedFlag = false;   //編集をリセット
             }
             return resultList;
@@ -105,9 +103,15 @@ namespace GlueSetting.UserControls
         /// <param name="infoList">編集情報</param>
         public void SetOutPutFileInfo(List<OutPutFileInfo> infoList)
         {
-            // The list is taken by reference and not copied. LoadSetting reuses any entry whose
-            // FilePath matches, instead of reading the file again.
-            m_outPutFileInfoList = infoList;
+            // The tables are copied, so the shift LoadSetting applies leaves the handed-in tables
+            // in file form. LoadSetting reuses any entry whose FilePath matches, instead of
+            // reading the file again.
+            m_outPutFileInfoList = infoList.Select(CopyOutPutFileInfo).ToList();
+        }
+
+        private static OutPutFileInfo CopyOutPutFileInfo(OutPutFileInfo info)
+        {
+            return new OutPutFileInfo { FilePath = info.FilePath, Title = info.Title, Delimiter = info.Delimiter, Encoding = info.Encoding, Table = info.Table.Copy() };
         }
         /// <summary>
         /// 設定ファイル読込み(複数キー設定)
@@ -159,8 +163,7 @@ namespace GlueSetting.UserControls
                 }
                 DataTable dt = targetItem.Table;
                 // The positive shift is applied to data read from the file, or to data handed in
-                // through SetOutPutFileInfo. If that data was already shifted by an earlier load,
-                // it is shifted again.
+                // through SetOutPutFileInfo (kept in file form).
                 ApplyAdjustNumberIfNeed(ref dt, block, true);
                 targetItem.Table = dt;
                 #endregion
@@ -317,15 +320,20 @@ namespace GlueSetting.UserControls
 
                 //出力ファイル取得
                 string targetFilePath = string.Empty;
-                // A file that does not exist gives an empty table with no columns at all. Later
-                // adds that write unique_key or column1 would then fail.
                 if (File.Exists(filePath))
                 {
                     targetFilePath = filePath;
                 }
-                // This early return inside the try block skips both the completion log and the
-                // disposal.
-                if (targetFilePath == string.Empty) return table;
+                // A file that does not exist yet gives an empty table with the key columns and one
+                // column per item, so the first add has its columns. This early return inside the
+                // try block skips both the completion log and the disposal.
+                if (targetFilePath == string.Empty)
+                {
+                    table.Columns.Add(UNIQUE_KEY, typeof(string));
+                    table.Columns.Add(KEY_COLUMN, typeof(string));
+                    foreach (BlockItem item in block.ItemList) table.Columns.Add(COLUMN_BASE_NAME + (field_number++).ToString(), typeof(string));
+                    return table;
+                }
                 #endregion
 
                 //文字コード
