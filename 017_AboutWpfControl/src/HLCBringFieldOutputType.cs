@@ -11,5 +11,6 @@ namespace AboutWpfControl
         Sum = 3,
         Count = 4,
         Field = 5,
+        MatchedValueField = 6,
     }
 }

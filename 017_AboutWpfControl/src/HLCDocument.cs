@@ -55,7 +55,7 @@ namespace AboutWpfControl
                     var name = bringField.Field;
                     // For MatchedValueField outputs, the value is read from the matched value
                     // column, and the field is named after that column too.
-                    if (bringField.OutputType == HLCBringFieldInfo.BringFieldOutputType.MatchedValueField)
+                    if (bringField.OutputType == HLCBringFieldOutputType.MatchedValueField)
                     {
                         name = bringField.MatchedValueField;
                     }
@@ -181,7 +181,7 @@ namespace AboutWpfControl
         public HLCField(HLCBringFieldInfo field, string value)
         {
             var name = field.Field;
-            if (field.OutputType == HLCBringFieldInfo.BringFieldOutputType.MatchedValueField)
+            if (field.OutputType == HLCBringFieldOutputType.MatchedValueField)
             {
                 name = field.MatchedValueField;
             }

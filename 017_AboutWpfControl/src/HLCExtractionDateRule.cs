@@ -42,6 +42,7 @@ namespace AboutWpfControl
             {
                 Begin,
                 End,
+                First = Begin,
             }
 
             public DateRangeType RangeType { get; set; }

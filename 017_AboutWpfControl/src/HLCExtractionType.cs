@@ -14,5 +14,6 @@ namespace AboutWpfControl
         Date = 6,
         Text = 7,
         FilterMultiCombo = 8,
+        Combobox = Combo,
     }
 }

@@ -626,7 +626,7 @@ namespace AboutWpfControl
                     System.Reflection.MethodBase.GetCurrentMethod().Name));
 
                 // The full exception text is shown to the user as well as logged.
-                WPFCustomMessageBox.CustomMessageBox.Show("メニュー変更時の処理に失敗しました。" + ex,
+                Dialogs.WPFCustomMessageBox.CustomMessageBox.Show("メニュー変更時の処理に失敗しました。" + ex,
                     CommonVariables.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }

@@ -8,5 +8,6 @@ namespace AboutWpfControl
         WithoutBringField = 0,
         OnlyBringField = 1,
         Both = 2,
+        ExceptBringField = WithoutBringField,
     }
 }

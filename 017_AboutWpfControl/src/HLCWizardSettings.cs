@@ -1,5 +1,4 @@
 using AboutContainer;
-using AboutExcel.Exports;
 using AboutRestResponse.API;
 using AboutRestResponse.Applications;
 using AboutRestResponse.Indexes;
@@ -22,7 +21,7 @@ namespace AboutWpfControl
         /// <summary>
         /// A field, not a property, so binding or serializing that reads only properties skips it.
         /// </summary>
-        public DataFormat ConnectionFormat;
+        public AboutRestResponse.API.DataFormat ConnectionFormat;
         public string BoughtDateFormat { get; set; }
         public bool ShowAllBottomApplications { get; set; }
         public string PrecautionsPath { get; set; }

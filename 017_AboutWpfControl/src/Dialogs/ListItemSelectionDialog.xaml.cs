@@ -299,7 +299,7 @@ namespace AboutWpfControl.Dialogs
             {
                 DataGridTextColumn col = new DataGridTextColumn();
                 col.Header = column.Text;
-                col.SetValue(DataGridColumn.NameProperty, column.Name);
+                col.SetValue(FrameworkElement.NameProperty, column.Name);
                 // A column with an empty name gets a header but no binding or sorting, so it
                 // always shows blank.
                 if (column.Name.Length > 0)

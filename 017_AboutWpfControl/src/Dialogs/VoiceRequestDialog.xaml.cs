@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using AboutOpenTextDelivery;
 
 namespace AboutWpfControl.Dialogs
 {

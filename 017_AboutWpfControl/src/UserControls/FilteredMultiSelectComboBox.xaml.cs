@@ -108,6 +108,16 @@ namespace AboutWpfControl.UserControls {
             set => SetValue(ItemsSourceProperty, value);
         }
 
+        public string Text {
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        public string DefaultText {
+            get => (string)GetValue(DefaultTextProperty);
+            set => SetValue(DefaultTextProperty, value);
+        }
+
 
         public Dictionary<string, object> SelectedItems {
             // Returns null without ItemsSource and an empty dictionary when nothing is checked.

@@ -10,7 +10,6 @@ using System.Data;
 using System.Reflection;
 using AboutPlugin;
 using AboutWpf;
-using AboutPlugin.Campaign;
 using System.Threading.Tasks;
 namespace AboutWpfControl.UserControls
 {

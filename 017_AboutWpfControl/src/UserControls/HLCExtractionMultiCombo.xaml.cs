@@ -210,7 +210,7 @@ namespace AboutWpfControl.UserControls
             //  通常の範囲のある値といて「何もチェックされていない」状態で検索を行う
             if (Rule.ManualSelections == null || Rule.ManualSelections.Count <= 0)
             {
-                if (Rule.Operand == HLCExtractionOperand.Equal)
+                if (Rule.Operand == ManualSelection.OperandType.OR)
                 {
                     // Only counts are compared, e.g. 5 items with 5 selected gives true.
                     result.IsSelectedAllValue = multiCombo.ItemsSource.Count == multiCombo.SelectedItems.Count;

@@ -208,11 +208,11 @@ namespace AboutWpfControl.UserControls
                 return result;
             }
             // IsSelectedAllValue is set only for rules without manual selections whose operand is
-            // Exists. It compares counts only: 5 items with 5 selected gives true, 4 of 5 gives
+            // OR. It compares counts only: 5 items with 5 selected gives true, 4 of 5 gives
             // false.
             if (Rule.ManualSelections == null || Rule.ManualSelections.Count <= 0)
             {
-                if (Rule.Operand == Operand.Exists)
+                if (Rule.Operand == ManualSelection.OperandType.OR)
                 {
                     result.IsSelectedAllValue = multiCombo.ItemsSource.Count == multiCombo.SelectedItems.Count;
                 }

@@ -19,5 +19,11 @@ namespace AboutWpfControl.Workers
         Invisible,
         Relation,
         Enum,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        None = Normal,
+        Mail = Email,
+        Relationship = Relation,
+        HttpLink = Web,
+        NoLinkWaste = Invisible,
     }
 }

@@ -7,5 +7,8 @@ namespace AboutWpfControl.Workers
     {
         Editable,
         Uneditable,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        Normal = Editable,
+        NotRelatedAndPersonSelect = Uneditable,
     }
 }

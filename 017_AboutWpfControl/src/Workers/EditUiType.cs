@@ -34,5 +34,19 @@ namespace AboutWpfControl.Workers
         /// 絞込み型複数選択
         /// </summary>
         FilteredMultiSelect,
+        // The spellings RenroVan (004) uses: LABEL and LINKBOX are members of their own, the rest name the values above.
+        LABEL,
+        LINKBOX,
+        TEXTBOX = TextBox,
+        Text = TextBox,
+        COMBOBOX = ComboBox,
+        MULTISELECT_COMBOBOX = MultiSelectComboBox,
+        CHECKBOX = CheckBox,
+        DATE = Date,
+        TIME = DateTime,
+        TEXTAREA = TextArea,
+        MultiLineText = TextArea,
+        MULTIENUM = FilteredMultiSelect,
+        MultiListBox = FilteredMultiSelect,
     }
 }

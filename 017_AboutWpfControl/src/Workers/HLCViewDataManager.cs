@@ -143,6 +143,12 @@ namespace AboutWpfControl.Workers
             RootDispatcher.Invoke(call, value);
         }
 
+        static HLCViewDataManager()
+        {
+            // GetQueryableGroupingData projects its keys with ToString() on object values, which Dynamic LINQ refuses unless allowed.
+            ParsingConfig.Default.AllowEqualsAndToStringMethodsOnObject = true;
+        }
+
         /// <summary>
         /// Constructor for initialize
         /// </summary>

@@ -34,5 +34,12 @@ namespace AboutWpfControl.Workers
         /// 画像用のヘッダー
         /// </summary>
         Image,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        NormalStyle = None,
+        BoldLeftStyle = Title,
+        BoldRightStyle = Sub1,
+        MiddleLeftStyle = Sub2,
+        MiddleRightStyle = Sub3,
+        SmallDenySearchStyle = Sub4,
     }
 }

@@ -290,6 +290,10 @@ namespace AboutWpfControl.Workers
         /// </summary>
         private T DeserializeFromStream<T>(Stream stream)
         {
+            // The reply stream is closed here: replies left open hold the connection, and the
+            // next request on the same host then waits for one.
+            using (stream)
+            {
             if (m_dataFormat == DataFormat.JSON)
             {
                 return JsonDeserializeFromStream<T>(stream);
@@ -299,6 +303,7 @@ namespace AboutWpfControl.Workers
                 return XmlDeserializeFromStream<T>(stream);
             }
             return default(T);
+            }
         }
         /// <summary>
         /// A literal null in the payload gives default(T) instead of a failed cast.

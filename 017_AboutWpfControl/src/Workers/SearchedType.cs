@@ -17,5 +17,8 @@ namespace AboutWpfControl.Workers
         /// 未検索
         /// </summary>
         True,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        DetailSearched = True,
+        NotSearched = False,
     }
 }

@@ -11,5 +11,7 @@ namespace AboutWpfControl.Workers
         None,
         Lng,
         Lat,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        Long = Lng,
     }
 }

@@ -13,5 +13,8 @@ namespace AboutWpfControl.Workers
         Report,
         Bcuploader,
         MeishiRequestStatus,
+        // The spellings RenroVan (004) uses, each naming one of the values above.
+        BusinessCardUploader = Bcuploader,
+        List = Text,
     }
 }
