@@ -17,6 +17,7 @@ namespace StandIns
                 new SugarCrmStandIn("/scanserver/"),
                 new GeocodingStandIn(),
                 new RestServiceStandIn(),
+                new OpenTextDeliveryStandIn(),
             };
         }
 
