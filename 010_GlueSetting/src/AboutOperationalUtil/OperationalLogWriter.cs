@@ -52,7 +52,7 @@ namespace AboutOperationalUtil
             if (path == null)
                 return;
             string line = string.Join("\t", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"), Environment.UserName, Environment.MachineName,
-                type, type2, content, target == null ? string.Empty : target.ToString(), (detail ?? string.Empty).Replace("\r", " ").Replace("\n", " "));
+                type, type2, content, target == null ? string.Empty : target.ToString(), (detail ?? string.Empty).Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " "));
             try
             {
                 lock (m_lock)
