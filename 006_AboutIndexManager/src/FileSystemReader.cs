@@ -13,7 +13,7 @@ namespace AboutIndexManager
     /// <summary>
     /// ファイルシステムのインデックスリーダークラスです。
     /// </summary>
-    public class FileSystemReader : IAboutReader, IAboutReader2, IAboutReader3
+    public class FileSystemReader : IAboutReader, IAboutReader2, IAboutReader3, MultiFileReader
     {
         #region private メンバ変数の宣言
         /// <summary>
@@ -59,7 +59,7 @@ namespace AboutIndexManager
                 string.Format("{0}.{1}", System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodInfo.GetCurrentMethod().Name));
             indexManager = im;
             IndexSearcher searcher =
-                    new IndexSearcher(((AboutPlugin.FileSystemIndexManager)(indexManager as RAMIndexManager)).Directory);
+                    new IndexSearcher(((AboutIndexManager.FileSystemIndexManager)(indexManager as RAMIndexManager)).Directory);
             indexReader = searcher.GetIndexReader();
             LogWriter.Write(LogLevel.Debug, "FileSystemReader End",
                 string.Format("{0}.{1}", System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodInfo.GetCurrentMethod().Name));

@@ -215,7 +215,7 @@ namespace AboutIndexManager
 				this.count = 0;
 				SetIndexManager(im);
 				RAMIndexManager ramIndexer = im as RAMIndexManager;
-				this.indexSearcher = new IndexSearcher(((AboutPlugin.FileSystemIndexManager)ramIndexer).Directory);
+				this.indexSearcher = new IndexSearcher(((AboutIndexManager.FileSystemIndexManager)ramIndexer).Directory);
 			}
 			catch (Exception)
 			{

@@ -7,8 +7,6 @@ using Lucene.Net.Store;
 using AboutUtil;
 using AboutPlugin;
 using System.IO;
-using AboutQuery;
-using AboutJoint;
 
 namespace AboutIndexManager
 {
@@ -86,7 +84,7 @@ namespace AboutIndexManager
             // the cast throws; this constructor leaves the buffer size at the library default.
             indexManager = im;
             RAMIndexManager md = (indexManager as RAMIndexManager);
-            indexWriter = new IndexWriter(((AboutPlugin.FileSystemIndexManager)md).Directory, a, create);
+            indexWriter = new IndexWriter(((AboutIndexManager.FileSystemIndexManager)md).Directory, a, create);
         }
 
         /// <summary>
