@@ -85,7 +85,7 @@ namespace AboutPlugin
 		protected virtual void ModifyDocumentIndex(bool create, BackgroundWorker bw, string subFolder, string backupRoot)
 		{
 			string method = MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-			IAboutWriter indexWriter = indexManager.CreateWriter(create, subFolder, backupRoot);
+			IAboutWriter indexWriter = string.IsNullOrEmpty(subFolder) ? indexManager.CreateWriter(create) : indexManager.CreateWriter(create, subFolder, backupRoot);
 			Exception error = null;
 			try
 			{
