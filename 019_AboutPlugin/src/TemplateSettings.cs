@@ -82,11 +82,12 @@ namespace AboutPlugin
 		TEXT_BOX,
 		PASSWORD_BOX,
 		SELECT,
+		COMBO_BOX,
 	}
 
 	public class BlockItemValueTextPair
 	{
-		public string Value;
-		public string Text;
+		public string Value { get; set; }
+		public string Text { get; set; }
 	}
 }
