@@ -69,8 +69,8 @@ namespace AboutIndexManager
                 if (item.Module==null)
                 {
                     module =new PluginModule();
-                    module.Type="AboutPlugin.FileSystemIndexManager";
-                    module.Path="AboutPlugin.dll";
+                    module.Type="AboutIndexManager.FileSystemIndexManager";
+                    module.Path="AboutIndexManager.dll";
                 }
                 else
                 {
