@@ -2,6 +2,7 @@ using AboutRestResponse.API;
 using AboutRestResponse.Applications;
 using AboutRestResponse.Auth;
 using AboutRestResponse.Indexes;
+using IndexField = AboutRestResponse.Indexes.IndexField;
 using System;
 using System.IO;
 using System.Net;
