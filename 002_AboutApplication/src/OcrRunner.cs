@@ -1,6 +1,7 @@
 using AboutMediaDrive;
 using AboutUtil;
 using AboutVerifier;
+using AboutHotProfile;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -33,6 +33,7 @@ namespace AboutApplication
         {
             // The connection list is read before base.Load so it is ready for
             // CreateDocumentItemIndex.
+            configManager = new SimpleConfigManager(path);
             m_repeatSettings = (RepeatHotProfileApplicationSettings)ConfigManager.Deserialize(typeof(RepeatHotProfileApplicationSettings), SETTING_FILE_NAME);
             base.Load(path);
         }

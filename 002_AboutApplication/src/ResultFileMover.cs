@@ -51,7 +51,7 @@ namespace AboutApplication
                     }
                     
                     // 追加情報XMLが存在すれば、OCR用フォルダにコピー
-                    string xmlInputName = Path.Combine(this.SourceFolder, "additionaldata.xml");
+                    string xmlInputName = Path.Combine(this.SourceFolder, "AdditionalData.xml");
                     string xmlOutputName = Path.Combine(this.CsvOutputFolder, "additionaldata.xml");
                     if (File.Exists(xmlInputName))
                     {
@@ -59,7 +59,7 @@ namespace AboutApplication
                     }
 
                     // レポートデータXMLが存在すれば、OCR用フォルダにコピー
-                    string reportXmlInputName = Path.Combine(this.SourceFolder, "reportdata.xml");
+                    string reportXmlInputName = Path.Combine(this.SourceFolder, "ReportData.xml");
                     string reportXmlOutputName = Path.Combine(this.CsvOutputFolder, "reportdata.xml");
                     if (File.Exists(reportXmlInputName))
                     {

@@ -12,7 +12,6 @@ using AboutVerifier;
 using AboutWpfControl;
 using Microsoft.VisualBasic;
 using System.Reflection;
-using RenroVan;
 
 using Microsoft.VisualBasic.FileIO;
 using AboutHotProfile.Util;
@@ -323,7 +322,7 @@ namespace AboutApplication
 
             LogWriter.Write(
                 LogLevel.INFO,
-                Strings.Format("ダウンロード設定ファイル[{0}]の読込み", SETTING_FILE_NAME),
+                string.Format("ダウンロード設定ファイル[{0}]の読込み", SETTING_FILE_NAME),
                 string.Format(
                     "{0}.{1}",
                     MethodBase.GetCurrentMethod().DeclaringType.FullName,
@@ -532,6 +531,7 @@ namespace AboutApplication
 
                         foreach (SugarCrmEntry scanDataEntry in processList)
                         {
+                            isTemporary = false;
                             if (bw != null && bw.CancellationPending)
                             {
                                 LogWriter.Write(LogLevel.ERROR,
@@ -1017,7 +1017,7 @@ namespace AboutApplication
                                 if (!string.IsNullOrEmpty(oFields[32]))
                                 {
                                     // 画像がある場合だけ
-                                    string setFilePath = Path.Combine(outputPath, oFields[32]);
+                                    string setFilePath = Path.Combine(outputPath, oFields[32].Replace('\\', Path.DirectorySeparatorChar));
 
                                     // 写メールへの送信上限を超えた場合、画像を変換する
                                     setFilePath = AboutUtil.ImageConvertUtil.Convert(setFilePath, sourcePath, this.m_settings.TemporaryImageSetting.GetImageFormat(), this.m_settings.TemporaryImageSetting.Size);
@@ -1053,7 +1053,7 @@ namespace AboutApplication
                                 if (!string.IsNullOrEmpty(oFields[33]))
                                 {
                                     // 画像がある場合だけ
-                                    string setFilePath = Path.Combine(outputPath, oFields[33]);
+                                    string setFilePath = Path.Combine(outputPath, oFields[33].Replace('\\', Path.DirectorySeparatorChar));
                                     
                                     // 写メールへの送信上限を超えた場合、画像を変換する
                                     setFilePath = AboutUtil.ImageConvertUtil.Convert(setFilePath, sourcePath, this.m_settings.TemporaryImageSetting.GetImageFormat(), this.m_settings.TemporaryImageSetting.Size);
