@@ -5,6 +5,7 @@ using System.Reflection;
 using AboutUtil;
 using AboutPlugin;
 using AboutGoogleMapsAPI;
+using AboutIndexManager;
 
 namespace AboutTextConverter
 {

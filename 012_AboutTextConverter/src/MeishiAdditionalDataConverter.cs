@@ -48,6 +48,25 @@ namespace AboutTextConverter
             }
         }
 
+        /// <summary>
+        /// Adds the additional data of the document's request (AdditionalData.xml in the folder named by the
+        /// request id under TempPath, or under FileBaseFolder with FromFileOption) to the document; text is left as it is.
+        /// </summary>
+        public bool ConvertText(IAboutDocument doc, string type, string subType, FormatInfo fi, ref string text, ref bool match)
+        {
+            var setting = m_setting ?? new MeishiAdditionalDataSetting();
+            var requestId = doc.Get(setting.RequestIdField);
+            if (string.IsNullOrEmpty(requestId)) return false;
+
+            var folder = setting.FromFileOption ? setting.FileBaseFolder : setting.TempPath;
+            var path = System.IO.Path.Combine(folder ?? "", requestId, "AdditionalData.xml");
+            if (!m_configManager.Exists(path)) return false;
+
+            var version = GetVersionFromAdditinalDataXmlFile(path);
+            SetNewDocumentFields(doc, path, version);
+            return version == 1;
+        }
+
         #region Optional Method
 
         /// <summary>
