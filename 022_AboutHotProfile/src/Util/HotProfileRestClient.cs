@@ -19,7 +19,7 @@ namespace AboutHotProfile.Util
     }
 
     /// <summary>
-    /// HOT Profile Web API の呼び出し (フォーム POST、JSON の応答)
+    /// HOT Profile Web API の呼び出し (フォーム POST、JSON の応答)。サーバーに届かなければ DisconnectedException
     /// </summary>
     public static class HotProfileRestClient
     {
@@ -78,21 +78,26 @@ namespace AboutHotProfile.Util
             request.Method = "POST";
             request.ContentType = contentType;
             request.ContentLength = body.Length;
-            using (Stream stream = request.GetRequestStream())
-            {
-                stream.Write(body, 0, body.Length);
-            }
 
             string json;
             try
             {
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(body, 0, body.Length);
+                }
                 using (WebResponse response = request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
                     json = reader.ReadToEnd();
                 }
             }
-            catch (WebException ex) when (ex.Response != null)
+            catch (WebException ex) when (ex.Response == null)
+            {
+                // 応答が無い (名前解決・接続・タイムアウトの失敗)
+                throw new About.Exceptions.DisconnectedException(About.Exceptions.DisconnectedException.DefaultMessage, ex);
+            }
+            catch (WebException ex)
             {
                 // エラーの状態でも API はエラー内容を JSON で返す。JSON でなければそのまま投げる
                 using (StreamReader reader = new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8))

@@ -66,6 +66,19 @@ namespace About.Tests.HotProfile
 		}
 
 		[Fact]
+		public void HotProfileApplication_against_an_unreachable_server_fails_as_disconnected()
+		{
+			using (var folder = new PluginFolder("HotProfile", "hotprofile", "http://127.0.0.1:" + StandInHost.FreePort() + "/"))
+			{
+				var app = new HotProfileApplication();
+				app.Load(folder.Path);
+				app.CreateDocumentIndex(null);
+
+				Assert.IsType<About.Exceptions.DisconnectedException>(Assert.Single(app.Results).e);
+			}
+		}
+
+		[Fact]
 		public void FileNameApplication_indexes_the_files_one_folder_down_by_their_names()
 		{
 			using (var folder = new PluginFolder("HotProfile", "filename", null))
