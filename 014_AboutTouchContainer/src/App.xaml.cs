@@ -32,6 +32,47 @@ namespace AboutTouchContainer {
         public TouchContainerSettings() {
             Option = new TouchContainerOption();
         }
+
+        /// <summary>
+        /// コマンドラインで開くメニュー名を返します（開かない場合は null）。
+        /// </summary>
+        /// <param name="args">コマンドライン引数</param>
+        /// <param name="commandline">ビューワに渡す補足情報</param>
+        public string GetStartupMenuTitle(string[] args, out string commandline)
+        {
+            // コマンドラインで指定された補足情報
+            commandline = string.Empty;
+            if (Option == null || Option.StartupOption == null)
+            {
+                return null;
+            }
+
+            string menuTitle = Option.StartupOption.StartupMenuTitle;
+            if (args != null && args.Length > 0)
+            {
+                foreach (string arg in args)
+                {
+                    // "/target=" is 8 characters, so "/target=Search" selects the menu titled
+                    // "Search". When several arguments are given, the last /target wins, and the
+                    // last other argument becomes the command line.
+                    if (arg.StartsWith("/target="))
+                    {
+                        menuTitle = arg.Substring(8);
+                    }
+                    else
+                    {
+                        commandline = arg;
+                    }
+                }
+            }
+
+            // 起動オプションがtrueで、コマンドラインがあったときのみ
+            if (Option.StartupOption.OnlyWithCommandLine && (args == null || args.Length <= 0))
+            {
+                return null;
+            }
+            return menuTitle;
+        }
     }
 
     public class TouchContainerState {
@@ -48,10 +89,10 @@ namespace AboutTouchContainer {
         public string VersionInfoPath { get; set; }
 
         /// <summary>
-        /// バージョン情報イメージ
+        /// バージョン情報イメージ (a BitmapImage; typed object so that the settings load without WPF)
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public BitmapImage VersionInfoImage { get; set; }
+        public object VersionInfoImage { get; set; }
     }
 
     public class TouchMenuItem {
@@ -67,10 +108,10 @@ namespace AboutTouchContainer {
         public string ImageFile { get; set; }
 
         /// <summary>
-        /// メニューイメージ
+        /// メニューイメージ (a BitmapImage; typed object so that the settings load without WPF)
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public BitmapImage Image { get; set; }
+        public object Image { get; set; }
 
         /// <summary>
         /// メニュー文言
@@ -174,6 +215,7 @@ namespace AboutTouchContainer {
             LoadContainerSetting();
             if (m_rootContainerSettings == null) {
                 MessageBox.Show("起動に必要な設定ファイルが見つかりません。", AboutUtil.CommonVariables.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                Shutdown();
                 return;
             }
 
@@ -183,21 +225,17 @@ namespace AboutTouchContainer {
             AboutUtil.CommonVariables.MessageTitle = m_rootContainerSettings.Title;
 
             if(m_rootContainerSettings.Option.MultiplexStarting) {
+                AboutUtil.UpdateTool.TransferToolBridgeManager.Initialize();
                 LoadTouchWindow(e.Args);    // 二重起動を防止しない設定の場合、コマンドラインを受け取って、強制的に起動する
             }
             else {
                 //SingleInstance
                 mutex = new Mutex(false, TOUCHE_CONTAINER_MUTEX_NAME);
 
-                IpcServerChannel serverChannel;
                 if (mutex.WaitOne(0, false)) {
-                    IDictionary channelProperties = new Hashtable();
-                    channelProperties["portName"] = "AboutTouchContainer";
-                    channelProperties["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
-                    BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                    serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
-                    serverChannel = new IpcServerChannel(channelProperties, serverProvider);
-                    ChannelServices.RegisterChannel(serverChannel, true);
+                    // The TransferToolBridge server channel (portName AboutTouchContainer), which the
+                    // updater (015) and 004's ScanSnap code use, also carries OpeningMessage.
+                    AboutUtil.UpdateTool.TransferToolBridgeManager.Initialize();
 
                     //remotable object
                     InterprocessMessage message = new InterprocessMessage();
@@ -216,9 +254,21 @@ namespace AboutTouchContainer {
                     if (remote != null) { 
                         remote.RaiseHandler(e.Args);
                     }
+                    // Not acquired: App_OnExit releases nothing.
+                    mutex.Close();
+                    mutex = null;
                     Shutdown();
                 }
             }
+        }
+
+        /// <summary>
+        /// 終了時に、取得したミューテックスを解放する
+        /// </summary>
+        void App_OnExit(object sender, ExitEventArgs e) {
+            if (mutex == null) return;
+            mutex.ReleaseMutex();
+            mutex.Close();
         }
 
         /// <summary>

@@ -572,7 +572,7 @@ namespace AboutTouchContainer
             string path = Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, ".."));
 
             // 初期化ファイルを読込む
-            AboutConsole info = LoadConsoleInfo(path);
+            About.AboutConsole info = LoadConsoleInfo(path);
 
             // These collections are created after LoadConsoleInfo, so login and package loading
             // never touch them.
@@ -705,34 +705,9 @@ namespace AboutTouchContainer
                 return;
             }
 
-            if (m_containerSettings.Option == null || m_containerSettings.Option.StartupOption == null)
-            {
-                return;
-            }
-
-            // コマンドラインで指定された補足情報
-            string commandline = string.Empty;
-            string menuTitle = m_containerSettings.Option.StartupOption.StartupMenuTitle;
-            if (args != null && args.Length > 0)
-            {
-                foreach (string arg in args)
-                {
-                    // "/target=" is 8 characters, so "/target=Search" selects the menu titled
-                    // "Search". When several arguments are given, the last /target wins, and the
-                    // last other argument becomes the command line.
-                    if (arg.StartsWith("/target="))
-                    {
-                        menuTitle = arg.Substring(8);
-                    }
-                    else
-                    {
-                        commandline = arg;
-                    }
-                }
-            }
-
-            // 起動オプションがtrueで、コマンドラインがあったときのみ
-            if (m_containerSettings.Option.StartupOption.OnlyWithCommandLine && (args == null || args.Length <= 0))
+            string commandline;
+            string menuTitle = m_containerSettings.GetStartupMenuTitle(args, out commandline);
+            if (menuTitle == null)
             {
                 return;
             }
@@ -808,8 +783,7 @@ namespace AboutTouchContainer
             // Spanning both rows lets the result page cover both the title text and the tile
             // panel.
             Grid.SetRowSpan(m_pageControl, 2);
-            // BackHomeScreen relies on this being the last child of gridMain and removes that
-            // child to return to the menu.
+            // BackHomeScreen removes it again to return to the menu.
             gridMain.Children.Add(m_pageControl);
             m_pageControl.LoadContents(menuItem, commandline);
 
@@ -876,9 +850,9 @@ namespace AboutTouchContainer
         {
             textStatus.Text = string.Empty;
             wrapPanel.Visibility = Visibility.Visible;
-            if (gridMain.Children.Count > 0)
+            if (m_pageControl != null)
             {
-                gridMain.Children.RemoveAt(gridMain.Children.Count - 1);
+                gridMain.Children.Remove(m_pageControl);
             }
         }
 
@@ -892,7 +866,7 @@ namespace AboutTouchContainer
             LogWriter.Write(LogLevel.Debug, "LoadSearchedDocumentContainer Start", "{0}.{1}".F(MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
             foreach (var module in moduleList)
             {
-                var aboutView = this.LoadIAboutViewInstance(module);
+                var aboutView = ContainerModules.LoadIAboutViewInstance(module);
 
                 // A module that cannot be created is reported and skipped. The remaining modules
                 // still load.
@@ -923,35 +897,10 @@ namespace AboutTouchContainer
         }
 
         /// <summary>
-        /// IAboutViewのインスタンスを指定されたモジュールリストで読み込み、返します。
-        /// </summary>
-        /// <param name="module">モジュールの情報</param>
-        /// <returns>IAboutViewのインスタンス</returns>
-        private IAboutView LoadIAboutViewInstance(PluginModule module)
-        {
-            // Relative module paths resolve against the executable's folder because OnLoaded
-            // changed the current directory.
-            string path = Path.GetFullPath(module.Path);
-
-            Assembly asm = Assembly.LoadFile(path);
-            Type type = asm.GetType(module.Type);
-
-            IAboutView view = null;
-            if (type != null)
-            {
-                // A type that does not implement IAboutView yields null here. The caller then
-                // shows a message and skips the module.
-                view = Activator.CreateInstance(type) as IAboutView;
-            }
-
-            return view;
-        }
-
-        /// <summary>
         /// 主にデータとビューワの読み込み設定を行います。
         /// </summary>
         /// <returns>ビューワーを作成する際の情報を返します</returns>
-        private AboutConsole LoadConsoleInfo(string path)
+        private About.AboutConsole LoadConsoleInfo(string path)
         {
             LogWriter.Write(LogLevel.Debug, "LoadConsoleInfo Start", "{0}.{1}".F(MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
             // Without a config manager no definition is read. LoadContainer then creates no
@@ -961,7 +910,7 @@ namespace AboutTouchContainer
                 return null;
             }
 
-            AboutConsole infos = null;
+            About.AboutConsole infos = null;
             string configPath = Path.Combine(path, "viewers2.txt");
 
             if (!m_rootConfigManger.Exists(configPath))
@@ -973,7 +922,7 @@ namespace AboutTouchContainer
             {
                 // A definition file that cannot be read is reported and null is returned. Startup
                 // then continues with no viewers and without the login and package step.
-                infos = (AboutConsole)m_rootConfigManger.Deserialize(typeof(AboutConsole), configPath);
+                infos = (About.AboutConsole)m_rootConfigManger.Deserialize(typeof(About.AboutConsole), configPath);
             }
             catch (Exception e)
             {
@@ -997,7 +946,7 @@ namespace AboutTouchContainer
         /// </summary>
         /// <param name="infos">定義情報オブジェクト</param>
         /// <param name="path">コンテナ初期ディレクトリ</param>
-        private void LoadUserPackage(AboutConsole infos, string path)
+        private void LoadUserPackage(About.AboutConsole infos, string path)
         {
             IAboutPluginPackage package;
 
@@ -1006,7 +955,7 @@ namespace AboutTouchContainer
             // after the root path is taken.
             if (infos.LoginManager != null)
             {
-                IAboutLoginManager mgr = GetManager(infos.LoginManager) as IAboutLoginManager;
+                IAboutLoginManager mgr = ContainerModules.GetManager(infos.LoginManager) as IAboutLoginManager;
                 mgr.LoadLoginManager(m_rootConfigManger);
                 path = GetPackageRoot(mgr, path);
             }
@@ -1016,7 +965,7 @@ namespace AboutTouchContainer
                     path = GetPackageRoot(mgr, path, null, null);
             }
 
-            package = GetManager(infos.Package) as IAboutPluginPackage;
+            package = ContainerModules.GetManager(infos.Package) as IAboutPluginPackage;
 
             // The first package loaded becomes the root. If a root already exists, the new package
             // is added as a child application and must not be null. In this flow m_rootPackage is
@@ -1103,7 +1052,7 @@ namespace AboutTouchContainer
 
                         // The install manager is created from the viewer definition only after a
                         // load has failed.
-                        installManager = GetManager(infos.InstallManager) as IAboutInstallManager;
+                        installManager = ContainerModules.GetManager(infos.InstallManager) as IAboutInstallManager;
                     }
 
                     // 導入URIは、導入成功するまで無限に問い続けるループ。
@@ -1143,31 +1092,6 @@ namespace AboutTouchContainer
                     // 導入が成功したら、次のループでパッケージ読み込みを試みます。
                 }
             }
-        }
-
-        /// <summary>
-        /// 指定されたモジュールのオブジェクトを読み込み返します。
-        /// </summary>
-        /// <param name="module">モジュールの情報</param>
-        /// <returns>オブジェクト</returns>
-        /// <exception cref="Exception">指定されたモジュールのオブジェクトが生成できなかった</exception>
-        private object GetManager(AboutPlugin.PluginModule module)
-        {
-            string path = Path.GetFullPath(module.Path);
-            // LoadFile needs an absolute path, so module.Path is resolved first against the
-            // current directory, which OnLoaded sets to the executable's folder.
-            Assembly asm = Assembly.LoadFile(path);
-            Type type = asm.GetType(module.Type);
-            var parameters = new object[] { module.Config };
-            // A module with no Config text is created through its parameterless constructor.
-            // Otherwise the Config string is passed as the single constructor argument.
-            var instance = string.IsNullOrEmpty(module.Config) ? Activator.CreateInstance(type) : Activator.CreateInstance(type, parameters);
-            if (instance == null)
-            {
-                throw new Exception(string.Format("{0}マネージャをロードすることができません。", string.IsNullOrEmpty(module.Name) ? string.Empty : module.Name));
-            }
-
-            return instance;
         }
 
         /// <summary>
