@@ -64,13 +64,12 @@ namespace AboutTransferTool
                 }
                 CommonVariables.MessageTitle = m_rootContainerSettings.Title;
 
-                AboutUtil.UpdateTool.TransferToolBridgeManager.Initialize();
-
 
                 // With MultiplexStarting set, the mutex and IPC steps are skipped and every launch
                 // opens its own window.
                 if (m_rootContainerSettings.Option.MultiplexStarting)
                 {
+                    AboutUtil.UpdateTool.TransferToolBridgeManager.Initialize();
                     LoadTouchWindow(e.Args);
                 }
                 else
@@ -100,6 +99,9 @@ namespace AboutTransferTool
                     }
                     else
                     {
+                        // Only the instance holding the mutex starts the bridge; its server
+                        // channel also carries OpeningMessage.
+                        AboutUtil.UpdateTool.TransferToolBridgeManager.Initialize();
                         RemotingServices.Marshal(
                             new InterprocessMessage()
                             {

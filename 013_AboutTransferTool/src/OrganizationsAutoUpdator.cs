@@ -1,10 +1,10 @@
-using AboutPlugin.OrganizationUpdateHotProfile;
 using AboutUtil;
 using AboutWpfControl.Dialogs.WPFCustomMessageBox;
 using Quartz;
 using Quartz.Impl;
 using System;
 using System.Reflection;
+using System.Threading.Tasks;
 
 namespace AboutTransferTool
 {
@@ -63,7 +63,7 @@ namespace AboutTransferTool
             {
                 var factory = new StdSchedulerFactory();
 
-                m_scheduler = factory.GetScheduler();
+                m_scheduler = factory.GetScheduler().GetAwaiter().GetResult();
             }
 
             // m_job always holds the last scheduled job, so End deletes only that one; the daily
@@ -76,14 +76,14 @@ namespace AboutTransferTool
 
             // A job key left over from an earlier schedule is deleted first, so ScheduleJob does
             // not fail on a duplicate key and the new trigger replaces the old one.
-            if (m_scheduler.CheckExists(m_job.Key))
+            if (m_scheduler.CheckExists(m_job.Key).GetAwaiter().GetResult())
             {
-                m_scheduler.DeleteJob(m_job.Key);
+                m_scheduler.DeleteJob(m_job.Key).GetAwaiter().GetResult();
             }
 
-            m_scheduler.ScheduleJob(m_job, trigger);
+            m_scheduler.ScheduleJob(m_job, trigger).GetAwaiter().GetResult();
 
-            m_scheduler.Start();
+            m_scheduler.Start().GetAwaiter().GetResult();
         }
 
         public void End()
@@ -92,10 +92,10 @@ namespace AboutTransferTool
             {
                 // The job is removed before the shutdown so its trigger cannot fire again while
                 // running jobs are awaited.
-                m_scheduler.DeleteJob(m_job.Key);
+                m_scheduler.DeleteJob(m_job.Key).GetAwaiter().GetResult();
 
                 // Quartzスケジューラーを終了します。
-                m_scheduler.Shutdown(waitForJobsToComplete: true);
+                m_scheduler.Shutdown(waitForJobsToComplete: true).GetAwaiter().GetResult();
 
                 m_scheduler = null;
             }
@@ -112,12 +112,13 @@ namespace AboutTransferTool
         /// ジョブの実行
         /// </summary>
         /// <param name="context">ジョブ実行コンテキスト</param>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             LogWriter.Write(LogLevel.INFO, "自動更新を開始しました。", $"{MethodBase.GetCurrentMethod().DeclaringType.FullName}.{MethodBase.GetCurrentMethod().Name}");
 
             // 更新処理
             ((Action)context.JobDetail.JobDataMap["Action"]).Invoke();
+            return Task.CompletedTask;
         }
     }
 }
