@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using BcTransferUserSettings;
+using static RenroVan.BcTransferUserSettings;
 
 namespace RenroVan.Dialogs
 {

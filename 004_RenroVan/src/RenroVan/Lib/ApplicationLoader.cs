@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using RenroVan.Exceptions;
 using RenroVan.Lib;
 using AboutSugarCrm;
-using AboutUtil.Lib.Logs;
 using AboutWpfControl.Workers;
 using AboutWpfControl.Extensions;
 using AboutWpfControl.Interfaces;

@@ -1,7 +1,6 @@
 using RenroVan.Exceptions;
 using RenroVan.Model;
 using RenroVan.Model.CanonScanner;
-using RenroVan.Properties;
 using AboutPlugin;
 using AboutUtil;
 using System;

@@ -1,4 +1,3 @@
-using RenroVan.Helpers;
 using AboutHotProfile;
 using AboutHotProfile.Util;
 using System;

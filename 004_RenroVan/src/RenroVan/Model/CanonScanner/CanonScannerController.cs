@@ -1,5 +1,4 @@
 using RenroVan.Exceptions;
-using RenroVan.Properties;
 using RenroVan.ViewModel;
 using CP3APIDotNet;
 using Newtonsoft.Json;
