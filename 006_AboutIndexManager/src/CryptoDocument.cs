@@ -154,11 +154,11 @@ namespace AboutIndexManager
             if (m_indexManager.CryptoIndexManagerSettings.ModifyReadFields != null)
             {
 
-                var f = m_indexManager.CryptoIndexManagerSettings.ModifyReadFields.Find(s => s.Key == name);
+                var f = m_indexManager.CryptoIndexManagerSettings.ModifyReadFields.Find(s => s.Name == name);
 
                 if (f != null)
                 {
-                    return base.Get(f.Name);
+                    return base.Get(f.Key);
                 }
             }
 

@@ -66,10 +66,11 @@ namespace AboutIndexManager
             // The command is loaded with the same folder that held its module file.
             DocumentCommand.Load(module, System.IO.Path.Combine(path, settings2.DocumentCommandPath));
 
-            // After this, RootIndexManager is whatever DocumentCommand yields as an
-            // IAboutIndexManager, replacing the manager built above. It is null if the command
-            // does not implement that interface.
-            RootIndexManager = DocumentCommand as IAboutIndexManager;
+            // A command that is itself an index manager replaces the manager built above; any
+            // other command leaves it in place.
+            RootIndexManager = DocumentCommand as IAboutIndexManager ?? RootIndexManager;
+            // The text converters SimpleApplication loaded (textconverter-modules.txt).
+            Converters = StringFormatter.Converters;
 
         }
 

@@ -933,8 +933,11 @@ namespace AboutIndexManager
             if( m_threadCount == 0 )
             {
 				// With no writer threads the document is written synchronously, and no worker is
-				// created.
-				server.IndexWriter.AddDocument(doc);
+				// created. The server's index manager gets its own kind of document (a
+				// FileSystemWriter takes FileSystemDocuments only).
+				var serverDoc = server.IndexManager.CreateDocument();
+				doc.Fields.ForEach(serverDoc.Add);
+				server.IndexWriter.AddDocument(serverDoc);
                 return;
             }
 

@@ -113,7 +113,8 @@ namespace AboutIndexManager
     {
       securityIndexManager = indexManager as SecurityIndexManager;
 
-      if (securityIndexManager.SecuritySettings.SecurityFile == null) return;
+      // Without securityindexmanager-settings.txt there is no list: documents go in unfiltered.
+      if (securityIndexManager.SecuritySettings == null || securityIndexManager.SecuritySettings.SecurityFile == null) return;
 
       securityList = new Dictionary<string, List<string>>();
 
