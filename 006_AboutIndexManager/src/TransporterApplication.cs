@@ -41,7 +41,14 @@ namespace AboutIndexManager
         /// </summary>
         public void TransportDocuments(IAboutPlugin app, string query, string sort, bool reverse, IAboutWriter indexWriter, BackgroundWorker bw)
         {
-            IAboutSearcher searcher = app.IndexManager.CreateSearcher(m_activeItem.Rows);
+            IAboutIndexManager source = app.IndexManager;
+            if (!string.IsNullOrEmpty(m_activeItem.Path))
+            {
+                // Path names the folder (relative to the application folder) whose index the query runs on.
+                string folder = System.IO.Path.Combine(AppPath, m_activeItem.Path);
+                source = CreateIndexManager(folder, new SimpleConfigManager(folder), applicationSettings, defaultField);
+            }
+            IAboutSearcher searcher = source.CreateSearcher(m_activeItem.Rows);
             TransportDocuments(searcher, query, sort, reverse, indexWriter, bw);
         }
 

@@ -13,6 +13,9 @@ namespace AboutIndexManager
     public class TranspoterItem
     {
         public string Name;
+        /// <summary>
+        /// Folder of the index the query runs on; empty means the application's own index.
+        /// </summary>
         public string Path;
         public string Query;
         public string Sort;
