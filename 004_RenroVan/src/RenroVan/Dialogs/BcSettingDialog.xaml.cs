@@ -210,7 +210,7 @@ namespace RenroVan.Dialogs
 
         private HotProfileAuthorityMode _authorityMode;
 
-        public BcSettingDialog(BcTransferUserSettings userSettings, UpdateConfig updateConfig, bool bypassOption, bool subColumnOption, HotProfileAuthorityMode authorityMode)
+        public BcSettingDialog(BcTransferUserSettings userSettings, UpdateConfig updateConfig, bool bypassOption, bool subColumnOption, HotProfileAuthorityMode authorityMode, BcOutsideConfig outsideConfig)
         {
             // Must be set before Init, which reads it. InitializeComponent must also precede Init
             // because it creates the radio buttons.
@@ -224,6 +224,7 @@ namespace RenroVan.Dialogs
             // Bindings edit a deep clone. ReadingMode and ScannerReadingSurface reach the caller's
             // object only when SetCurrentSettings copies them over.
             DataContext = userSettings.DeepClone();
+            selectLocationControl.DataContext = new SelectLocationViewModelBuilder().Build(userSettings, outsideConfig, this);
             radioDisabeldAutoUpdate.DataContext = updateConfig;
             m_bypassOption = bypassOption;
             stackPanelSubColumnOption.Visibility = subColumnOption ? Visibility.Visible : Visibility.Collapsed;

@@ -1,4 +1,5 @@
 using AboutHotProfile.ApiResponse;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace RenroVan.Model
         /// The department IDs are copied into an array, so later changes to the source sequence do
         /// not show here; a null sequence throws. The default tags are kept as given, not copied.
         /// </summary>
-        public CardOwnerModel(int id, bool enabled, IEnumerable<int> departmentIds, string code, string name, bool businessCardPrivateFlg, IEnumerable<HotProfileDefaultTag> defaultTag)
+        public CardOwnerModel(int id, bool enabled, [JsonProperty("department_ids")] IEnumerable<int> departmentIds, string code, string name, [JsonProperty("business_card_private_flg")] bool businessCardPrivateFlg, [JsonProperty("default_tags")] IEnumerable<HotProfileDefaultTag> defaultTag)
         {
             Id = id;
             Enabled = enabled;

@@ -25,7 +25,8 @@ namespace Hammock.TransferTool.ViewModel
 			this.Loader = Hammock.TransferTool.Model.TagsLoader.Instance;
 			this.LoadedTagsConverter = new LoadedTagsConverter();
 			this.DeletedTagsFixer = new DeletedTagsFixer();
-			this.InitialTagSelector = new InitialTagSelector();
+			this.InitialTagSelector = new InitialTagSelector { SelectedTags = new List<TagViewModel>() };
+			this.TemporaryTags = TemporaryTags.Instance;
 		}
 		public string WarningMessage { get; set; }
 		public ITagsLoader Loader { get; set; }
@@ -120,6 +121,8 @@ namespace Hammock.TransferTool.ViewModel
 			var loaded = RetryManager.Retry<LoadedTagsModel, WebException>(() => this.Loader.LoadAll(outsideConfig, ""));
 			// 読み込んだタグをViewModelに変換する。
 			this.LoadedTagsConverter.OutsideConfig = outsideConfig;
+			this.LoadedTagsConverter.TemporaryTags = this.TemporaryTags;
+			this.LoadedTagsConverter.CardOwner = this.Loader.CardOwner;
 			var state = this.LoadedTagsConverter.Convert(loaded);        
 			var succeededState = state as LoadTagsSucceededState;
 			if (succeededState != null)

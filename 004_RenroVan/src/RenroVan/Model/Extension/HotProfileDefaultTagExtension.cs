@@ -13,14 +13,14 @@ namespace RenroVan.Model.Extension
         /// </summary>
         public static TagViewModel ConvertToViewModel(this HotProfileDefaultTag tag)
         {
-            // Default tags start selected, and TagCode is cast to TagType directly, so an unknown
-            // code gives an undefined enum value.
+            // Default tags start selected; TagCode 1..3 (shared, public mine, private mine) maps onto
+            // TagType 0..2.
             return new TagViewModel
             {
                 Id = tag.Id,
                 Name = tag.Name,
                 Owner = tag.UserName,
-                Type = (TagType)tag.TagCode,
+                Type = (TagType)(tag.TagCode - 1),
                 IsSelected = true
             };
         }
