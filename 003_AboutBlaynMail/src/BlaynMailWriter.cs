@@ -201,9 +201,8 @@ namespace
       {
          BlaynMailIndexManager indexManager = m_indexManager as BlaynMailIndexManager;
 
-         // A null condition selects all contacts, so this deletes everything whatever field and
-         // text are given.
-         string condition = null; // 全削除の場合はnull、それ以外はブレインメールの検索SQL
+         // A null text selects all contacts (DeleteAll); otherwise the contacts the search finds by text.
+         string condition = text; // 全削除の場合はnull、それ以外はブレインメールの検索SQL
          // Fetches one contact per request, so this makes one search call per contact plus one
          // that ends the loop.
          int max = 1; // 状態レスポンスのため1を指定する

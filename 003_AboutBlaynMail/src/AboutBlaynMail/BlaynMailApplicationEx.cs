@@ -19,7 +19,6 @@ namespace AboutBlaynMail
 				try
 				{
 					CreateDocumentByNode(null, session, indexWriter, source, bw, ref result);
-					result.fileCount++;
 				}
 				catch (Exception ex)
 				{
@@ -72,7 +71,6 @@ namespace AboutBlaynMail
 					try
 					{
 						CreateDocumentByNode(node, session, indexWriter, source, bw, ref result);
-						result.fileCount++;
 					}
 					catch (Exception ex)
 					{

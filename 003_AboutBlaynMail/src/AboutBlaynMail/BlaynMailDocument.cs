@@ -150,18 +150,16 @@ namespace AboutBlaynMail
             }
             else
             {
-               // The loop uses the header position i, not Hint, to index the row. These agree only
-               // when every CSV column before a mapped one is also mapped; otherwise values shift
-               // columns. Empty cells are omitted from the field list.
+               // Hint is the CSV column of a header item. Empty cells are omitted from the field list.
                for (int i = 0; i < m_header.Count; i++)
                {
                   string contactName = m_header[i].Name;
-                  if (contactName != null && !string.IsNullOrEmpty(contactName) && !string.IsNullOrEmpty(m_cvsFields[i]))
+                  if (contactName != null && !string.IsNullOrEmpty(contactName) && !string.IsNullOrEmpty(m_cvsFields[m_header[i].Hint]))
                   {
                      var documentName = m_indexManager.GetDocumentFieldName(contactName);
                      if (documentName != null)
                      {
-                        var field = new SimpleFiled(m_indexManager, documentName, m_cvsFields[i], DocumentField.FieldStore.YES, DocumentField.FieldIndex.YES, false);
+                        var field = new SimpleFiled(m_indexManager, documentName, m_cvsFields[m_header[i].Hint], DocumentField.FieldStore.YES, DocumentField.FieldIndex.YES, false);
                         returnFields.Add(field);
                      }
                   }

@@ -31,11 +31,11 @@ namespace AboutBlaynMail
 				text);
 
 			for (int i = 0; i < response.Count; ++i) {
-				WriteLog(VerboseLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}",i));
+				LogWriter.Write(LogLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}",i), "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
 				BlaynMailContactEnrty ene = response.GetEntry(i);
 				for (int j = 0; j < ene.Count; ++j) {
-					string value = ene.GetKeyValue(j);
-					WriteLog(VerboseLevel.Debug, value);
+					string value = ene.GetKeyValue(j).ToString();
+					LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
 				}
 			}
 			// Always exports from offset 0 with the manager's Rows as the page size.
@@ -61,11 +61,11 @@ namespace AboutBlaynMail
 			// A null search result only skips the debug log; the export below still runs.
 			if (response != null) {
 				for (int i = 0; i < response.Count; ++i) {
-					WriteLog(VerboseLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}", i));
+					LogWriter.Write(LogLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}", i), "AboutBlaynMail.BlaynMailSearcher.Query");
 					BlaynMailContactEnrty ene = response.GetEntry(i);
 					for (int j = 0; j < ene.Count; ++j) {
-						string value = ene.GetKeyValue(j);
-						WriteLog(VerboseLevel.Debug, value);
+						string value = ene.GetKeyValue(j).ToString();
+						LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
 					}
 				}
 			}

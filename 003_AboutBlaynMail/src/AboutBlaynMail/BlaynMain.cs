@@ -221,9 +221,6 @@ namespace AboutBlaynMail
 					// node.
 					try {
 						CreateDocumentByNode(node, session, indexWriter, source, bw, ref result);
-						// fileCount is also raised in AddDocument for each document written, so
-						// one record can count more than once.
-						result.fileCount++;
 					} catch (Exception ex) {
 						// 詳細情報の取得ができなかった場合は更新しない
 						++result.skipCount;
@@ -232,7 +229,6 @@ namespace AboutBlaynMail
 			} else {
 				try {
 					CreateDocumentByNode(null, session, indexWriter, source, bw, ref result);
-					result.fileCount++;
 					} catch (Exception ex) {
 					// 詳細情報の取得ができなかった場合は更新しない
 					++result.skipCount;
@@ -299,10 +295,8 @@ namespace AboutBlaynMail
 								item = this.m_activeItem.MappingItems.Find(delegate(BlaynMailFieldMappingItem f) { return (f.Text == h);} );
 							}
 							if (item != null) {
-								// Hint is the position in lstHeaderHints, not in the CSV row. With
-								// header A,B,C and only A and C mapped, C gets Hint 1 and reads
-								// column B.
-								item.Hint = lstHeaderHints.Count;
+								// Hint is the position of the column in the CSV row.
+								item.Hint = Array.IndexOf(header, h);
 								// The mapping objects are shared settings, so Hint is overwritten
 								// on every fetch.
 								lstHeaderHints.Add(item);
