@@ -18,6 +18,7 @@ namespace StandIns
                 new GeocodingStandIn(),
                 new RestServiceStandIn(),
                 new OpenTextDeliveryStandIn(),
+                new BlaynMailStandIn(),
             };
         }
 
