@@ -63,6 +63,7 @@ namespace AboutApplication
             LogWriter.Write(LogLevel.Debug, String.Format("設定ファイル[{0}]の読込み", IMAGE_SETTING_FILE_NAME), String.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
             // Reset so a failed reload cannot keep settings from an earlier load.
             m_imageSettings = null;
+            configManager = new SimpleConfigManager(path);
             if (ConfigManager.Exists(IMAGE_SETTING_FILE_NAME))
             {
                 m_imageSettings = (HotProfileImageApplicationSettings)ConfigManager.Deserialize(typeof(HotProfileImageApplicationSettings), IMAGE_SETTING_FILE_NAME);

@@ -196,6 +196,27 @@ namespace About.Tests.AboutApplication
 		}
 
 		[Fact]
+		public void HotProfileImageApplication_logs_in_and_moves_an_image_breaking_the_MFP_rule_to_the_failed_folder()
+		{
+			using (var folder = new PluginFolder("AboutApplication", "hotprofileimage", m_host.BaseUrl))
+			{
+				Directory.CreateDirectory(folder["images"]);
+				using (var bitmap = new Bitmap(60, 40))
+					bitmap.Save(folder["images/a.png"], ImageFormat.Png);
+				File.WriteAllText(folder["images/b.txt"], "not an image");
+				var app = new HotProfileImageApplication();
+				app.Load(folder.Path);
+				app.CreateDocumentIndex(null);
+
+				Assert.Null(Assert.Single(app.Results).e);
+				Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HOTPROFILE_USER_TOKEN")));
+				Assert.Equal("a.png", Assert.Single(((MemoryIndexManager)app.IndexManager).Documents).Get("filename"));
+				Assert.True(File.Exists(folder["failed/b.txt"]));
+				Assert.Contains("\t依頼できませんでした。\tb.txt\t画像が不正なため、処理対象から除外します。", File.ReadAllText(folder["move-log.txt"]));
+			}
+		}
+
+		[Fact]
 		public void IndexFilterApplication_keeps_only_documents_newer_than_latest_txt_and_stores_the_newest_date()
 		{
 			using (var folder = new PluginFolder("AboutApplication", "indexfilter", null))
