@@ -1,7 +1,11 @@
 // Stand-in for the HOT Profile web API (<server>/api/v1/ and /api/v2/), which 022 AboutHotProfile (HotProfileSession,
 // HotProfileRestClient), 002 and 004 call: POST tokens (company_code, code, password -> user_token, user_id), and with
 // company_code, code, user_token: <module>/set_entry, <module>/get_entry_list, <module>/delete_entry,
-// <module>/set_image_file (multipart "image"), daily_reports/set_file (multipart "file"), <module>/notification.
+// <module>/set_image_file (multipart "image"), daily_reports/set_file (multipart "file"), <module>/notification,
+// <module>/get_entry (id; {"user": ..} for users, whose entry falls back to the login user), and for 004
+// departments/get_entry_list_nousers (the "departments" records as a tree by parent_id, only those of
+// search[transfer_tools_id] when given, and the "users" records without department_ids as the unassigned group).
+// A list answers under the module's last path segment (business_cards/tags -> "tags").
 // Form fields named "x[]" are lists. Records, files and notifications are kept in memory; every answer comes from them,
 // errors as {"errors": {"flg": true, "messages": [..]}} (401 for a wrong login or token).
 using System;
@@ -104,9 +108,22 @@ namespace StandIns
                     var list = records.Values.Skip((page - 1) * size).Take(size).ToList();
                     Reply(context, JsonConvert.SerializeObject(new Dictionary<string, object>
                     {
-                        [module] = list,
+                        [module.Substring(module.LastIndexOf('/') + 1)] = list,
                         ["pages"] = new { total_count = records.Count, total_number = (records.Count + size - 1) / size, current_number = page, display_number = size },
                     }));
+                    return;
+                case "get_entry_list_nousers":
+                    string location = Text(form, "search[transfer_tools_id]");
+                    Reply(context, JsonConvert.SerializeObject(new
+                    {
+                        departments = Departments(records.Values, null).Where(d => location == null || Equals(records[(string)d["id"]].TryGetValue("transfer_tools_id", out var at) ? at : null, location)),
+                        unassigned = new { name = "未所属", users = Module("users").Values.Where(u => !(u.TryGetValue("department_ids", out var ids) && ((System.Collections.IEnumerable)ids).Cast<object>().Any())) },
+                    }));
+                    return;
+                case "get_entry":
+                    var entry = records.TryGetValue(id, out var found) ? found
+                        : module == "users" ? Users.FirstOrDefault(u => Equals(u["id"], id))?.Where(p => p.Key != "password").ToDictionary(p => p.Key, p => p.Value) : null;
+                    Reply(context, entry == null ? Error("レコードが存在しません。") : JsonConvert.SerializeObject(new Dictionary<string, object> { [module.TrimEnd('s')] = entry }));
                     return;
             }
             if (!records.ContainsKey(id))
@@ -165,6 +182,17 @@ namespace StandIns
             object confirmation;
             form.TryGetValue("confirmation_user_ids", out confirmation);
             return JsonConvert.SerializeObject(new { id, errors = new { flg = false, messages = new string[0] }, confirmation_user_ids = confirmation ?? new List<string>() });
+        }
+
+        /// <summary>The departments under parentId (null: the top level), each with its child departments.</summary>
+        private static IEnumerable<Dictionary<string, object>> Departments(IEnumerable<Dictionary<string, object>> records, string parentId)
+        {
+            return records.Where(r => Equals(r.TryGetValue("parent_id", out var parent) && !string.IsNullOrEmpty(parent as string) ? parent : null, parentId))
+                .Select(r => new Dictionary<string, object>
+                {
+                    ["id"] = r["id"], ["name"] = Text(r, "name"), ["check_flg"] = Text(r, "check_flg") == "1",
+                    ["departments"] = Departments(records, (string)r["id"]).ToList(),
+                }).ToList();
         }
 
         private static string Text(Dictionary<string, object> form, string name)
