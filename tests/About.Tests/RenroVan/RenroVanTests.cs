@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using AboutSugarCrm;
+using AboutUtil;
+using AboutWpfControl;
+using AboutWpfControl.Workers;
+using RenroVan.Dialogs.Pager;
+using RenroVan.Lib;
+using StandIns;
+using Xunit;
+
+namespace About.Tests.RenroVan
+{
+	public class RuleCheckerTests
+	{
+		static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "RenroVan", name);
+
+		static string Check(MfpRuleChecker checker, string file)
+		{
+			string message = null;
+			return checker.IsViolateTheRuleOfMFP(Data(file), ref message) ? message : null;
+		}
+
+		static string Check(PictureRuleChecker checker, string file)
+		{
+			string message = null;
+			return checker.ExistsImageSizeViolation(Data(file), ref message) ? message : null;
+		}
+
+		[Fact]
+		public void MfpRuleChecker_passes_a_300_dpi_scan_and_names_the_first_broken_rule_otherwise()
+		{
+			var checker = new MfpRuleChecker(new BcTransferMFPRule { Extensions = new[] { ".png" }, MaxResolution = 300, LongSideMaxPixel = 3500 });
+
+			Assert.Null(Check(checker, "card-300dpi.png"));
+			Assert.Equal("解像度は300dpiで読み込んでください。", Check(checker, "card-200dpi.png"));
+			Assert.Equal("ファイルが見つかりません。", Check(checker, "missing.png"));
+			Assert.Equal("原稿のサイズが大きすぎます。", Check(new MfpRuleChecker(new BcTransferMFPRule { Extensions = new[] { ".png" }, LongSideMaxPixel = 1000 }), "card-300dpi.png"));
+			Assert.Equal("ファイルのサイズは0.0MBまでです。", Check(new MfpRuleChecker(new BcTransferMFPRule { Extensions = new[] { ".png" }, MaxFileSize = 100 }), "card-300dpi.png"));
+			Assert.Equal("読み込めるファイルの形式は.jpg,.jpeg,.tif,.tiffです。", Check(new MfpRuleChecker(), "card-300dpi.png"));
+		}
+
+		[Fact]
+		public void PictureRuleChecker_takes_300_to_3500_pixels_a_side_with_a_long_side_of_900()
+		{
+			var checker = new PictureRuleChecker(PictureRuleChecker.PictureRuleMesssageType.UserSelection);
+
+			Assert.Null(Check(checker, "card-300dpi.png"));
+			Assert.Equal("画像が小さすぎます。長い辺が900ピクセル以上の画像を選択してください。", Check(checker, "card-800x600.png"));
+			Assert.Equal("画像の幅が範囲外です。幅300～3500ピクセルの画像を選択してください。", Check(checker, "card-200x700.png"));
+			Assert.Equal("読み込んだ画像の幅が範囲外です。ScanSnapの設定を確認してください。",
+				Check(new PictureRuleChecker(PictureRuleChecker.PictureRuleMesssageType.ScanSnap), "card-200x700.png"));
+		}
+	}
+
+	public class ThumbnailPagerTests
+	{
+		static string Buttons(PagingValues paging) =>
+			string.Join(" ", paging.NumberButtons.Select(b => (b.IsVisible ? b.Text : "-") + (b.IsSelected ? "*" : "")));
+
+		[Fact]
+		public void A_middle_page_shows_two_pages_either_side_the_first_and_last_and_both_ellipses()
+		{
+			var pager = new ThumbnailPager();
+			var paging = pager.MoveToPage(5, 480);
+
+			Assert.Equal(10, pager.GetTotalPageCount(480));
+			Assert.Equal("1 3 4 5* 6 7 10", Buttons(paging));
+			Assert.True(paging.IsBeforeEllipsisVisible && paging.IsAfterEllipsisVisible);
+			Assert.True(paging.IsEnablePreviousButton && paging.IsEnableNextButton);
+			Assert.Equal("480件中 201～250件", paging.RangeText);
+		}
+
+		[Fact]
+		public void Pages_near_the_ends_hide_the_buttons_that_repeat_the_first_or_last_page()
+		{
+			var pager = new ThumbnailPager();
+
+			var first = pager.MoveToPage(1, 120);
+			Assert.Equal("- - - 1* 2 - 3", Buttons(first));
+			Assert.False(first.IsEnablePreviousButton || first.IsBeforeEllipsisVisible || first.IsAfterEllipsisVisible);
+			Assert.Equal("120件中 1～50件", first.RangeText);
+
+			var last = pager.MoveToPage(3, 120);
+			Assert.Equal("1 - 2 3* - - -", Buttons(last));
+			Assert.False(last.IsEnableNextButton);
+			Assert.Equal("120件中 101～120件", last.RangeText);
+
+			var empty = pager.MoveToPage(1, 0);
+			Assert.Equal("- - - 1* - - -", Buttons(empty));
+			Assert.False(empty.IsEnableNextButton);
+		}
+	}
+
+	/// <summary>The SugarCRM side of 004: the replies JSONParser reads and the bcuploader applications ApplicationsLoader loads.</summary>
+	public class SugarCrmApplicationTests : IDisposable
+	{
+		readonly StandInHost m_host = new StandInHost(0, new SugarCrmStandIn());
+		readonly SugarCrmStandIn m_sugar;
+		readonly string m_url;
+
+		public SugarCrmApplicationTests()
+		{
+			m_sugar = m_host.Get<SugarCrmStandIn>();
+			m_sugar.AddUser("admin", "secret");
+			m_url = m_host.BaseUrl + "sugarcrm/service/v2/rest.php";
+		}
+
+		public void Dispose()
+		{
+			m_host.Dispose();
+		}
+
+		string SeedApplication()
+		{
+			string id = m_sugar.SetEntry("APP_Applications", new Dictionary<string, string>
+			{
+				["name"] = "01 名刺の追加情報", ["target_module"] = "Contacts", ["icon"] = "card.png", ["application"] = "^bcuploader^",
+				["fields"] = "last_name,lead_source_kbn_id,note", ["view_type"] = "bcuploader", ["formats_csv"] = "{0},{1}", ["detail_formats_csv"] = "{2}",
+				["lat"] = "", ["lng"] = "", ["phone"] = "", ["email"] = "", ["address"] = "", ["link_fields"] = "", ["uneditable"] = "", ["unsearchable"] = "",
+			});
+			m_sugar.SetEntry("APP_Applications", new Dictionary<string, string> { ["name"] = "02 取引先", ["target_module"] = "Accounts", ["icon"] = "", ["application"] = "^list^" });
+			m_sugar.SetEntry("Contacts", new Dictionary<string, string> { ["last_name"] = "山田", ["lead_source_kbn_id"] = "1", ["note"] = "" });
+			string entry = m_sugar.SetEntry("APP_Entries", new Dictionary<string, string>
+			{
+				["target_field"] = "lead_source_kbn_id", ["name"] = "きっかけ", ["entry_type"] = "combo_box", ["entry_formats"] = "", ["definition"] = "1:展示会,2:紹介",
+				["default_value"] = "1", ["delimiter"] = "",
+			});
+			m_sugar.Links["APP_Applications|" + id + "|app_entries_app_applications"] = new List<string> { entry };
+			foreach (var variable in new[] { new[] { "OcrServer_8.1.0", "http://127.0.0.1/scan", "0" }, new[] { "OcrUserName_8.1.0", "scan-user", "0" },
+				new[] { "OcrPassword_8.1.0", TextEncrypter.EncryptString("scan-pass"), "1" }, new[] { "OcrImagesLimit", "30", "0" } })
+				m_sugar.SetEntry("APP_Variables", new Dictionary<string, string> { ["name"] = variable[0], ["variable_key"] = variable[0], ["value"] = variable[1], ["encrypt"] = variable[2] });
+			return id;
+		}
+
+		[Fact]
+		public void JSONParser_reads_a_get_entry_list_reply_into_dictionaries_arrays_and_strings()
+		{
+			m_sugar.SetEntry("Contacts", new Dictionary<string, string> { ["last_name"] = "山田", ["description"] = "a+b & \"c\"" });
+			string reply;
+			using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+			{
+				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				string session = (string)((Dictionary<string, object>)new JSONParser().Parse(client.UploadString(m_url,
+					"method=login&input_type=JSON&response_type=JSON&rest_data={\"user_auth\":{\"user_name\":\"admin\",\"password\":\"5ebe2294ecd0e0f08eab7690d2a6ee69\"}}")))["id"];
+				reply = client.UploadString(m_url, "method=get_entry_list&input_type=JSON&response_type=JSON&rest_data=[\"" + session + "\",\"Contacts\",\"\",\"\",0,[\"last_name\",\"description\"],[],20,0]");
+			}
+
+			var parsed = (Dictionary<string, object>)new JSONParser().Parse(reply);
+			var entry = (Dictionary<string, object>)((object[])parsed["entry_list"]).Single();
+			var values = (Dictionary<string, object>)entry["name_value_list"];
+
+			Assert.Equal("1", parsed["result_count"].ToString());
+			Assert.Equal("山田", ((Dictionary<string, object>)values["last_name"])["value"]);
+			Assert.Equal("a+b & \"c\"", ((Dictionary<string, object>)values["description"])["value"]);
+			Assert.Null(new JSONParser().Parse("<html>not json</html>"));
+		}
+
+		[Fact]
+		public void ApplicationsLoader_lists_the_bcuploader_applications_with_the_ocr_server_and_loads_their_input_fields()
+		{
+			string id = SeedApplication();
+			var session = new SugarCrmSession();
+			session.Login(m_url, "admin", "secret");
+			var loader = new ApplicationsLoader(session);
+
+			var settings = loader.GetApplications(0);
+			var module = loader.LoadApplication(Assert.Single(settings.ViewModules));
+
+			Assert.Equal((id, "名刺の追加情報", "Contacts", "card.png"), (module.Id, module.Label, module.Name, module.Image));
+			Assert.Equal(("http://127.0.0.1/scan", "scan-user", "scan-pass", 30), (settings.OcrServer.Url, settings.OcrServer.UserName, settings.OcrServer.Password, settings.OcrServer.ContactsLimit));
+			Assert.Equal(ViewType.BusinessCardUploader, module.ViewType);
+			Assert.Equal(new[] { "last_name", "lead_source_kbn_id", "note" }, module.Fields.Select(f => f.Name));
+			Assert.Equal(new[] { EditUiType.TEXTBOX, EditUiType.COMBOBOX, EditUiType.Text }, module.Fields.Select(f => f.EditConfig.Type).ToArray());
+			var source = module.Fields[1].EditConfig;
+			Assert.Equal(new Dictionary<string, string> { ["1"] = "展示会", ["2"] = "紹介" }, source.Definition);
+			Assert.True(loader.IsLoaded(module));
+		}
+
+		[Fact]
+		public void A_refused_SugarCRM_login_leaves_no_session_and_listing_the_applications_fails_with_the_invalid_session_error_in_the_tasks_exception()
+		{
+			SeedApplication();
+			var session = new SugarCrmSession();
+			var login = session.Login(m_url, "admin", "wrong");
+
+			var error = Assert.Throws<AggregateException>(() => new ApplicationsLoader(session).GetApplications(0));
+
+			Assert.Equal(10, login.ErrorNumber);
+			Assert.IsType<SugarCrmInvalidException>(error.InnerException);
+		}
+	}
+}
