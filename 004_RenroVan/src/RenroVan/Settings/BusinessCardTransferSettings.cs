@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace RenroVan
 {
     /// <summary>
@@ -47,7 +45,7 @@ namespace RenroVan
 
         public int CardCountAtOnetimeForMFP { get; set; } = 100;
 
-        public List<string> ImageFields { get; set; } = new List<string> { "UpperSide", "UnderSide" };
+        public string[] ImageFields { get; set; } = { "UpperSide", "UnderSide" };
 
         public CardPictureType TiffToOtherConvertOption { get; set; }
     }
