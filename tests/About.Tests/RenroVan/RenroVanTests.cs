@@ -3,12 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using AboutPlugin;
 using AboutSugarCrm;
 using AboutUtil;
 using AboutWpfControl;
 using AboutWpfControl.Workers;
+using HotProfile.MeishiCenter.Request.Data;
+using RenroVan;
 using RenroVan.Dialogs.Pager;
 using RenroVan.Lib;
+using RenroVan.Model;
+using RenroVan.Model.CanonScanner;
+using UserSettings = RenroVan.BcTransferUserSettings;
 using StandIns;
 using Xunit;
 
@@ -192,5 +198,56 @@ namespace About.Tests.RenroVan
 			Assert.Equal(10, login.ErrorNumber);
 			Assert.IsType<SugarCrmInvalidException>(error.InnerException);
 		}
+	}
+
+	/// <summary>The send preparation of the viewer: scanned image pairs made into documents by the inputter, split into requests for 018.</summary>
+	[Collection("RenroVan")]
+	public class SendPreparationTests : IDisposable
+	{
+		readonly string m_folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "renrovan-" + Guid.NewGuid().ToString("N"))).FullName;
+
+		public void Dispose()
+		{
+			Directory.Delete(m_folder, true);
+			UserSettings.Current = new UserSettings();
+		}
+
+		[Fact]
+		public void Scanned_cards_become_documents_and_requests_of_at_most_the_batch_size_with_the_collected_values()
+		{
+			File.WriteAllText(Path.Combine(m_folder, "inputter.txt"), "<ScanSnapResultInputterSetting><UpperSideField>UpperSide</UpperSideField><UnderSideField>UnderSide</UnderSideField></ScanSnapResultInputterSetting>");
+			var images = Enumerable.Range(1, 3).Select(n => new CanonScanImage
+			{
+				Number = n,
+				Front = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "RenroVan", "card-300dpi.png")),
+				Back = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "RenroVan", "card-200dpi.png")),
+			}).ToList();
+			var module = new PluginModule { Type = "RenroVan.Model.FromCanonScannerResultInputter", Path = "RenroVan.dll", Config = "inputter.txt" };
+			var configManager = new SimpleConfigManager(m_folder);
+			var inputter = (IAboutBusinessCardInputter)configManager.CreateModuleInstance(module);
+			inputter.Initialize(configManager, module);
+			UserSettings.Current.ScannerReadingSurface = ScannerReadingSurfaceType.BackSideIsUpside;
+			var documents = inputter.GetInput(images).Documents;
+			var additional = new BusinessCardAdditionalDataList();
+			additional.Data.Add(new BusinessCardAdditionalData { Name = "tag_ids", Value = "12,15" });
+			var value = new BcTransferValueBox
+			{
+				BypassOption = "1", LanguageType = UserSettings.BcTransferLanguageType.English.ToString(), UseHandwritingOption = "true",
+				SubColumnOption = "false", CardExchangeDate = "2024-03-01", OwnerId = "1", GroupName = "営業部", OwnerName = "山田 太郎", AdditionalData = additional,
+			};
+
+			var requests = new MeishiRequestSplitter(new BcTransferFileZipperSetting { CardCountAtOnetime = 2 }).Split(documents, value, false).ToList();
+
+			Assert.Equal(Data("card-300dpi.png"), documents[0].Get("UpperSide"));
+			Assert.Equal(new[] { 2, 1 }, requests.Select(r => r.MeishiRequestData.MeishiImageFiles.Count));
+			var request = requests[0].MeishiRequestData;
+			Assert.Equal((RequestType.BYPASS, PriorityLanguageType.English, true, false), (request.RequestType, request.PriorityLanguageType, request.PriorityHandWritten, request.SecondLanguage));
+			Assert.Equal(("1", "営業部", "山田 太郎"), (request.Owner.Id, request.Owner.Department, request.Owner.Name));
+			Assert.Equal(new[] { "tag_ids=12,15", "trade_on=2024/03/01" }, request.AdditionalDataList.Data.Select(d => d.Name + "=" + d.Value));
+			Assert.Equal(Data("card-200dpi.png"), request.MeishiImageFiles[0].Back.File.FullName);
+			Assert.Equal(documents.Skip(2), requests[1].Documents);
+		}
+
+		static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "RenroVan", name);
 	}
 }
