@@ -91,7 +91,8 @@ namespace AboutIndexManager
                     item.DefaultField = "text";
                 }
 
-                indexManager = new FileSystemIndexManager(item.Path, item.DefaultField, item.Rows);
+                // A relative Path is taken from the settings folder, as the log index's is.
+                indexManager = new FileSystemIndexManager(System.IO.Path.Combine(this.m_path, item.Path), item.DefaultField, item.Rows);
                 if (indexManager == null)
                 {
                     throw new Exception("インデックスマネージャをロードできません。");

@@ -384,7 +384,7 @@ namespace AboutIndexManager
             {
                 mql = settings.MqlQuery;
             }
-            else if (settings.BaseQueryType == BaseQueryType.LuceneQuery)
+            else if (settings.BaseQueryType == BaseQueryType.Lucene)
             {
                 Dictionary<String, List<LuceneQuerySet>> queryTable;
                 queryTable = this.ParseLuceneQuery(settings.ComplexSetting, query);

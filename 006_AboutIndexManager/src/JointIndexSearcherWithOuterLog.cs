@@ -64,7 +64,7 @@ namespace AboutIndexManager
             Dictionary<string, List<LuceneQuerySet>> queryTable = null;
             // queryTable is only filled for the Lucene query type; for any other BaseQueryType it
             // stays null and the next line throws NullReferenceException.
-            if (this.m_settings.BaseQueryType == JointBaseQueryType.Lucene)
+            if (this.m_settings.BaseQueryType == JointIndexManagerSettings.BaseQuery.Lucene)
             {
                 //  queryTableの解析（失敗した場合は、ログテーブルのデータ源に全てのクエリを投げる）
                 queryTable = this.ParseLuceneQuery(this.m_settings, text);

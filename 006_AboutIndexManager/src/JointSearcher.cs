@@ -6,7 +6,6 @@ using System.Diagnostics;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using AboutQuery;
-using AboutIndexManager.Properties;
 using AboutQuery.Lucene;
 using AboutJoint;
 using AboutUtil;
