@@ -57,7 +57,7 @@ namespace AboutIndexManager
 
         /// <summary>
         /// bModule true builds the log manager from a plugin module, and it defaults to
-        /// AboutPlugin.FileSystemIndexManager in AboutPlugin.dll when no Module is configured.
+        /// AboutIndexManager.FileSystemIndexManager in AboutIndexManager.dll when no Module is configured.
         /// False builds a FileSystemIndexManager for a master directly.
         /// </summary>
         private IAboutIndexManager CreateIndexManager(RelationIndex item,bool bModule)

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Linq;
+using AboutIndexManager;
+using AboutPlugin;
+using Xunit;
+
+namespace About.Tests.Joint
+{
+	/// <summary>
+	/// A copy of samples/joint whose log and master plug-in folders are indexed once (as the console does).
+	/// Log rows seq_action_customer: 001_login_101, 002_order_102, 003_login_104, 004_logout_101;
+	/// master rows code_region_company: 101_tokyo_acme, 102_osaka_globex, 103_tokyo_initech (no 104).
+	/// </summary>
+	public class JointSampleFixture : IDisposable
+	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), "about-joint-" + Guid.NewGuid().ToString("N"));
+
+		public JointSampleFixture()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "samples", "joint")))
+			{
+				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+			}
+			string sample = Path.Combine(dir, "samples", "joint");
+			foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(Root, file.Substring(sample.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			foreach (string plugin in new[] { "log", "master" })
+			{
+				string folder = Path.Combine(Root, plugin);
+				var cm = new SimpleConfigManager(folder);
+				var app = (IAboutPlugin)cm.CreateModuleInstance(((PluginInfo)cm.Deserialize(typeof(PluginInfo), "module.txt")).Module);
+				app.Load(folder);
+				app.CreateDocumentIndex(null);
+			}
+		}
+
+		/// <summary>The index manager that index-module.txt of the folder names, made as a plug-in's is.</summary>
+		public IAboutIndexManager Manager(string folder)
+		{
+			folder = Path.Combine(Root, folder);
+			return SimpleApplication.CreateIndexManager(folder, new SimpleConfigManager(folder), null, "text");
+		}
+
+		public void Dispose()
+		{
+			try { Directory.Delete(Root, true); } catch (IOException) { }
+		}
+	}
+
+	public class JointTests : IClassFixture<JointSampleFixture>
+	{
+		readonly JointSampleFixture sample;
+
+		public JointTests(JointSampleFixture sample)
+		{
+			this.sample = sample;
+		}
+
+		static string[] Column(IAboutResponse response, string field)
+		{
+			return response.Documents.Select(d => d.Get(field)).ToArray();
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void JointIndexManagerNarrowsTheLogByMasterConditionsAndAnswersMasterFields(bool tableOnFile)
+		{
+			string folder = "jointindexmanager";
+			if (tableOnFile)
+			{
+				folder = "jointonfile";
+				Directory.CreateDirectory(Path.Combine(sample.Root, folder));
+				File.Copy(Path.Combine(sample.Root, "jointindexmanager", "index-module.txt"), Path.Combine(sample.Root, folder, "index-module.txt"), true);
+				File.WriteAllText(Path.Combine(sample.Root, folder, "jointindexmanager-settings.txt"),
+					File.ReadAllText(Path.Combine(sample.Root, "jointindexmanager", "jointindexmanager-settings.txt")).Replace("<PrimaryKeyFieldName>", "<TableOnFile>true</TableOnFile><PrimaryKeyFieldName>"));
+			}
+			IAboutIndexManager im = sample.Manager(folder);
+			Assert.IsType<JointIndexManager>(im);
+
+			// A master condition keeps only the log rows whose customer has a matching master row (104 has none).
+			IAboutResponse tokyo = im.CreateSearcher().Query("region:tokyo", "seq", false);
+			Assert.Equal(new[] { "001", "004" }, Column(tokyo, "seq"));
+			Assert.Equal(new[] { "acme", "acme" }, Column(tokyo, "company"));
+			Assert.Equal(new[] { "tokyo", "tokyo" }, Column(tokyo, "master.region"));
+
+			// Both sides at once.
+			Assert.Equal(new[] { "001" }, Column(im.CreateSearcher().Query("action:login AND region:tokyo", "seq", false), "seq"));
+
+			// A log-only condition keeps every matching log row; the one without a master row has no master fields.
+			IAboutResponse login = im.CreateSearcher().Query("action:login", "seq", false);
+			Assert.Equal(new[] { "001", "003" }, Column(login, "seq"));
+			Assert.Equal(new[] { "acme", null }, Column(login, "company"));
+		}
+
+		[Fact]
+		public void JointResponseIsSortedByTheGivenLogField()
+		{
+			IAboutResponse found = sample.Manager("jointindexmanager").CreateSearcher().Query("region:tokyo OR region:osaka", "seq", true);
+
+			Assert.Equal(new[] { "004", "002", "001" }, Column(found, "seq"));
+			Assert.Equal(new[] { "acme", "globex", "acme" }, Column(found, "company"));
+		}
+
+		[Fact]
+		public void JointIndexManagerWithOuterLogJoinsMasterRowsToEveryRowOfTheOuterLog()
+		{
+			var im = Assert.IsType<JointIndexManagerWithOuterLog>(sample.Manager("jointindexmanagerwithouterlog"));
+			var log = new FileSystemIndexManager(Path.Combine(sample.Root, "log", "DocumentDatabase"), "text", 0);
+			im.SetOuterResponse(log.CreateSearcher().Query("action:login", "seq", false));
+
+			IAboutResponse found = im.CreateSearcher().Query("region:tokyo", "", false);
+
+			Assert.Equal(new[] { "001", "003" }, Column(found, "seq"));
+			Assert.Equal(new[] { "acme", null }, Column(found, "company"));
+		}
+
+		[Fact]
+		public void ComplexIndexManagerInnerJoinsOnAMasterConditionAndLeftOuterJoinsOtherwise()
+		{
+			IAboutIndexManager im = sample.Manager("complexindexmanager");
+			Assert.IsType<ComplexIndexManager>(im);
+
+			IAboutResponse tokyo = im.CreateSearcher().Query("region:tokyo", "seq", false);
+			Assert.Equal(new[] { "001", "004" }, Column(tokyo, "seq"));
+			Assert.Equal(new[] { "acme", "acme" }, Column(tokyo, "company"));
+			Assert.Equal(new[] { "101", "101" }, Column(tokyo, "master.code"));
+
+			IAboutResponse login = im.CreateSearcher().Query("action:login", "seq", false);
+			Assert.Equal(new[] { "001", "003" }, Column(login, "seq"));
+			Assert.Equal(new[] { "acme", null }, Column(login, "company"));
+		}
+
+		[Fact]
+		public void ComplexResponseIsSortedByAMasterField()
+		{
+			IAboutResponse found = sample.Manager("complexindexmanager").CreateSearcher().Query("action:login OR action:order", "company", true);
+
+			Assert.Equal(new[] { "002", "001", "003" }, Column(found, "seq"));
+		}
+
+		[Fact]
+		public void AnUnknownDataSourceInTheMqlIsRefused()
+		{
+			var engine = new AboutQuery.ComplexSearcher();
+			engine.AddDataSource("log", new FileSystemIndexManager(Path.Combine(sample.Root, "log", "DocumentDatabase"), "text", 0).CreateSearcher());
+
+			var e = Assert.Throws<ArgumentException>(() => engine.Query("$log{ *:* } INNER JOIN master ON log.customer = master.code", null, false));
+			Assert.Contains("master", e.Message);
+
+			// ComplexIndexManager's searcher logs the engine's refusal of a fixed MqlQuery and answers null.
+			string folder = Path.Combine(sample.Root, "complexmql");
+			Directory.CreateDirectory(folder);
+			File.Copy(Path.Combine(sample.Root, "complexindexmanager", "index-module.txt"), Path.Combine(folder, "index-module.txt"));
+			File.WriteAllText(Path.Combine(folder, "complexindexmanager-settings.txt"),
+				File.ReadAllText(Path.Combine(sample.Root, "complexindexmanager", "complexindexmanager-settings.txt")).Replace("</ComplexIndexManagerSettings>", "<MqlQuery>$nolog{ *:* }</MqlQuery></ComplexIndexManagerSettings>"));
+			Assert.Null(sample.Manager("complexmql").CreateSearcher().Query("action:login", "", false));
+		}
+	}
+}
