@@ -12,7 +12,7 @@ namespace AboutUtil
         }
     }
 
-    /// <summary>Stop watch whose Start/Stop give the text of the time column of MeishiLogWriter.</summary>
+    /// <summary>Stop watch whose Start/Restart/Stop give the text of the time column of MeishiLogWriter.</summary>
     public class TimeMeasure
     {
         private readonly Stopwatch m_watch = new Stopwatch();
@@ -25,6 +25,12 @@ namespace AboutUtil
         }
 
         public string Start()
+        {
+            m_watch.Restart();
+            return ToString();
+        }
+
+        public string Restart()
         {
             m_watch.Restart();
             return ToString();
