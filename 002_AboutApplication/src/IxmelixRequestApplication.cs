@@ -15,6 +15,7 @@ using AboutUtil;
 using AboutVerifier;
 using HotProfile.MeishiCenter.Request;
 using AboutSugarCrm;
+using AboutApplication.Ixmelix;
 
 namespace AboutApplication
 { 
@@ -761,6 +762,59 @@ namespace AboutApplication
             {
                 throw e;
             }
+        }
+
+        /// <summary>
+        /// 依頼の名刺画像をユニメディアへ送信する。ScannedProfile.csvの行順(0から)を画像IDとし、表面は32列、裏面は33列の
+        /// 画像を1メッセージ50枚までで送り、返ってきた画像ユニークIDをcardid_list.txtに記録する。
+        /// </summary>
+        private bool SendRequest(string requestPath, string contractId, string requestId)
+        {
+            var timer = new TimeMeasure(true);
+            MeishiLogWriter.Write("ユニメディアバッチ", "リクエスト送信", "開始", timer.Start(), requestId, "");
+            try
+            {
+                File.Delete(Path.Combine(requestPath, "cardid_list.txt"));
+                var session = new IxmelixServiceSession(m_settings.PublicKey, m_settings.RequestUrl, ConfigManager.HomePath);
+                var images = new ArrayList();
+                int imageId = 0;
+                using (var parser = new TextFieldParser(Path.Combine(requestPath, "ScannedProfile.csv"), Encoding.GetEncoding("UTF-8")))
+                {
+                    parser.HasFieldsEnclosedInQuotes = true;
+                    parser.SetDelimiters(new string[] { "," });
+                    parser.TrimWhiteSpace = false;
+                    parser.ReadFields();
+                    while (!parser.EndOfData)
+                    {
+                        var cols = parser.ReadFields();
+                        var front = SetUploadParamImgFront(Path.GetFileName(cols[32].Replace('\\', '/')), imageId);
+                        var back = string.IsNullOrEmpty(cols[33]) ? null : SetUploadParamImgBack(Path.GetFileName(cols[33].Replace('\\', '/')), imageId);
+                        images.Add(new UploadParamImages(new UploadParamImg(front, back)));
+                        imageId++;
+
+                        if (images.Count < 50 && !parser.EndOfData)
+                        {
+                            continue;
+                        }
+                        var response = session.Request(SetUploadParam(images.ToArray(), contractId, requestId));
+                        if (response.images == null || (response.errors != null && response.errors.Count > 0))
+                        {
+                            MeishiLogWriter.Write("ユニメディアバッチ", "リクエスト送信", "失敗", timer.Stop(), requestId, "ユニメディアサービスAPIがエラーを返しました。");
+                            return false;
+                        }
+                        SaveCardIdList(response.images, requestPath);
+                        images.Clear();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LogWriter.WriteException(string.Format("リクエスト送信に失敗しました。[依頼ID：{0}]", requestId), e, string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
+                MeishiLogWriter.Write("ユニメディアバッチ", "リクエスト送信", "失敗", timer.Stop(), requestId, e.Message);
+                return false;
+            }
+            MeishiLogWriter.Write("ユニメディアバッチ", "リクエスト送信", "終了", timer.Stop(), requestId, "");
+            return true;
         }
 
         /// <summary>

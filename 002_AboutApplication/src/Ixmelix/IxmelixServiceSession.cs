@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using AboutUtil;
+using Newtonsoft.Json;
 
 namespace AboutApplication.Ixmelix
 {
@@ -40,6 +44,40 @@ namespace AboutApplication.Ixmelix
             {
                 Directory.CreateDirectory(ErrorDir);
             }
+        }
+
+        #endregion
+
+        #region public メソッド
+
+        /// <summary>
+        /// アップロード情報をJSONでPOSTし、応答を返す。応答にエラーがあればエラー情報出力先に書き出す。
+        /// </summary>
+        public UploadResponse Request(UploadParam param)
+        {
+            var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(param));
+            var request = (HttpWebRequest)WebRequest.Create(Url);
+            request.Method = "POST";
+            request.ContentType = "application/json; charset=utf-8";
+            request.ContentLength = body.Length;
+            using (var requestStream = request.GetRequestStream())
+            {
+                requestStream.Write(body, 0, body.Length);
+            }
+
+            UploadResponse response;
+            using (var webResponse = request.GetResponse())
+            using (var responseStream = webResponse.GetResponseStream())
+            {
+                response = (UploadResponse)new DataContractJsonSerializer(typeof(UploadResponse)).ReadObject(responseStream);
+            }
+
+            if (response.errors != null && response.errors.Count > 0)
+            {
+                var path = OutputErrorFile(response);
+                LogWriter.Write(LogLevel.Error, string.Format("ユニメディアサービスAPIがエラーを返しました。 詳細：{0}", path), Helpers.GetMethodFullName(MethodBase.GetCurrentMethod()));
+            }
+            return response;
         }
 
         #endregion

@@ -85,13 +85,13 @@ namespace AboutApplication.Ixmelix
                         break;
                     }
                     //委託先に送る名刺登録の情報に指定の名刺ｃｓｖファイリストの情報を編集したものをセットしていく
-                    UploadParamImgFront wImgFront = wList.SetUploadParamImgFront(Path.GetFileName(fields[32]), imageCnt);
+                    UploadParamImgFront wImgFront = wList.SetUploadParamImgFront(Path.GetFileName(fields[32].Replace('\\', '/')), imageCnt);
 
                     UploadParamImgBack wImgBack = null;
                     // A card with no back image gets a null back entry.
                     if (!string.IsNullOrEmpty(fields[33]))
                     {
-                        wImgBack = wList.SetUploadParamImgBack(Path.GetFileName(fields[33]), imageCnt);
+                        wImgBack = wList.SetUploadParamImgBack(Path.GetFileName(fields[33].Replace('\\', '/')), imageCnt);
                     }
 
                     UploadParamImages wImages = new UploadParamImages(new UploadParamImg(wImgFront, wImgBack));

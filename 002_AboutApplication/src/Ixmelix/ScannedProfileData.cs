@@ -482,8 +482,11 @@ namespace AboutApplication.Ixmelix
                         }
 
                         // ScannedProfile.csvで現在処理中の行番号を元に、ユニメディアIDマッピングを参照する
+                        // IDリストにない行(委託先が受け付けなかった名刺)はそのまま残して次行へ
                         if (outsidResearchIdMapping.ContainsKey(index.ToString()) == false)
                         {
+                            moddedFieldRecords += CombineCsvData(parser.ReadFields()) + "\r\n";
+                            index++;
                             continue;
                         }
 
