@@ -19,6 +19,7 @@ namespace StandIns
                 new RestServiceStandIn(),
                 new OpenTextDeliveryStandIn(),
                 new BlaynMailStandIn(),
+                new IxmelixStandIn(),
             };
         }
 
