@@ -41,8 +41,8 @@ namespace About.Tests.Container
 		}
 
 		/// <summary>
-		/// The sample's abouttouch-container.txt: one menu whose SearchedDocKey is the key of the
-		/// viewer that viewers2.txt names, its page buttons, the theme and the start options.
+		/// The sample's abouttouch-container.txt: its menus (名刺依頼 first), each SearchedDocKey the key of a
+		/// viewer that viewers2.txt names, the page buttons, the theme and the start options.
 		/// </summary>
 		[Fact]
 		public void SampleSettingsGiveOneMenuJoinedToTheViewer()
@@ -54,7 +54,7 @@ namespace About.Tests.Container
 			Assert.False(settings.Option.MultiplexStarting);
 			Assert.True(settings.Option.VisibleSettingMenu);
 
-			TouchApplicationMenu menu = settings.Menus.Single();
+			TouchApplicationMenu menu = settings.Menus.First();
 			Assert.Equal("名刺依頼", menu.Title);
 			Assert.True(File.Exists(Path.Combine(home, menu.ImageFile)));
 			Assert.Equal(ReturnButtonActionType.Back, menu.MenuOption.ReturnButtonAction);
@@ -62,7 +62,7 @@ namespace About.Tests.Container
 			Assert.Equal(new[] { "Save", "Clear" }, menu.MenuOption.Buttons.Select(b => b.Type).ToArray());
 
 			var console = (global::About.AboutConsole)new SimpleConfigManager(home).Deserialize(typeof(global::About.AboutConsole), "viewers2.txt");
-			Assert.Equal(menu.SearchedDocKey, console.ListViewers.Single().Key);
+			Assert.Equal(settings.Menus.Select(m => m.SearchedDocKey), console.ListViewers.Select(v => v.Key));
 		}
 
 		/// <summary>
