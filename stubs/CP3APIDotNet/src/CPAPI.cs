@@ -3,9 +3,10 @@
 // environment variable CP3API_DEVICES (comma-separated; default one device "Canon DR-C225 (stand-in)"), and the
 // scanner's feed is a folder (CP3API_FEED, default ./CanonScanner/Feed under the current folder) holding the card
 // sides as PNG files (the format the controller asks for and watches). ScanBatch takes every file of the feed in name
-// order (front, back, front, back ...), writes each as <file name prefix set by SetParamString(1, ..)><0001, 0002 ...><its extension>, removes it from the feed
-// (the cards leave the feed), and after the files exist raises the batch-finish callback (event 32900, lParam 0) of
-// the CPAPISCANINFO given to SetScanParam. Results are 0 on success, negative codes as the SDK's CP_E_* values.
+// order (front, back, front, back ...), writes each as <file name prefix set by SetParamString(1, ..)><0001, 0002 ...>
+// <its extension>, removes it from the feed (the cards leave the feed), and after the files exist raises the
+// batch-finish callback (event 32900, lParam 0) of the CPAPISCANINFO given to SetScanParam. Results are 0 on success,
+// negative codes as the SDK's CP_E_* values.
 using System;
 using System.Collections.Generic;
 using System.IO;
