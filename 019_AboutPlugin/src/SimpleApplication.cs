@@ -286,7 +286,7 @@ namespace AboutPlugin
 
 		public virtual string AppKey
 		{
-			get { return AppPath; }
+			get { return AppPath == null ? null : System.IO.Path.GetFileName(AppPath); }
 		}
 
 		public virtual string AppTitle

@@ -110,7 +110,7 @@ namespace About.Tests.Container
 			package.Load(home);
 			IAboutPlugin library = package.Applications.Single();
 			Assert.Equal("名刺依頼", library.AppTitle);
-			Assert.Equal(Path.Combine(home, "MeishiRequest"), library.AppKey);
+			Assert.Equal("MeishiRequest", library.AppKey);
 			Assert.True(library.ConfigManager.Exists("meishirequest-settings.txt"));
 			Assert.NotNull(library.IndexManager);
 
