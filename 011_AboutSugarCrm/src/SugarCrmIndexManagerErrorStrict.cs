@@ -53,6 +53,11 @@ namespace AboutSugarCrm
                     {
                         throw new Exception("ステータスモニターをインスタンス化することができません。");
                     }
+                    // The module's Config names its StatusMonitorSettings file; a monitor without one is used unopened.
+                    if (!string.IsNullOrEmpty(this.m_ErrorStrictSettings.StatusMonitor.Config))
+                    {
+                        this.StatusMonitor.OpenMonitor(manager, (StatusMonitorSettings)manager.Deserialize(typeof(StatusMonitorSettings), this.m_ErrorStrictSettings.StatusMonitor.Config));
+                    }
                 }
             }
         }

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Windows.Controls;
 
 using AboutUtil;
 using AboutPlugin;
-using AboutWpfControl;
 
 namespace AboutSugarCrm
 {

@@ -36,9 +36,10 @@ namespace AboutSugarCrm
         {
             SugarCrmIndexManager m = this.m_indexManager as SugarCrmIndexManager;
             IAboutStatusSource statusSource = this.m_indexManager as IAboutStatusSource;
+            IAboutStatusMonitor monitor = null;
             if (statusSource != null)
             {
-                IAboutStatusMonitor monitor = statusSource.StatusMonitor;
+                monitor = statusSource.StatusMonitor;
             }
             if (m.Settings.NewWithId)
             {
@@ -67,7 +68,7 @@ namespace AboutSugarCrm
                             Dictionary<string, object> fileds = entry.Fields;
                             // A record found with deleted = "1" gets deleted = 0 sent with the
                             // write, so it comes back instead of staying deleted.
-                            if (fileds != null && fileds.ContainsKey("deleted") && fileds["deleted"].ToString() == "1")
+                            if (fileds != null && fileds.ContainsKey("deleted") && Convert.ToString(entry.Get("deleted")) == "1")
                             {
                                 if (!entryList.ContainsKey("deleted"))
                                 {
@@ -94,6 +95,7 @@ namespace AboutSugarCrm
             {
                 string message = "レコードを登録することができません。 " + response.ErrorDescription;
                 LogWriter.Write(LogLevel.Error, message, string.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
+                if (monitor != null) monitor.UpdateStatus(GetDocFromDictionary(entryList), "レコード登録", message, -1, null);
                 throw new Exception(message);
             }
             this.SetRelationShips(indexManager, response, relationshipList);
@@ -138,11 +140,13 @@ namespace AboutSugarCrm
                             catch (OutOfMemoryException outofmemoryException)
                             {
                                 LogWriter.WriteException("依頼データの転送エラーが発生しました。登録に必要なメモリが不足しています。", outofmemoryException, string.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
+                                if (monitor != null) monitor.UpdateStatus(GetDocFromDictionary(entryList), "添付ファイル登録", "登録に必要なメモリが不足しています。", -1, outofmemoryException);
                                 throw new SetFileDataException("登録に必要なメモリが不足しています。", true);
                             }
                             catch (Exception exception)
                             {
                                 LogWriter.WriteException("依頼データの転送エラーが発生しました。", exception, string.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
+                                if (monitor != null) monitor.UpdateStatus(GetDocFromDictionary(entryList), "添付ファイル登録", exception.Message, -1, exception);
                                 throw new SetFileDataException(exception.Message, false);
                             }
                             // A response that comes back but carries a nonzero ErrorNumber counts
@@ -150,6 +154,7 @@ namespace AboutSugarCrm
                             if (fileResponse != null && fileResponse.ErrorNumber != 0)
                             {
                                 LogWriter.Write(LogLevel.Error, "依頼データの転送エラーが発生しました。" + fileResponse.Error, string.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
+                                if (monitor != null) monitor.UpdateStatus(GetDocFromDictionary(entryList), "添付ファイル登録", fileResponse.Error, -1, null);
                                 throw new SetFileDataException(fileResponse.Error, false);
                             }
                         }
