@@ -56,6 +56,17 @@ namespace StandIns
             }
         }
 
+        /// <summary>Sets fields of the contact contactID; false when there is none in the list. Tests change contacts with it.</summary>
+        public bool UpdateContact(string contactID, IDictionary<string, string> fields)
+        {
+            lock (this)
+            {
+                var contact = m_contacts.FirstOrDefault(c => c["trash"] == "0" && c["contactID"] == contactID);
+                if (contact != null) Set(contact, fields);
+                return contact != null;
+            }
+        }
+
         /// <summary>Copies of the contacts in the list (trash = false) or in the trash, without the trash flag.</summary>
         public List<Dictionary<string, string>> Contacts(bool trash = false)
         {
@@ -119,19 +130,11 @@ namespace StandIns
                 case "contact/detail/create":
                 case "contact/detail/update":
                     var fields = form.AllKeys.Where(k => k != "access_token" && k != "contactID").ToDictionary(k => k, k => form[k]);
-                    string id;
-                    if (path.EndsWith("create"))
-                        id = AddContact(fields);
-                    else
+                    string id = path.EndsWith("create") ? AddContact(fields) : form["contactID"];
+                    if (!path.EndsWith("create") && !UpdateContact(id, fields))
                     {
-                        var contact = list.FirstOrDefault(c => c["contactID"] == form["contactID"]);
-                        if (contact == null)
-                        {
-                            Reply(context, Error("該当するコンタクトがありません。"), "text/xml");
-                            return;
-                        }
-                        Set(contact, fields);
-                        id = contact["contactID"];
+                        Reply(context, Error("該当するコンタクトがありません。"), "text/xml");
+                        return;
                     }
                     Reply(context, new XElement("contact", new XElement("contactID", id)).ToString(), "text/xml");
                     return;
