@@ -194,6 +194,20 @@ namespace About.Tests.TextConverter
         }
 
         [Fact]
+        public void MeishiAdditionalDataConverter_adds_the_request_s_additional_data_the_document_lacks()
+        {
+            var converter = Load(SampleHome(), "MeishiAdditionalData");
+            var doc = Doc("RequestId", "R0001", "note", "既存のメモ");
+            var other = Doc("RequestId", "R0002");
+            string text = "R0001", otherText = "R0002";
+
+            Assert.True(Convert(converter, doc, new FormatInfo(), ref text));
+            Assert.False(Convert(converter, other, new FormatInfo(), ref otherText));
+            Assert.Equal("RequestId=R0001;note=既存のメモ;trade_on=2024/03/05", Fields(doc));
+            Assert.Equal("RequestId=R0002", Fields(other));
+        }
+
+        [Fact]
         public void A_field_format_in_the_application_settings_runs_the_converter_it_names()
         {
             var home = SampleHome();
@@ -207,6 +221,7 @@ namespace About.Tests.TextConverter
             Assert.Equal("000001", doc.Get("HlcId"));
             Assert.Equal(new[] { "営業本部", "第一営業部", "第二課" }, new[] { doc.Get("Dept1"), doc.Get("Dept2"), doc.Get("Dept3") });
             Assert.Equal(32, doc.Get("Hash").Length);
+            Assert.Equal("2024/03/05", doc.Get("trade_on"));
         }
 
         [Theory]
