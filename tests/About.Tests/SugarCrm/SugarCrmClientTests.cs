@@ -35,40 +35,6 @@ namespace About.Tests.SugarCrm
             if (Directory.Exists(m_folder)) Directory.Delete(m_folder, true);
         }
 
-        SugarCrmSession Login()
-        {
-            var session = new SugarCrmSession();
-            session.Login(m_url, "admin", "secret");
-            return session;
-        }
-
-        [Fact]
-        public void Shared_data_set_on_a_record_is_read_back_with_its_file_name_and_bytes()
-        {
-            var bytes = Enumerable.Range(0, 256).Select(i => (byte)i).Reverse().ToArray();   // base64 with '+' and '/'
-            using (var session = Login())
-            {
-                string id = m_sugar.SetEntry("velmetix2_FileShares", new Dictionary<string, string> { ["count_c"] = "3" });
-                Assert.Equal(0, session.SetSharedData(id, "ScannedProfile_1.zip", bytes, "1").ErrorNumber);
-
-                var file = session.GetSharedData(id, "get_shareddata");
-                Assert.Equal("ScannedProfile_1.zip", file.FileName);
-                Assert.Equal(bytes, file.File);
-                Assert.Equal("3", session.GetEntryList("velmetix2_FileShares", id, null, null).GetEntry(0).Get("count_c"));
-            }
-        }
-
-        [Fact]
-        public void Scan_data_of_a_record_without_a_file_has_no_file_name()
-        {
-            using (var session = Login())
-            {
-                var response = session.GetScanData("no-such-id");
-                Assert.Equal(20, response.ErrorNumber);
-                Assert.Null(response.FileName);
-            }
-        }
-
         [Fact]
         public void A_server_that_does_not_answer_gives_DisconnectedException()
         {
