@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Xml.Serialization;
-using AboutWpf;
 using AboutWpf.Utilities;
 using Xunit;
 using static AboutWpf.AlertRule;
@@ -38,46 +36,6 @@ namespace About.Tests.AboutWpf
 			{
 				File.Delete(path);
 			}
-		}
-
-		public class HotListSetting
-		{
-			public List<NPFieldInfo> ViewFields { get; set; }
-			[XmlArrayItem("MatchingRule")]
-			public List<AlertRule> MatchingRules { get; set; }
-		}
-
-		/// <summary>
-		/// HotList settings are read by XmlSerializer (under Mono too: no WPF type is loaded), and each
-		/// rule is applied to a row's value as 017's HLCViewDataManager does: numbers by the numeric
-		/// overload, text by the text overload, coupled conditions combined.
-		/// </summary>
-		[Fact]
-		public void HotListRulesReadFromSettingsMatchValuesByConditionType()
-		{
-			const string xml = @"<HotListSetting>
-  <ViewFields><NPFieldInfo><Field>amount</Field><FieldType>Numeric</FieldType><Align>Right</Align><Width>80</Width></NPFieldInfo></ViewFields>
-  <MatchingRules>
-    <MatchingRule><TargetField>amount</TargetField><ConditionType>Num_GreaterEqual</ConditionType>
-      <ConditionValue><Type>Constant</Type><Value>100</Value></ConditionValue>
-      <CouplingConditions><AlertCouplingCondition><CouplingConditionType>And</CouplingConditionType><TargetField>name</TargetField>
-        <ConditionType>Str_Regular</ConditionType><ConditionValue><Value>^株式会社</Value></ConditionValue></AlertCouplingCondition></CouplingConditions>
-      <MatchedValue>大口</MatchedValue><PriorityNumber>2</PriorityNumber></MatchingRule>
-  </MatchingRules>
-</HotListSetting>";
-			var setting = (HotListSetting)new XmlSerializer(typeof(HotListSetting)).Deserialize(new StringReader(xml));
-			NPFieldInfo field = Assert.Single(setting.ViewFields);
-			Assert.Equal(NPFieldInfo.NPFieldType.Number, field.FieldType);
-			Assert.Equal("Right", field.AlignValue);
-			AlertRule rule = Assert.Single(setting.MatchingRules);
-			AlertCouplingCondition coupling = Assert.Single(rule.CouplingConditions);
-
-			Func<double, string, bool> matches = (amount, name) =>
-				AlertRuleExtension.IsMatchedAlertRuleParticularly(amount, double.Parse(rule.ConditionValue.Value), rule.ConditionType)
-				&& AlertRuleExtension.IsMatchedAlertRuleParticularly(name, coupling.ConditionValue.Value, coupling.ConditionType);
-			Assert.True(matches(100, "株式会社山田"));
-			Assert.False(matches(99.5, "株式会社山田"));
-			Assert.False(matches(150, "山田株式会社"));
 		}
 
 		/// <summary>

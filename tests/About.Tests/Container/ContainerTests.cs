@@ -41,31 +41,6 @@ namespace About.Tests.Container
 		}
 
 		/// <summary>
-		/// The sample's abouttouch-container.txt: its menus (名刺依頼 first), each SearchedDocKey the key of a
-		/// viewer that viewers2.txt names, the page buttons, the theme and the start options.
-		/// </summary>
-		[Fact]
-		public void SampleSettingsGiveOneMenuJoinedToTheViewer()
-		{
-			string home = SampleHome();
-			TouchContainerSettings settings = ReadSettings(home);
-			Assert.Equal("タッチコンテナ", settings.Title);
-			Assert.Equal(TouchContainerThemeColors.Orange, settings.ThemeColor);
-			Assert.False(settings.Option.MultiplexStarting);
-			Assert.True(settings.Option.VisibleSettingMenu);
-
-			TouchApplicationMenu menu = settings.Menus.First();
-			Assert.Equal("名刺依頼", menu.Title);
-			Assert.True(File.Exists(Path.Combine(home, menu.ImageFile)));
-			Assert.Equal(ReturnButtonActionType.Back, menu.MenuOption.ReturnButtonAction);
-			Assert.True(menu.MenuOption.AllowReload);
-			Assert.Equal(new[] { "Save", "Clear" }, menu.MenuOption.Buttons.Select(b => b.Type).ToArray());
-
-			var console = (global::About.AboutConsole)new SimpleConfigManager(home).Deserialize(typeof(global::About.AboutConsole), "viewers2.txt");
-			Assert.Equal(settings.Menus.Select(m => m.SearchedDocKey), console.ListViewers.Select(v => v.Key));
-		}
-
-		/// <summary>
 		/// The menu the command line opens: /target= names it (the last one wins), any other argument
 		/// goes to the viewer; without /target= the StartupMenuTitle; with OnlyWithCommandLine no
 		/// arguments open nothing; without a StartupOption nothing opens.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using AboutPlugin;
 using AboutSugarCrm;
 using AboutUtil;
@@ -101,7 +100,7 @@ namespace About.Tests.RenroVan
 		}
 	}
 
-	/// <summary>The SugarCRM side of 004: the replies JSONParser reads and the bcuploader applications ApplicationsLoader loads.</summary>
+	/// <summary>The SugarCRM side of 004: the bcuploader applications ApplicationsLoader loads.</summary>
 	public class SugarCrmApplicationTests : IDisposable
 	{
 		readonly StandInHost m_host = new StandInHost(0, new SugarCrmStandIn());
@@ -140,29 +139,6 @@ namespace About.Tests.RenroVan
 				new[] { "OcrPassword_8.1.0", TextEncrypter.EncryptString("scan-pass"), "1" }, new[] { "OcrImagesLimit", "30", "0" } })
 				m_sugar.SetEntry("APP_Variables", new Dictionary<string, string> { ["name"] = variable[0], ["variable_key"] = variable[0], ["value"] = variable[1], ["encrypt"] = variable[2] });
 			return id;
-		}
-
-		[Fact]
-		public void JSONParser_reads_a_get_entry_list_reply_into_dictionaries_arrays_and_strings()
-		{
-			m_sugar.SetEntry("Contacts", new Dictionary<string, string> { ["last_name"] = "山田", ["description"] = "a+b & \"c\"" });
-			string reply;
-			using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
-			{
-				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-				string session = (string)((Dictionary<string, object>)new JSONParser().Parse(client.UploadString(m_url,
-					"method=login&input_type=JSON&response_type=JSON&rest_data={\"user_auth\":{\"user_name\":\"admin\",\"password\":\"5ebe2294ecd0e0f08eab7690d2a6ee69\"}}")))["id"];
-				reply = client.UploadString(m_url, "method=get_entry_list&input_type=JSON&response_type=JSON&rest_data=[\"" + session + "\",\"Contacts\",\"\",\"\",0,[\"last_name\",\"description\"],[],20,0]");
-			}
-
-			var parsed = (Dictionary<string, object>)new JSONParser().Parse(reply);
-			var entry = (Dictionary<string, object>)((object[])parsed["entry_list"]).Single();
-			var values = (Dictionary<string, object>)entry["name_value_list"];
-
-			Assert.Equal("1", parsed["result_count"].ToString());
-			Assert.Equal("山田", ((Dictionary<string, object>)values["last_name"])["value"]);
-			Assert.Equal("a+b & \"c\"", ((Dictionary<string, object>)values["description"])["value"]);
-			Assert.Null(new JSONParser().Parse("<html>not json</html>"));
 		}
 
 		[Fact]

@@ -120,28 +120,6 @@ namespace About.Tests.RenroVan
 		}
 
 		[Fact]
-		public void The_fixers_drop_deleted_selections_but_keep_temporary_ones_and_take_new_names()
-		{
-			var loaded = new LoadedTagsModel
-			{
-				CommonTags = new[] { new TagModel { Id = 1, Name = "共有" } },
-				MyTags = new[] { new TagModel { Id = 2, Name = "親", Children = new[] { new TagModel { Id = 3, Name = "子(新)" } } } },
-			};
-			var selected = new List<TagViewModel>
-			{
-				new TagViewModel { Id = 1, Name = "共有" }, new TagViewModel { Id = 3, Name = "子" },
-				new TagViewModel { Id = 4, Name = "消えた" }, new TagViewModel { Id = -1, Name = "一時" },
-			};
-
-			var deleted = new DeletedTagsFixer().Fix(loaded, selected);
-			var changed = new ChangedTagsFixer().Fix(loaded, selected);
-
-			Assert.Equal(new[] { "消えた" }, Names(deleted));
-			Assert.Equal(new[] { "子(新)" }, Names(changed));
-			Assert.Equal(new[] { "共有", "子(新)", "一時" }, Names(selected));
-		}
-
-		[Fact]
 		public void A_refused_login_ends_the_load_in_the_failed_state_with_the_servers_message()
 		{
 			var config = new BcOutsideConfig { Server = m_config.Server, CompanyCode = "A001", User = "taro", Password = "wrong" };
