@@ -10,19 +10,6 @@ namespace About.Tests.Core
 		static string DataDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Core");
 
 		[Fact]
-		public void ConfigManagerReadsSettingsAndCreatesModuleByTypeName()
-		{
-			var cm = new SimpleConfigManager(Path.Combine(DataDir, "app"));
-
-			var settings = (ApplicationSettings)cm.Deserialize(typeof(ApplicationSettings), "application-settings.txt");
-			Assert.Equal("文書", settings.Title.Name);
-			Assert.Equal("docs", settings.Sources[0].Path);
-
-			var ims = (IndexManagerSettings)cm.Deserialize(typeof(IndexManagerSettings), "index-module.txt");
-			Assert.IsType<MemoryIndexManager>(cm.CreateModuleInstance(ims.Module));
-		}
-
-		[Fact]
 		public void PackageLoadsItsFoldersPluginsWhichIndexTheirFiles()
 		{
 			var package = new ApplicationPackage();

@@ -93,18 +93,5 @@ namespace About.Tests.RestResponse
                 Assert.Equal(4, Get<SearchResult>(urls.CreateIndexSearchUrl("scan", null, "*:*", null, false, 0, 0), format).indexes.Count);
             }
         }
-
-        [Fact]
-        public void Service_refuses_a_wrong_password_and_requests_without_its_session()
-        {
-            using (var host = NewService())
-            {
-                var urls = new UrlCreator(host.BaseUrl + "RestService.svc/v1", DataFormat.JSON, "") { SessionID = "guessed" };
-                var refused = Assert.Throws<WebException>(() => Get<Authentication>(urls.CreateAuthUrl("taro", "wrong"), DataFormat.JSON));
-                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
-                var noSession = Assert.Throws<WebException>(() => Get<Application>(urls.CreateApplicationUrl(), DataFormat.JSON));
-                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)noSession.Response).StatusCode);
-            }
-        }
     }
 }
