@@ -65,7 +65,7 @@ namespace AboutBlaynMail
 					BlaynMailContactEnrty ene = response.GetEntry(i);
 					for (int j = 0; j < ene.Count; ++j) {
 						string value = ene.GetKeyValue(j).ToString();
-						LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
+						LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.Query");
 					}
 				}
 			}
