@@ -20,7 +20,6 @@ namespace StandIns
 {
     public class BlaynMailStandIn : StandIn
     {
-        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         private static readonly Encoding ShiftJis = Encoding.GetEncoding("shift_jis");
         private readonly List<string[]> m_users = new List<string[]>();
         private readonly HashSet<string> m_tokens = new HashSet<string>();
@@ -83,7 +82,16 @@ namespace StandIns
             if (request.HttpMethod == "GET")
                 form = HttpUtility.ParseQueryString(request.RawUrl.Contains("?") ? request.RawUrl.Substring(request.RawUrl.IndexOf('?') + 1) : "", Encoding.UTF8);
             else if ((request.ContentType ?? "").StartsWith("multipart/form-data"))
-                form = ReadMultipart(request, out file);
+            {
+                form = new NameValueCollection();
+                foreach (var part in ReadMultipart(request))
+                {
+                    if (part.Name == "upfile")
+                        file = part.Bytes;
+                    else
+                        form[part.Name] = part.Text;
+                }
+            }
             else
                 form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(ReadBytes(request)), Encoding.UTF8);
 
@@ -281,30 +289,6 @@ namespace StandIns
             }
             if (value.Length > 0 || fields.Count > 0) { fields.Add(value.ToString()); lines.Add(fields.ToArray()); }
             return lines;
-        }
-
-        /// <summary>The text fields of a multipart form; the part named upfile is the file.</summary>
-        private static NameValueCollection ReadMultipart(HttpListenerRequest request, out byte[] file)
-        {
-            file = null;
-            var form = new NameValueCollection();
-            string body = Latin1.GetString(ReadBytes(request));
-            string boundary = "--" + request.ContentType.Substring(request.ContentType.IndexOf("boundary=", StringComparison.Ordinal) + 9).Trim('"');
-            foreach (var part in body.Split(new[] { boundary }, StringSplitOptions.None).Skip(1))
-            {
-                int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                if (split < 0) continue;
-                string head = part.Substring(0, split);
-                string content = part.Substring(split + 4);
-                if (content.EndsWith("\r\n")) content = content.Substring(0, content.Length - 2);
-                int at = head.IndexOf("name=\"", StringComparison.Ordinal) + 6;
-                string name = head.Substring(at, head.IndexOf('"', at) - at);
-                if (name == "upfile")
-                    file = Latin1.GetBytes(content);
-                else
-                    form[name] = Encoding.UTF8.GetString(Latin1.GetBytes(content));
-            }
-            return form;
         }
 
         private static string Error(string message)

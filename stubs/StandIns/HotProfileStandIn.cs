@@ -21,7 +21,6 @@ namespace StandIns
 {
     public class HotProfileStandIn : StandIn
     {
-        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
         private long m_nextId = 1;
         private readonly Dictionary<string, Dictionary<string, object>> m_tokens = new Dictionary<string, Dictionary<string, object>>();
 
@@ -215,24 +214,15 @@ namespace StandIns
         {
             var pairs = new List<KeyValuePair<string, string>>();
             file = default(KeyValuePair<string, byte[]>);
-            string contentType = request.ContentType ?? "";
-            int at = contentType.IndexOf("boundary=", StringComparison.Ordinal);
-            if (at >= 0)
+            var parts = ReadMultipart(request);
+            if (parts != null)
             {
-                string body = Latin1.GetString(ReadBytes(request));
-                string boundary = "--" + contentType.Substring(at + 9).Trim('"');
-                foreach (var part in body.Split(new[] { boundary }, StringSplitOptions.None).Skip(1))
+                foreach (var part in parts)
                 {
-                    int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    if (split < 0) continue;
-                    string head = part.Substring(0, split);
-                    string value = part.Substring(split + 4);
-                    if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
-                    string name = HeadValue(head, "name"), fileName = HeadValue(head, "filename");
-                    if (fileName != null)
-                        file = new KeyValuePair<string, byte[]>(Encoding.UTF8.GetString(Latin1.GetBytes(fileName)), Latin1.GetBytes(value));
-                    else if (name != null)
-                        pairs.Add(new KeyValuePair<string, string>(name, Encoding.UTF8.GetString(Latin1.GetBytes(value))));
+                    if (part.FileName != null)
+                        file = new KeyValuePair<string, byte[]>(part.FileName, part.Bytes);
+                    else if (part.Name != null)
+                        pairs.Add(new KeyValuePair<string, string>(part.Name, part.Text));
                 }
             }
             else
@@ -255,14 +245,6 @@ namespace StandIns
                     form[pair.Key] = pair.Value;
             }
             return form;
-        }
-
-        private static string HeadValue(string head, string key)
-        {
-            int at = head.IndexOf(" " + key + "=\"", StringComparison.Ordinal);
-            if (at < 0) return null;
-            int start = at + key.Length + 3;
-            return head.Substring(start, head.IndexOf('"', start) - start);
         }
     }
 }

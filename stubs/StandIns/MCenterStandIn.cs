@@ -14,7 +14,6 @@ namespace StandIns
 {
     public class MCenterStandIn : StandIn
     {
-        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
 
         public override string Prefix => "/hotprofile-mcenter/";
 
@@ -41,28 +40,15 @@ namespace StandIns
             var fields = new Dictionary<string, string>();
             byte[] file = null;
             string fileName = null;
-            string contentType = context.Request.ContentType ?? "";
-            int at = contentType.IndexOf("boundary=", StringComparison.Ordinal);
-            if (at >= 0)
+            foreach (var part in ReadMultipart(context.Request) ?? new List<FormPart>())
             {
-                string body = Latin1.GetString(ReadBytes(context.Request));
-                string boundary = "--" + contentType.Substring(at + 9).Trim('"');
-                foreach (var part in body.Split(new[] { boundary }, StringSplitOptions.None).Skip(1))
+                if (part.FileName != null && part.Name == "request_file")
                 {
-                    int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    if (split < 0) continue;
-                    string head = part.Substring(0, split);
-                    string value = part.Substring(split + 4);
-                    if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
-                    string name = HeadValue(head, "name");
-                    if (HeadValue(head, "filename") != null && name == "request_file")
-                    {
-                        fileName = Encoding.UTF8.GetString(Latin1.GetBytes(HeadValue(head, "filename")));
-                        file = Latin1.GetBytes(value);
-                    }
-                    else if (name != null)
-                        fields[name] = Encoding.UTF8.GetString(Latin1.GetBytes(value));
+                    fileName = part.FileName;
+                    file = part.Bytes;
                 }
+                else if (part.Name != null)
+                    fields[part.Name] = part.Text;
             }
             Requests.Add(new Dictionary<string, string>(fields) { ["request_file"] = fileName });
 
@@ -89,14 +75,6 @@ namespace StandIns
         {
             using (var md5 = MD5.Create())
                 return string.Concat(md5.ComputeHash(data).Select(b => b.ToString("x2")));
-        }
-
-        private static string HeadValue(string head, string key)
-        {
-            int at = head.IndexOf(" " + key + "=\"", StringComparison.Ordinal);
-            if (at < 0) return null;
-            at += key.Length + 3;
-            return head.Substring(at, head.IndexOf('"', at) - at);
         }
 
         private static string Answer(string objectPath, int status, string error)

@@ -33,6 +33,53 @@ namespace StandIns
             }
         }
 
+        private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
+
+        /// <summary>One part of a multipart/form-data body: its field name, its file name (null for a text field), its bytes.</summary>
+        protected class FormPart
+        {
+            public string Name;
+            public string FileName;
+            public byte[] Bytes;
+
+            public string Text => Encoding.UTF8.GetString(Bytes);
+        }
+
+        /// <summary>The parts of a multipart/form-data request (names and texts UTF-8); null when it is not multipart.</summary>
+        protected static List<FormPart> ReadMultipart(HttpListenerRequest request)
+        {
+            string contentType = request.ContentType ?? "";
+            int at = contentType.IndexOf("boundary=", StringComparison.Ordinal);
+            if (at < 0) return null;
+            var parts = new List<FormPart>();
+            string body = Latin1.GetString(ReadBytes(request));
+            string boundary = "--" + contentType.Substring(at + 9).Trim('"');
+            foreach (var part in body.Split(new[] { boundary }, StringSplitOptions.None).Skip(1))
+            {
+                int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (split < 0) continue;
+                string head = part.Substring(0, split);
+                string value = part.Substring(split + 4);
+                if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
+                string fileName = HeadValue(head, "filename");
+                parts.Add(new FormPart
+                {
+                    Name = HeadValue(head, "name"),
+                    FileName = fileName == null ? null : Encoding.UTF8.GetString(Latin1.GetBytes(fileName)),
+                    Bytes = Latin1.GetBytes(value),
+                });
+            }
+            return parts;
+        }
+
+        private static string HeadValue(string head, string key)
+        {
+            int at = head.IndexOf(" " + key + "=\"", StringComparison.Ordinal);
+            if (at < 0) return null;
+            at += key.Length + 3;
+            return head.Substring(at, head.IndexOf('"', at) - at);
+        }
+
         protected static void Reply(HttpListenerContext context, string text, string contentType = "application/json", int status = 200, Encoding encoding = null)
         {
             Reply(context, (encoding ?? Encoding.UTF8).GetBytes(text ?? ""), contentType + "; charset=" + (encoding ?? Encoding.UTF8).WebName, status);
