@@ -18,19 +18,9 @@ namespace About.Tests.Container
 		/// <summary>A fresh copy of samples/container in a temp folder (the exe folder of the container).</summary>
 		static string SampleHome()
 		{
-			var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(dir.FullName, "samples", "container"))) dir = dir.Parent;
-			var home = Path.Combine(Path.GetTempPath(), "about-tests", Guid.NewGuid().ToString("N"));
-			Copy(Path.Combine(dir.FullName, "samples", "container"), home);
-			return home;
+			return Samples.Copy("container");
 		}
 
-		static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (var sub in Directory.GetDirectories(from)) Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
-		}
 
 		static TouchContainerSettings ReadSettings(string home)
 		{

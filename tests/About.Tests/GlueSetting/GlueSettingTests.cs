@@ -20,19 +20,9 @@ namespace About.Tests.GlueSetting
 		/// <summary>A fresh copy of samples/library (the sample library as shipped) in a temp folder.</summary>
 		static string SampleHome()
 		{
-			var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(dir.FullName, "samples", "library"))) dir = dir.Parent;
-			var home = Path.Combine(Path.GetTempPath(), "about-tests", Guid.NewGuid().ToString("N"));
-			Copy(Path.Combine(dir.FullName, "samples", "library"), home);
-			return home;
+			return Samples.Copy("library");
 		}
 
-		static void Copy(string from, string to)
-		{
-			Directory.CreateDirectory(to);
-			foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-			foreach (var sub in Directory.GetDirectories(from)) Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
-		}
 
 		/// <summary>
 		/// The non-WPF steps of the start and of selecting a library, as SettingWindow and

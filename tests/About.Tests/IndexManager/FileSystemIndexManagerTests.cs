@@ -26,12 +26,7 @@ namespace About.Tests.IndexManager
 		public SampleIndexFixture()
 		{
 			string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-			string sample = baseDir;
-			while (!File.Exists(Path.Combine(sample, "samples", "index", "module.txt")))
-			{
-				sample = Path.GetDirectoryName(sample.TrimEnd(Path.DirectorySeparatorChar));
-			}
-			sample = Path.Combine(sample, "samples", "index");
+			string sample = Path.Combine(Samples.Folder, "index");
 			Folder = NewFolder();
 			foreach (string file in Files.Concat(new[] { "application-settings.txt", "module.txt" }))
 			{

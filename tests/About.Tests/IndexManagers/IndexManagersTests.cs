@@ -21,37 +21,17 @@ namespace About.Tests.IndexManagers
 			try { Directory.Delete(root, true); } catch (IOException) { }
 		}
 
-		static string Samples()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "samples", "indexmanagers")))
-			{
-				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-			}
-			return Path.Combine(dir, "samples");
-		}
-
-		static void CopyFolder(string from, string to)
-		{
-			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-			{
-				string target = Path.Combine(to, file.Substring(from.Length + 1));
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target);
-			}
-		}
-
 		/// <summary>The sample folder of a job, copied beside the sample documents.</summary>
 		string Sample(string job)
 		{
 			if (!Directory.Exists(Path.Combine(root, "index")))
 			{
-				CopyFolder(Path.Combine(Samples(), "index", "docs"), Path.Combine(root, "index", "docs"));
-				File.Copy(Path.Combine(Samples(), "index", "module.txt"), Path.Combine(root, "index", "module.txt"));
-				File.Copy(Path.Combine(Samples(), "index", "application-settings.txt"), Path.Combine(root, "index", "application-settings.txt"));
+				Samples.CopyFolder(Path.Combine(Samples.Folder, "index", "docs"), Path.Combine(root, "index", "docs"));
+				File.Copy(Path.Combine(Samples.Folder, "index", "module.txt"), Path.Combine(root, "index", "module.txt"));
+				File.Copy(Path.Combine(Samples.Folder, "index", "application-settings.txt"), Path.Combine(root, "index", "application-settings.txt"));
 			}
 			string folder = Path.Combine(root, "indexmanagers", job);
-			CopyFolder(Path.Combine(Samples(), "indexmanagers", job), folder);
+			Samples.CopyFolder(Path.Combine(Samples.Folder, "indexmanagers", job), folder);
 			return folder;
 		}
 

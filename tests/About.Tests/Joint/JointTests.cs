@@ -18,18 +18,7 @@ namespace About.Tests.Joint
 
 		public JointSampleFixture()
 		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "samples", "joint")))
-			{
-				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-			}
-			string sample = Path.Combine(dir, "samples", "joint");
-			foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
-			{
-				string target = Path.Combine(Root, file.Substring(sample.Length + 1));
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target);
-			}
+			Samples.CopyFolder(Path.Combine(Samples.Folder, "joint"), Root);
 			foreach (string plugin in new[] { "log", "master" })
 			{
 				string folder = Path.Combine(Root, plugin);

@@ -18,12 +18,7 @@ namespace About.Tests.QueryPackage
 
 		public SampleQueryPackageFixture()
 		{
-			string samples = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(samples, "samples", "querypackage")))
-			{
-				samples = Path.GetDirectoryName(samples.TrimEnd(Path.DirectorySeparatorChar));
-			}
-			samples = Path.Combine(samples, "samples");
+			string samples = Samples.Folder;
 			foreach (string file in Directory.GetFiles(samples, "*", SearchOption.AllDirectories))
 			{
 				string relative = file.Substring(samples.Length + 1);

@@ -18,19 +18,9 @@ namespace About.Tests.TextConverter
         /// <summary>A fresh copy of samples/converters (the converters' settings as shipped) in a temp folder.</summary>
         static string SampleHome()
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "samples", "converters"))) dir = dir.Parent;
-            var home = Path.Combine(Path.GetTempPath(), "about-tests", Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(dir.FullName, "samples", "converters"), home);
-            return home;
+			return Samples.Copy("converters");
         }
 
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (var sub in Directory.GetDirectories(from)) Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
-        }
 
         /// <summary>The module of key in the home's textconverter-modules.txt, created and loaded by the core.</summary>
         static ITextConverter Load(string home, string key, string config = null)
