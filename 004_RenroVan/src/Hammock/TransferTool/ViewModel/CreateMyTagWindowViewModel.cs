@@ -4,6 +4,7 @@ namespace Hammock.TransferTool.ViewModel
 	using RenroVan.ViewModel;
 	using AboutUtil;
 	using AboutWpfControl;
+	using AboutWpfLibrary;
 	using AboutWpfControl.Dialogs.WPFCustomMessageBox;
 	using Hammock.TransferTool.Model;
 	using System;

@@ -3,6 +3,7 @@ namespace Hammock.TransferTool.ViewModel
 	using RenroVan;
 	using AboutUtil;
 	using AboutWpfControl;
+	using AboutWpfLibrary;
 	using AboutWpfControl.Dialogs.WPFCustomMessageBox;
 	using Hammock.TransferTool.Dialogs;
 	using Hammock.TransferTool.ViewModel.States;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using RenroVan;
 using RenroVan.ViewModel;
+using AboutWpfLibrary;
 using Hammock.MyBusinessCard;
 
 namespace Hammock.TransferTool.ViewModel

@@ -8,6 +8,7 @@ using RenroVan;
 using RenroVan.ViewModel;
 using AboutUtil;
 using AboutWpfControl.Dialogs.WPFCustomMessageBox;
+using AboutWpfLibrary;
 using Hammock.MyBusinessCard;
 
 namespace Hammock.TransferTool.ViewModel

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using AboutWpfControl;
+using AboutWpfLibrary;
 using Hammock.MyBusinessCard;
 
 namespace Hammock.TransferTool.ViewModel
