@@ -22,8 +22,9 @@ namespace AboutR
 			var result = new CorrespondenceResult { RowScores = new Dictionary<string, AxesValue>(), ColumnScores = new Dictionary<string, AxesValue>() };
 			for (int i = 0; i < p.RowCount; i++)
 				result.RowScores[categoryNames[i]] = new AxesValue { XValue = Score(svd.U, svd.S, r, i, 0), YValue = Score(svd.U, svd.S, r, i, 1) };
+			var v = svd.VT.Transpose();
 			for (int j = 0; j < p.ColumnCount; j++)
-				result.ColumnScores[itemNames[j]] = new AxesValue { XValue = Score(svd.VT.Transpose(), svd.S, c, j, 0), YValue = Score(svd.VT.Transpose(), svd.S, c, j, 1) };
+				result.ColumnScores[itemNames[j]] = new AxesValue { XValue = Score(v, svd.S, c, j, 0), YValue = Score(v, svd.S, c, j, 1) };
 			return result;
 		}
 
