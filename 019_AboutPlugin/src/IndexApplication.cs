@@ -13,15 +13,6 @@ namespace AboutPlugin
 	/// </summary>
 	public class IndexApplication : SimpleApplication
 	{
-		public IndexApplication()
-		{
-		}
-
-		public override void Load(string path)
-		{
-			base.Load(path);
-		}
-
 		protected override void CreateDocumentItemIndex(IAboutWriter indexWriter, DocumentSource source, BackgroundWorker bw, ref ResultInfo result)
 		{
 			if (source.TextField == null)
