@@ -34,8 +34,7 @@ namespace StandIns
         public BlaynMailStandIn()
         {
             // Users for a stand-in started by hand: BLAYNMAIL_USERS="user:password:apikey,…".
-            foreach (var user in (Environment.GetEnvironmentVariable("BLAYNMAIL_USERS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                m_users.Add(user.Split(':'));
+            m_users.AddRange(UsersFromEnvironment("BLAYNMAIL_USERS"));
         }
 
         public void AddUser(string user, string password, string apiKey)

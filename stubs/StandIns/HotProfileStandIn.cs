@@ -27,11 +27,8 @@ namespace StandIns
         public HotProfileStandIn()
         {
             // Users for a stand-in started by hand: HOTPROFILE_USERS="company:code:password,..."
-            foreach (var user in (Environment.GetEnvironmentVariable("HOTPROFILE_USERS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                var parts = user.Split(':');
-                if (parts.Length == 3) AddUser(parts[0], parts[1], parts[2]);
-            }
+            foreach (var user in UsersFromEnvironment("HOTPROFILE_USERS").Where(u => u.Length == 3))
+                AddUser(user[0], user[1], user[2]);
         }
 
         public override string Prefix => "/hotprofile/";

@@ -35,8 +35,8 @@ namespace StandIns
         public OpenTextDeliveryStandIn()
         {
             // Users for a stand-in started by hand: OPENTEXT_USERS="name:password,name2:password2".
-            foreach (var user in (Environment.GetEnvironmentVariable("OPENTEXT_USERS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                AddUser(user.Substring(0, user.IndexOf(':')), user.Substring(user.IndexOf(':') + 1));
+            foreach (var user in UsersFromEnvironment("OPENTEXT_USERS", 2))
+                AddUser(user[0], user[1]);
         }
 
         public override string Prefix => "/opentext/";

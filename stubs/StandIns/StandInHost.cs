@@ -18,6 +18,14 @@ namespace StandIns
 
         public abstract void Handle(HttpListenerContext context, string path);
 
+        /// <summary>The users of a stand-in started by hand: the environment variable's comma-separated entries, each split
+        /// at its colons into at most fields parts (the last keeps the rest).</summary>
+        protected static IEnumerable<string[]> UsersFromEnvironment(string variable, int fields = int.MaxValue)
+        {
+            return (Environment.GetEnvironmentVariable(variable) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(user => user.Split(new[] { ':' }, fields));
+        }
+
         protected static string ReadBody(HttpListenerRequest request)
         {
             using (var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8))

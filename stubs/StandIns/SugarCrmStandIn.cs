@@ -27,8 +27,8 @@ namespace StandIns
         {
             m_prefix = prefix;
             // Users for a stand-in started by hand: SUGARCRM_USERS="name:password,name2:password2".
-            foreach (var user in (Environment.GetEnvironmentVariable("SUGARCRM_USERS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                AddUser(user.Substring(0, user.IndexOf(':')), user.Substring(user.IndexOf(':') + 1));
+            foreach (var user in UsersFromEnvironment("SUGARCRM_USERS", 2))
+                AddUser(user[0], user[1]);
         }
 
         public override string Prefix => m_prefix;
