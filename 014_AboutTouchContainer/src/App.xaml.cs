@@ -32,47 +32,6 @@ namespace AboutTouchContainer {
         public TouchContainerSettings() {
             Option = new TouchContainerOption();
         }
-
-        /// <summary>
-        /// コマンドラインで開くメニュー名を返します（開かない場合は null）。
-        /// </summary>
-        /// <param name="args">コマンドライン引数</param>
-        /// <param name="commandline">ビューワに渡す補足情報</param>
-        public string GetStartupMenuTitle(string[] args, out string commandline)
-        {
-            // コマンドラインで指定された補足情報
-            commandline = string.Empty;
-            if (Option == null || Option.StartupOption == null)
-            {
-                return null;
-            }
-
-            string menuTitle = Option.StartupOption.StartupMenuTitle;
-            if (args != null && args.Length > 0)
-            {
-                foreach (string arg in args)
-                {
-                    // "/target=" is 8 characters, so "/target=Search" selects the menu titled
-                    // "Search". When several arguments are given, the last /target wins, and the
-                    // last other argument becomes the command line.
-                    if (arg.StartsWith("/target="))
-                    {
-                        menuTitle = arg.Substring(8);
-                    }
-                    else
-                    {
-                        commandline = arg;
-                    }
-                }
-            }
-
-            // 起動オプションがtrueで、コマンドラインがあったときのみ
-            if (Option.StartupOption.OnlyWithCommandLine && (args == null || args.Length <= 0))
-            {
-                return null;
-            }
-            return menuTitle;
-        }
     }
 
     public class TouchContainerState {
@@ -89,10 +48,10 @@ namespace AboutTouchContainer {
         public string VersionInfoPath { get; set; }
 
         /// <summary>
-        /// バージョン情報イメージ (a BitmapImage; typed object so that the settings load without WPF)
+        /// バージョン情報イメージ
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public object VersionInfoImage { get; set; }
+        public BitmapImage VersionInfoImage { get; set; }
     }
 
     public class TouchMenuItem {
@@ -108,10 +67,10 @@ namespace AboutTouchContainer {
         public string ImageFile { get; set; }
 
         /// <summary>
-        /// メニューイメージ (a BitmapImage; typed object so that the settings load without WPF)
+        /// メニューイメージ
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public object Image { get; set; }
+        public BitmapImage Image { get; set; }
 
         /// <summary>
         /// メニュー文言

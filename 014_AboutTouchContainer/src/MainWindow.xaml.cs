@@ -705,9 +705,34 @@ namespace AboutTouchContainer
                 return;
             }
 
-            string commandline;
-            string menuTitle = m_containerSettings.GetStartupMenuTitle(args, out commandline);
-            if (menuTitle == null)
+            if (m_containerSettings.Option == null || m_containerSettings.Option.StartupOption == null)
+            {
+                return;
+            }
+
+            // コマンドラインで指定された補足情報
+            string commandline = string.Empty;
+            string menuTitle = m_containerSettings.Option.StartupOption.StartupMenuTitle;
+            if (args != null && args.Length > 0)
+            {
+                foreach (string arg in args)
+                {
+                    // "/target=" is 8 characters, so "/target=Search" selects the menu titled
+                    // "Search". When several arguments are given, the last /target wins, and the
+                    // last other argument becomes the command line.
+                    if (arg.StartsWith("/target="))
+                    {
+                        menuTitle = arg.Substring(8);
+                    }
+                    else
+                    {
+                        commandline = arg;
+                    }
+                }
+            }
+
+            // 起動オプションがtrueで、コマンドラインがあったときのみ
+            if (m_containerSettings.Option.StartupOption.OnlyWithCommandLine && (args == null || args.Length <= 0))
             {
                 return;
             }
@@ -783,7 +808,8 @@ namespace AboutTouchContainer
             // Spanning both rows lets the result page cover both the title text and the tile
             // panel.
             Grid.SetRowSpan(m_pageControl, 2);
-            // BackHomeScreen removes it again to return to the menu.
+            // BackHomeScreen relies on this being the last child of gridMain and removes that
+            // child to return to the menu.
             gridMain.Children.Add(m_pageControl);
             m_pageControl.LoadContents(menuItem, commandline);
 
@@ -850,9 +876,9 @@ namespace AboutTouchContainer
         {
             textStatus.Text = string.Empty;
             wrapPanel.Visibility = Visibility.Visible;
-            if (m_pageControl != null)
+            if (gridMain.Children.Count > 0)
             {
-                gridMain.Children.Remove(m_pageControl);
+                gridMain.Children.RemoveAt(gridMain.Children.Count - 1);
             }
         }
 
@@ -866,7 +892,7 @@ namespace AboutTouchContainer
             LogWriter.Write(LogLevel.Debug, "LoadSearchedDocumentContainer Start", "{0}.{1}".F(MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
             foreach (var module in moduleList)
             {
-                var aboutView = ContainerModules.LoadIAboutViewInstance(module);
+                var aboutView = this.LoadIAboutViewInstance(module);
 
                 // A module that cannot be created is reported and skipped. The remaining modules
                 // still load.
@@ -894,6 +920,31 @@ namespace AboutTouchContainer
                 }
             }
             LogWriter.Write(LogLevel.Debug, "LoadSearchedDocumentContainer End", "{0}.{1}".F(MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
+        }
+
+        /// <summary>
+        /// IAboutViewのインスタンスを指定されたモジュールリストで読み込み、返します。
+        /// </summary>
+        /// <param name="module">モジュールの情報</param>
+        /// <returns>IAboutViewのインスタンス</returns>
+        private IAboutView LoadIAboutViewInstance(PluginModule module)
+        {
+            // Relative module paths resolve against the executable's folder because OnLoaded
+            // changed the current directory.
+            string path = Path.GetFullPath(module.Path);
+
+            Assembly asm = Assembly.LoadFile(path);
+            Type type = asm.GetType(module.Type);
+
+            IAboutView view = null;
+            if (type != null)
+            {
+                // A type that does not implement IAboutView yields null here. The caller then
+                // shows a message and skips the module.
+                view = Activator.CreateInstance(type) as IAboutView;
+            }
+
+            return view;
         }
 
         /// <summary>
@@ -955,7 +1006,7 @@ namespace AboutTouchContainer
             // after the root path is taken.
             if (infos.LoginManager != null)
             {
-                IAboutLoginManager mgr = ContainerModules.GetManager(infos.LoginManager) as IAboutLoginManager;
+                IAboutLoginManager mgr = GetManager(infos.LoginManager) as IAboutLoginManager;
                 mgr.LoadLoginManager(m_rootConfigManger);
                 path = GetPackageRoot(mgr, path);
             }
@@ -965,7 +1016,7 @@ namespace AboutTouchContainer
                     path = GetPackageRoot(mgr, path, null, null);
             }
 
-            package = ContainerModules.GetManager(infos.Package) as IAboutPluginPackage;
+            package = GetManager(infos.Package) as IAboutPluginPackage;
 
             // The first package loaded becomes the root. If a root already exists, the new package
             // is added as a child application and must not be null. In this flow m_rootPackage is
@@ -1052,7 +1103,7 @@ namespace AboutTouchContainer
 
                         // The install manager is created from the viewer definition only after a
                         // load has failed.
-                        installManager = ContainerModules.GetManager(infos.InstallManager) as IAboutInstallManager;
+                        installManager = GetManager(infos.InstallManager) as IAboutInstallManager;
                     }
 
                     // 導入URIは、導入成功するまで無限に問い続けるループ。
@@ -1092,6 +1143,31 @@ namespace AboutTouchContainer
                     // 導入が成功したら、次のループでパッケージ読み込みを試みます。
                 }
             }
+        }
+
+        /// <summary>
+        /// 指定されたモジュールのオブジェクトを読み込み返します。
+        /// </summary>
+        /// <param name="module">モジュールの情報</param>
+        /// <returns>オブジェクト</returns>
+        /// <exception cref="Exception">指定されたモジュールのオブジェクトが生成できなかった</exception>
+        private object GetManager(AboutPlugin.PluginModule module)
+        {
+            string path = Path.GetFullPath(module.Path);
+            // LoadFile needs an absolute path, so module.Path is resolved first against the
+            // current directory, which OnLoaded sets to the executable's folder.
+            Assembly asm = Assembly.LoadFile(path);
+            Type type = asm.GetType(module.Type);
+            var parameters = new object[] { module.Config };
+            // A module with no Config text is created through its parameterless constructor.
+            // Otherwise the Config string is passed as the single constructor argument.
+            var instance = string.IsNullOrEmpty(module.Config) ? Activator.CreateInstance(type) : Activator.CreateInstance(type, parameters);
+            if (instance == null)
+            {
+                throw new Exception(string.Format("{0}マネージャをロードすることができません。", string.IsNullOrEmpty(module.Name) ? string.Empty : module.Name));
+            }
+
+            return instance;
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace AboutTouchContainer.UserControls
         private void LoadMenu(TouchApplicationMenu menu)
         {
             this.textMenuTitle.Text = menu.Title;
-            this.imageIcon.Source = menu.Image as System.Windows.Media.ImageSource;
+            this.imageIcon.Source = menu.Image;
         }
         #endregion
 
