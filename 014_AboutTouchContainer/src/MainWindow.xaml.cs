@@ -1093,13 +1093,16 @@ namespace AboutTouchContainer
                     // ビューワ定義の記載から、ライセンスマネージャを読み込みます。
                     if (installManager == null)
                     {
-                        // This only shows a message and does not stop. GetManager is still called
-                        // with the same module on the next line.
+                        // Without an install manager in the definition the container ends here, as
+                        // the message says.
                         if (infos.InstallManager == null)
+                        {
                             System.Windows.MessageBox.Show("ライセンスがルートフォルダに存在しません。\nコンテナを終了します。",
                                 "ライセンス認証エラー",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Error);
+                            System.Environment.Exit(0);
+                        }
 
                         // The install manager is created from the viewer definition only after a
                         // load has failed.
