@@ -212,10 +212,18 @@ namespace AboutWpf
         }
 
         /// <summary>
-        /// Writes the documents listed as CSV (UTF-8): the column titles, then one line each.
+        /// Writes the documents listed as CSV (UTF-8): the column titles, then one line each. An empty
+        /// path asks for the file; cancelling saves nothing.
         /// </summary>
         public void SaveFile(string path)
         {
+            if (string.IsNullOrEmpty(path))
+            {
+                var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "CSV (*.csv)|*.csv", DefaultExt = ".csv" };
+                if (dialog.ShowDialog() != true)
+                    return;
+                path = dialog.FileName;
+            }
             List<string> headers = Columns.Select(c => string.IsNullOrEmpty(c.Text) ? c.Name : c.Text).ToList();
             var rows = new List<List<string>>();
             for (int i = 0; i < Count; i++)
