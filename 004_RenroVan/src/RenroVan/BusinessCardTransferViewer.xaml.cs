@@ -33,7 +33,7 @@ namespace RenroVan
     /// 集めた値で名刺を 018 の MeishiRequest で送信する。設定は LoadPlugin のフォルダーの renrovan-settings.txt
     /// (module.Config で別名にできる)、利用者の設定は renrovan-usersettings.txt、自動更新の設定は update.json
     /// </summary>
-    public partial class BusinessCardTransferViewer : UserControl, IAboutSearchedDocumentsViewer
+    public partial class BusinessCardTransferViewer : UserControl, IAboutSearchedDocumentsViewer, IViewerSearchOption
     {
         private const string SettingsFile = "renrovan-settings.txt";
         private const string UserSettingsFile = "renrovan-usersettings.txt";
@@ -183,6 +183,40 @@ namespace RenroVan
 
         public void LoadDocuments(IAboutPlugin app, List<IAboutDocument> results)
         {
+        }
+        #endregion
+
+        #region IViewerSearchOption (ScanSnap Manager が連携先のコンテナーに渡した画像)
+        public event SearcherControlRequestEventHandler ControlRequest;
+
+        private string m_searchOption;
+
+        /// <summary>
+        /// コンテナーが起動時のコマンドラインを渡す: 渡されたファイル (フォルダーならその中のファイル) を名前順に
+        /// おもて、うらの組で名刺とし、Canon の読み込みと同じく inputter で文書にする
+        /// </summary>
+        public string SearchOption
+        {
+            get { return m_searchOption; }
+            set
+            {
+                m_searchOption = value;
+                if (string.IsNullOrEmpty(value))
+                {
+                    return;
+                }
+                Run(Texts.Main_Message_Scan_Failed, () =>
+                {
+                    var files = Directory.Exists(value) ? Directory.GetFiles(value).OrderBy(f => f, StringComparer.Ordinal).ToArray() : new[] { value };
+                    var images = Enumerable.Range(0, (files.Length + 1) / 2).Select(i => new CanonScanImage
+                    {
+                        Number = i + 1,
+                        Front = new FileInfo(files[i * 2]),
+                        Back = i * 2 + 1 < files.Length ? new FileInfo(files[i * 2 + 1]) : null,
+                    });
+                    m_documents.AddRange(m_inputter.GetInput(images.ToList()).Documents);
+                });
+            }
         }
         #endregion
 
