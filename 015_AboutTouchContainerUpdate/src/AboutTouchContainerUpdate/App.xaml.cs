@@ -35,7 +35,6 @@ namespace AboutTouchContainerUpdate
                 Shutdown();
                 return;
             }
-            viewModel.ErrorHandler = ShowError;
             MainWindow = new MainWindow { DataContext = viewModel };
             MainWindow.Show();
         }
@@ -56,8 +55,6 @@ namespace AboutTouchContainerUpdate
                                                     MainWindowResource.WindowTitle,
                                                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
-
-            this.AlreadyShowedError = true;
         }
 
         /// <summary>

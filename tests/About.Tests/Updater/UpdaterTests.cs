@@ -11,7 +11,6 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using AboutTouchContainerUpdate.Exceptions;
 using AboutTouchContainerUpdate.Properties;
 using AboutTouchContainerUpdate.ViewModel;
 using AboutTouchContainerUpdate.ViewModel.State;
@@ -182,20 +181,6 @@ namespace About.Tests.Updater
             Assert.Equal(new[] { typeof(ScheduleUpdate), typeof(TargetProgramIsNotReadyToUpdate) }, await Run(viewModel));
             Assert.Equal(0, target.ShutdownRequests);
             Assert.False(ResultFile.Exists);
-        }
-
-        [Fact]
-        public async Task Update_with_no_target_to_stop_hands_the_error_to_the_app()
-        {
-            Put("ver.txt", Newer);
-            var viewModel = await Start("Manual");
-            Exception shown = null;
-            viewModel.ErrorHandler = ex => shown = ex;
-
-            await Assert.ThrowsAsync<DisconnectedException>(() => Run(viewModel));
-            Assert.IsType<DisconnectedException>(shown);
-            Assert.IsType<StartUpdateState>(viewModel.States.ElementAt(1));
-            Assert.True(viewModel.WindowClosed);
         }
     }
 }

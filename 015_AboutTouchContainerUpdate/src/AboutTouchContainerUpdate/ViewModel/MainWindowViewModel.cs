@@ -49,11 +49,6 @@ namespace AboutTouchContainerUpdate.ViewModel
 
         public RunUpdateContext ViewModelContext { get; set; }
 
-        /// <summary>
-        /// Shows an error that ended the update to the user (not on a scheduled boot).
-        /// </summary>
-        public Action<Exception> ErrorHandler { get; set; }
-
         public async Task Update()
         {
             try
@@ -84,8 +79,22 @@ namespace AboutTouchContainerUpdate.ViewModel
 
             if (this.ViewModelContext.Arguments.BootType != AboutUtil.UpdateTool.BootType.Scheduled)
             {
-                // The App shows it (MessageBox); a run without WPF may leave the hook empty.
-                this.ErrorHandler?.Invoke(ex);
+                if (ex is AboutTouchContainerUpdate.Exceptions.DisconnectedException
+                    disconnectedException)
+                {
+                    MessageBox.Show(Application.Current.MainWindow, disconnectedException.Message,
+                        MainWindowResource.WindowTitle,
+                        MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                else
+                {
+                    MessageBox.Show(Application.Current.MainWindow,
+                                                        string.Format(MainWindowResource.UnhandledException, Path.GetFullPath(LogWriter.GetLogFilePath())),
+                                                        MainWindowResource.WindowTitle,
+                                                        MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+
+                ((App)Application.Current).AlreadyShowedError = true;
             }
 
             this.ViewModelContext.UpdateTargetController.EnableWindows(true);
