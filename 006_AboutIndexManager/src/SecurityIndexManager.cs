@@ -113,8 +113,7 @@ namespace AboutIndexManager
     {
       securityIndexManager = indexManager as SecurityIndexManager;
 
-      // Without securityindexmanager-settings.txt there is no list: documents go in unfiltered.
-      if (securityIndexManager.SecuritySettings == null || securityIndexManager.SecuritySettings.SecurityFile == null) return;
+      if (securityIndexManager.SecuritySettings.SecurityFile == null) return;
 
       securityList = new Dictionary<string, List<string>>();
 

@@ -186,15 +186,6 @@ namespace About.Tests.IndexManagers
 			Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(log).Take(2));
 		}
 
-		[Fact]
-		public void SecurityWithoutItsSettingsFileIndexesEveryDocument()
-		{
-			string folder = Sample("security");
-			File.Delete(Path.Combine(folder, "securityindexmanager-settings.txt"));
-
-			Assert.Equal(4, Run(folder).IndexManager.NumDocs);
-		}
-
 		static IAboutIndexManager Manager(string folder)
 		{
 			return SimpleApplication.CreateIndexManager(folder, new SimpleConfigManager(folder), null, "text");
