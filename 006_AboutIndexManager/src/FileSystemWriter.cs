@@ -7,6 +7,8 @@ using Lucene.Net.Store;
 using AboutUtil;
 using AboutPlugin;
 using System.IO;
+using AboutQuery;
+using AboutJoint;
 
 namespace AboutIndexManager
 {
