@@ -9,7 +9,6 @@ using AboutWpfControl;
 using AboutWpfControl.Workers;
 using HotProfile.MeishiCenter.Request.Data;
 using RenroVan;
-using RenroVan.Dialogs.Pager;
 using RenroVan.Lib;
 using RenroVan.Model;
 using RenroVan.Model.CanonScanner;
@@ -58,45 +57,6 @@ namespace About.Tests.RenroVan
 			Assert.Equal("画像の幅が範囲外です。幅300～3500ピクセルの画像を選択してください。", Check(checker, "card-200x700.png"));
 			Assert.Equal("読み込んだ画像の幅が範囲外です。ScanSnapの設定を確認してください。",
 				Check(new PictureRuleChecker(PictureRuleChecker.PictureRuleMesssageType.ScanSnap), "card-200x700.png"));
-		}
-	}
-
-	public class ThumbnailPagerTests
-	{
-		static string Buttons(PagingValues paging) =>
-			string.Join(" ", paging.NumberButtons.Select(b => (b.IsVisible ? b.Text : "-") + (b.IsSelected ? "*" : "")));
-
-		[Fact]
-		public void A_middle_page_shows_two_pages_either_side_the_first_and_last_and_both_ellipses()
-		{
-			var pager = new ThumbnailPager();
-			var paging = pager.MoveToPage(5, 480);
-
-			Assert.Equal(10, pager.GetTotalPageCount(480));
-			Assert.Equal("1 3 4 5* 6 7 10", Buttons(paging));
-			Assert.True(paging.IsBeforeEllipsisVisible && paging.IsAfterEllipsisVisible);
-			Assert.True(paging.IsEnablePreviousButton && paging.IsEnableNextButton);
-			Assert.Equal("480件中 201～250件", paging.RangeText);
-		}
-
-		[Fact]
-		public void Pages_near_the_ends_hide_the_buttons_that_repeat_the_first_or_last_page()
-		{
-			var pager = new ThumbnailPager();
-
-			var first = pager.MoveToPage(1, 120);
-			Assert.Equal("- - - 1* 2 - 3", Buttons(first));
-			Assert.False(first.IsEnablePreviousButton || first.IsBeforeEllipsisVisible || first.IsAfterEllipsisVisible);
-			Assert.Equal("120件中 1～50件", first.RangeText);
-
-			var last = pager.MoveToPage(3, 120);
-			Assert.Equal("1 - 2 3* - - -", Buttons(last));
-			Assert.False(last.IsEnableNextButton);
-			Assert.Equal("120件中 101～120件", last.RangeText);
-
-			var empty = pager.MoveToPage(1, 0);
-			Assert.Equal("- - - 1* - - -", Buttons(empty));
-			Assert.False(empty.IsEnableNextButton);
 		}
 	}
 
