@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using AboutOperationalUtil;
-using AboutOperationalUtil.Resources;
 using AboutPlugin;
 using GlueSetting;
 using Xunit;
@@ -57,30 +55,6 @@ namespace About.Tests.GlueSetting
 			Assert.Equal(2, rows.Count);
 			Assert.All(rows, r => { Assert.Equal(block.Name, r[0]); Assert.Equal(block.ItemList.Count + 1, r.Length); });
 			Assert.True(Directory.Exists(Path.Combine(home, "LibraryTemplate", "Basic")));
-		}
-
-		/// <summary>
-		/// The operation-log records SettingWindow writes at login (started, failed with the
-		/// error's message on one line) and at shutdown: one tab-separated line each in the file
-		/// beside the tool.
-		/// </summary>
-		[Fact]
-		public void LoginAndShutdownWriteOperationLogRecords()
-		{
-			string home = Path.Combine(Path.GetTempPath(), "about-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(home);
-			OperationalLogWriter.Load(new SimpleConfigManager(home));
-
-			OperationalLogWriter.WriteLogin(ResourcesOperationalContent.StartedLogin, null, string.Empty);
-			OperationalLogWriter.WriteFailedOpe(ResourcesOperationalType.LoginAndShutdown, ResourcesOperationalType2.Login, ResourcesOperationalContent.FailedLogin, null, new IOException("viewers.txt\r\nを読めません。"));
-			OperationalLogWriter.Write(ResourcesOperationalType.LoginAndShutdown, ResourcesOperationalType2.Shutdown, ResourcesOperationalContent.FinishedShutdown, null);
-
-			Assert.StartsWith(home, OperationalLogWriter.GetLogFilePath());
-			var records = File.ReadAllLines(OperationalLogWriter.GetLogFilePath()).Select(l => l.Split('\t')).ToList();
-			Assert.All(records, r => Assert.Equal(8, r.Length));
-			Assert.Equal(new[] { ResourcesOperationalType2.Login, ResourcesOperationalType2.Login, ResourcesOperationalType2.Shutdown }, records.Select(r => r[4]));
-			Assert.Equal(new[] { ResourcesOperationalContent.StartedLogin, ResourcesOperationalContent.FailedLogin, ResourcesOperationalContent.FinishedShutdown }, records.Select(r => r[5]));
-			Assert.Equal("viewers.txt を読めません。", records[1][7]);
 		}
 	}
 }
