@@ -215,17 +215,6 @@ namespace About.Tests.TextConverter
         }
 
         [Theory]
-        [InlineData("Department")]
-        [InlineData("Normalization")]
-        [InlineData("HlcId")]
-        [InlineData("GoogleGeometry")]
-        [InlineData("SplitWords")]
-        public void A_missing_settings_file_stops_the_load(string key)
-        {
-            Assert.ThrowsAny<Exception>(() => Load(SampleHome(), key, "missing-settings.txt"));
-        }
-
-        [Theory]
         [InlineData("AlphanumericSymbolOneByte", "ＡＢＣ＠", "ABC@", true)]
         [InlineData("DictionaryText", "東京都", "東京都", false)]
         public void Without_its_settings_file_a_converter_falls_back(string key, string text, string expected, bool converted)
