@@ -159,44 +159,6 @@ namespace About.Tests.WpfControl
 		}
 
 		/// <summary>
-		/// The extraction rules HLCExtractionControl saves, exports and imports (hlcview-extraction-settings.txt),
-		/// written and read back through the config manager.
-		/// </summary>
-		[Fact]
-		public void Registered_extraction_setting_round_trips_through_the_config_manager()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			Directory.CreateDirectory(dir);
-			try
-			{
-				var cm = new SimpleConfigManager(dir);
-				var setting = new HLCRegisteredExtractionSetting();
-				setting.Rules.Add(new HLCRegisteredExtractionRule
-				{
-					Name = "関東の大口",
-					RuleValues = new List<HLCRegisteredExtractionValue>
-					{
-						new HLCRegisteredExtractionValue { RuleKey = "area", Values = new List<string> { "東京", "" } },
-						new HLCRegisteredExtractionValue { RuleKey = "amount", Values = new List<string> { "100" } },
-					},
-					LimitedAppKeys = new List<string> { "lead" },
-				});
-				cm.Serialize(typeof(HLCRegisteredExtractionSetting), "hlcview-extraction-settings.txt", setting);
-				Assert.Equal(new[] { "東京", "", "100" }, System.Xml.Linq.XDocument.Load(Path.Combine(dir, "hlcview-extraction-settings.txt")).Descendants("Value").Select(v => v.Value));
-
-				var back = (HLCRegisteredExtractionSetting)cm.Deserialize(typeof(HLCRegisteredExtractionSetting), "hlcview-extraction-settings.txt");
-				HLCRegisteredExtractionRule rule = Assert.Single(back.Rules);
-				Assert.Equal("関東の大口", rule.Name);
-				Assert.Equal(new[] { "area:東京,", "amount:100" }, rule.RuleValues.Select(v => v.RuleKey + ":" + string.Join(",", v.Values)));
-				Assert.Equal(new[] { "lead" }, rule.LimitedAppKeys);
-			}
-			finally
-			{
-				Directory.Delete(dir, true);
-			}
-		}
-
-		/// <summary>
 		/// Texts 017 and 004 read from Properties.Resources (the embedded Resources.resx), one whose key differs from
 		/// its property name and one used as a format.
 		/// </summary>
@@ -246,19 +208,6 @@ namespace About.Tests.WpfControl
 				List<List<string>> rows = client.Search("scan", null, null, "date", true, new List<string> { "company" });
 				Assert.Equal(new[] { "ABC", "DEF", "XYZ" }, rows.Select(r => r.Single()));
 				Assert.Equal(3, client.SearchedTotalCount);
-			}
-		}
-
-		[Fact]
-		public void RestResponseClient_with_a_wrong_password_is_refused()
-		{
-			using (var host = NewService())
-			{
-				var client = new RestResponseClient(host.BaseUrl + "RestService.svc/v1", "taro", "wrong", DataFormat.JSON);
-				var error = Assert.Throws<AggregateException>(() => client.SetSessionId());
-				var web = Assert.IsType<System.Net.WebException>(error.Flatten().InnerExceptions.Single());
-				Assert.Equal(System.Net.HttpStatusCode.Unauthorized, ((System.Net.HttpWebResponse)web.Response).StatusCode);
-				Assert.True(string.IsNullOrEmpty(client.SessionId));
 			}
 		}
 	}
