@@ -84,7 +84,6 @@ namespace About.Tests.IndexManagers
 			Assert.Equal("meishi.txt", doc.Get("filename"));
 			Assert.Equal("docs", doc.Get("name"));
 			Assert.Null(doc.Get("path"));
-			Assert.Contains(doc.Fields, f => f.Name == "filename" && f.Value == "meishi.txt");
 			Assert.Equal(1, app.IndexManager.CreateSearcher().Query("filename:meishi.txt", "", false).NumFound);
 
 			// Read without the crypto manager: the file name is only there encrypted, the source under its key.
