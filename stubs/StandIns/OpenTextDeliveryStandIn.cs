@@ -1,8 +1,8 @@
 // Stand-in for the OpenText Delivery ("Transaction server") SOAP service, the outside fax and voice delivery service that
 // 017's FaxRequestDialog and VoiceRequestDialog submit jobs to through stubs/AboutOpenTextDelivery. POST /opentext/ with a
 // SOAP 1.1 envelope whose body is a FaxJobSubmitRequest or VoiceJobSubmitRequest (namespace urn:AboutOpenTextDelivery):
-// the user and password must be one it was given, the job (its request as sent) is kept, and the reply carries the new
-// job's id; a refused sign-in or an unknown request is answered with a SOAP fault. The settings' Url is
+// the user and password must be one it was given, and the reply carries the new job's id (its kind and the count of jobs
+// taken); a refused sign-in or an unknown request is answered with a SOAP fault. The settings' Url is
 // host.BaseUrl + "opentext/".
 using System;
 using System.Collections.Generic;
@@ -17,20 +17,8 @@ namespace StandIns
         static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
         static readonly XNamespace Ns = "urn:AboutOpenTextDelivery";
 
-        /// <summary>One submitted job: its id, kind ("Fax" or "Voice") and the request element as sent.</summary>
-        public class Job
-        {
-            public string Id;
-            public string Kind;
-            public XElement Request;
-
-            public string Get(string name) => Request.Element(Ns + name)?.Value;
-
-            /// <summary>The destinations' phone numbers, in the order sent.</summary>
-            public List<string> Phones => Request.Element(Ns + "Destinations").Elements().Select(d => d.Element(Ns + "Phone")?.Value).ToList();
-        }
-
         private readonly Dictionary<string, string> m_passwords = new Dictionary<string, string>();
+        private int m_jobCount;
 
         public OpenTextDeliveryStandIn()
         {
@@ -40,9 +28,6 @@ namespace StandIns
         }
 
         public override string Prefix => "/opentext/";
-
-        /// <summary>The jobs accepted, in order.</summary>
-        public List<Job> Jobs { get; } = new List<Job>();
 
         public void AddUser(string user, string password) { lock (this) m_passwords[user] = password; }
 
@@ -63,10 +48,9 @@ namespace StandIns
                 Fault(context, "soap:Client", "Authentication failed.", "User " + user + " is not known or the password is wrong.");
                 return;
             }
-            var job = new Job { Id = kind.ToLowerInvariant() + "-" + (Jobs.Count + 1), Kind = kind, Request = request };
-            Jobs.Add(job);
+            string jobId = kind.ToLowerInvariant() + "-" + ++m_jobCount;
             var reply = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap.NamespaceName),
-                new XElement(Soap + "Body", new XElement(Ns + "JobSubmitResult", new XElement(Ns + "JobId", job.Id))));
+                new XElement(Soap + "Body", new XElement(Ns + "JobSubmitResult", new XElement(Ns + "JobId", jobId))));
             Reply(context, reply.ToString(SaveOptions.DisableFormatting), "text/xml");
         }
 
