@@ -52,7 +52,6 @@ namespace StandIns
                     ["status"] = "OK",
                     ["results"] = new JArray(new JObject
                     {
-                        ["formatted_address"] = address,
                         ["geometry"] = new JObject { ["location"] = new JObject { ["lat"] = location[0], ["lng"] = location[1] } }
                     })
                 };
