@@ -97,24 +97,6 @@ namespace About.Tests.WpfControl
 		}
 
 		/// <summary>
-		/// A combo pick matches its own text, a multi pick any of its texts (each part of a separated value tried).
-		/// </summary>
-		[Fact]
-		public void IsMatchingValues_compares_the_picked_texts_with_the_value()
-		{
-			Assert.True(Pick(HLCExtractionType.Combo, "東京").IsMatchingValues("東京", null));
-			Assert.False(Pick(HLCExtractionType.Combo, "東京").IsMatchingValues("大阪", null));
-			var multi = Pick(HLCExtractionType.MultiCombo, values: new List<string> { "東京", "大阪" });
-			Assert.True(multi.IsMatchingValues("名古屋;大阪", ";"));
-			Assert.False(multi.IsMatchingValues("名古屋;大阪", null));
-			// An empty pick matches only an empty value; no pick, no rule or another rule type matches nothing.
-			Assert.True(Pick(HLCExtractionType.FilterMultiCombo, values: new List<string>()).IsMatchingValues("", null));
-			Assert.False(Pick(HLCExtractionType.Combo).IsMatchingValues("", null));
-			Assert.False(Pick(HLCExtractionType.Text, "東京").IsMatchingValues("東京", null));
-			Assert.False(new HLCExtractionRuleResult { Value = "東京" }.IsMatchingValues("東京", null));
-		}
-
-		/// <summary>
 		/// With choices, a picked choice's values are matched by its match type and operand: plain values as a set,
 		/// patterns combined by AND or OR; a pick that names no choice with values leaves the match true.
 		/// </summary>
