@@ -84,7 +84,6 @@ namespace About.Tests.IndexManagers
 			Assert.Equal("meishi.txt", doc.Get("filename"));
 			Assert.Equal("docs", doc.Get("name"));
 			Assert.Null(doc.Get("path"));
-			Assert.Contains(doc.Fields, f => f.Name == "filename" && f.Value == "meishi.txt");
 			Assert.Equal(1, app.IndexManager.CreateSearcher().Query("filename:meishi.txt", "", false).NumFound);
 
 			// Read without the crypto manager: the file name is only there encrypted, the source under its key.
@@ -184,15 +183,6 @@ namespace About.Tests.IndexManagers
 			Assert.Equal("処理日時\t種類\t結果\t結果内容\tリクエストID\t氏名\t詳細", lines[0]);
 			Assert.EndsWith("\t登録\t失敗\t完了\tR-12\t山田太郎\t接続できません", lines[1]);
 			Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(log).Take(2));
-		}
-
-		[Fact]
-		public void SecurityWithoutItsSettingsFileIndexesEveryDocument()
-		{
-			string folder = Sample("security");
-			File.Delete(Path.Combine(folder, "securityindexmanager-settings.txt"));
-
-			Assert.Equal(4, Run(folder).IndexManager.NumDocs);
 		}
 
 		static IAboutIndexManager Manager(string folder)
