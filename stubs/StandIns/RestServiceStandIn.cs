@@ -1,6 +1,6 @@
 // Stand-in for the program's own REST service (RestService.svc), whose URLs 009's UrlCreator builds and which 017's
 // Workers/RestResponseClient calls: GET {base}/auth/{user}/auth_key.{json|xml}?password=<SHA-1 hex of the UTF-8
-// password>, {base}/auth/{user}/session.{fmt}, {base}/applications.{fmt}, {base}/applications/{app}.{fmt} and
+// password>, {base}/applications.{fmt} and
 // {base}/indexes/{app}[/{source}].{fmt}?text=field:value|*:*&sort=&reverse=&start_index=&page=&fields=&session_id=.
 // It answers from the users, applications and documents it is given, in the shapes of 009's data contracts (JSON as
 // DataContractJsonSerializer reads it, XML as DataContractSerializer reads it: namespace "", members in name order).
@@ -70,7 +70,7 @@ namespace StandIns
             object body;
             if (seg.Length == 3 && seg[0] == "auth")
             {
-                string session = seg[2] == "auth_key" ? Authenticate(seg[1], q["password"]) : seg[2] == "session" && IsValid(q["session_id"]) ? q["session_id"] : null;
+                string session = seg[2] == "auth_key" ? Authenticate(seg[1], q["password"]) : null;
                 if (session == null)
                 {
                     Reply(context, "authentication refused", "text/plain", 401);
@@ -84,11 +84,10 @@ namespace StandIns
                 Reply(context, "no valid session", "text/plain", 401);
                 return;
             }
-            else if (seg[0] == "applications" && seg.Length <= 2)
+            else if (seg[0] == "applications" && seg.Length == 1)
             {
                 root = "applications";
-                App app = seg.Length == 1 ? new App() : m_apps.FirstOrDefault(a => a.Id == seg[1]);
-                body = app == null ? null : AppNode(app);
+                body = AppNode(new App());
             }
             else if (seg[0] == "indexes" && (seg.Length == 2 || seg.Length == 3) && m_apps.Any(a => a.Id == seg[1]))
             {
