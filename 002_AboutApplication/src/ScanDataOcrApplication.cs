@@ -988,9 +988,9 @@ namespace AboutApplication
                                 { // 初回のみ、行数などを設定
                                     userSetFlag = true;
                                     string[] accompany = oFields[0].Split('\t'); // 同行者列
-                                    ofields.Add("trade_on", accompany[0]); // 年月日
-                                    ofields.Add("note", accompany[4]); // 備考
-                                    ofields.Add("owner_user_id", accompany[5]); // ユーザID
+                                    ofields["trade_on"] = accompany[0]; // 年月日
+                                    ofields["note"] = accompany[4]; // 備考
+                                    ofields["owner_user_id"] = accompany[5]; // ユーザID
                                     userId = accompany[5];
                                 }
 
