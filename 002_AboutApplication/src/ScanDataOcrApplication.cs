@@ -638,6 +638,7 @@ namespace AboutApplication
                                 // エラーログ記録
                                 MeishiLogWriter.Write("ダウンロードOCRバッチ", "ダウンロード/解凍・復号", "失敗", "", strId, -1, -1,
                                     string.Format("依頼データのダウンロードまたは解凍・復号に失敗しました。"));
+                                MeishiRequestMonitor.SetStatus(session, scanDataEntry.Id, resultValue, RequestSerializeApplicationType.Step1);
                                 // 次の考慮へ
                                 continue;
                             }

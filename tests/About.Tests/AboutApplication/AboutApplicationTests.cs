@@ -176,6 +176,21 @@ namespace About.Tests.AboutApplication
 		}
 
 		[Fact]
+		public void ScanDataOcrApplication_gives_a_request_whose_zip_cannot_be_unpacked_the_error_status()
+		{
+			string entryId = SeedRequest("0");
+			m_sugar.Files["scandata"][entryId]["file"] = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("not a zip"));
+			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
+			{
+				RunScanData(folder);
+
+				var entry = m_sugar.Entries(Module).Single(e => e["id"] == entryId);
+				Assert.Equal(new[] { "step1_error", "6" }, new[] { "status2_c", "result_code_c" }.Select(k => entry[k]));
+				Assert.Empty(m_hotProfile.Records);
+			}
+		}
+
+		[Fact]
 		public void RepeatHotProfileApplication_fetches_each_connection_and_fails_with_the_count_of_failed_ones()
 		{
 			var cards = m_hotProfile.Module("business_cards");
