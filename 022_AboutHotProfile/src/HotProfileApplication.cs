@@ -23,7 +23,7 @@ namespace AboutHotProfile
     }
 
     /// <summary>
-    /// 取得項目: Name は文書の name、Module は取得するモジュール (空なら接続のモジュール)
+    /// 取得項目: Name は文書の name、Module は接続のモジュールが空のとき取得するモジュール
     /// </summary>
     public class HotProfileItem
     {
@@ -68,7 +68,7 @@ namespace AboutHotProfile
                 session.Login(source.Path, connection.CompanyCode, connection.User, connection.Password);
                 foreach (HotProfileItem item in m_settings.Items)
                 {
-                    string module = string.IsNullOrEmpty(item.Module) ? connection.Module : item.Module;
+                    string module = string.IsNullOrEmpty(connection.Module) ? item.Module : connection.Module;
                     for (int page = 1; ; page++)
                     {
                         if (bw != null && bw.CancellationPending)

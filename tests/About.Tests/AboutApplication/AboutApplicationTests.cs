@@ -191,11 +191,12 @@ namespace About.Tests.AboutApplication
 		}
 
 		[Fact]
-		public void RepeatHotProfileApplication_fetches_each_connection_and_fails_with_the_count_of_failed_ones()
+		public void RepeatHotProfileApplication_fetches_each_connection_s_module_and_fails_with_the_count_of_failed_ones()
 		{
 			var cards = m_hotProfile.Module("business_cards");
 			cards["1"] = new Dictionary<string, object> { ["id"] = "1", ["family_name"] = "山田" };
 			cards["2"] = new Dictionary<string, object> { ["id"] = "2", ["family_name"] = "鈴木" };
+			m_hotProfile.Module("temporary_business_cards")["3"] = new Dictionary<string, object> { ["id"] = "3", ["family_name"] = "佐藤" };
 			using (var folder = new PluginFolder("AboutApplication", "repeat", m_host.BaseUrl))
 			{
 				var app = new RepeatHotProfileApplication();
@@ -205,7 +206,8 @@ namespace About.Tests.AboutApplication
 				var error = Assert.Single(app.Results).e;
 				Assert.StartsWith("接続先1件でエラーが発生しました。", error.Message);
 				var docs = ((MemoryIndexManager)app.IndexManager).Documents;
-				Assert.Equal(new[] { "山田", "鈴木" }, docs.Select(d => d.Get("family_name")));
+				Assert.Equal(new[] { "山田", "鈴木", "佐藤" }, docs.Select(d => d.Get("family_name")));
+				Assert.Equal(new[] { "business_cards", "business_cards", "temporary_business_cards" }, docs.Select(d => d.Get("module")));
 				Assert.All(docs, d => Assert.Equal("A001", d.Get("name")));
 			}
 		}
