@@ -108,9 +108,10 @@ namespace RenroVan.Lib
 
             try
             {
-                // The DPI is cut to an int before comparing, so 300.4 passes a 300 rule. Both axes
-                // must equal MaxResolution exactly, so a lower DPI fails as well.
-                if ((int)bmp.HorizontalResolution != m_mfpRule.MaxResolution || (int)bmp.VerticalResolution != m_mfpRule.MaxResolution)
+                // The DPI is rounded before comparing, so a PNG's 300 dpi, stored as 11811 dots per
+                // metre and read back as 299.9994, passes a 300 rule. Both axes must equal
+                // MaxResolution, so a lower DPI fails as well.
+                if ((int)Math.Round(bmp.HorizontalResolution) != m_mfpRule.MaxResolution || (int)Math.Round(bmp.VerticalResolution) != m_mfpRule.MaxResolution)
                 {
                     result = string.Format(Resources.Main_Message_MFP_FileDpiFailed, m_mfpRule.MaxResolution);
                     LogWriter.Write(LogLevel.Error, "MFPのルールチェックに違反がありました。" + result, string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
