@@ -19,7 +19,7 @@ namespace AboutApplication
     {
         #region 定数
         private const string SETTING_FILE_NAME = "ixmelixoutsourcingentry-settings.txt"; // 動作設定ファイル
-        private const string FILE_SHARE_MODULE = "velmetix2_FileShares";
+        private const string FILE_SHARE_MODULE = "hmk2_FileShares";
         private const string COUNT_FIELD = "count_c"; // 名刺データ化枚数
         #endregion
 

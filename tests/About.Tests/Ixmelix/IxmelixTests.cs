@@ -161,7 +161,7 @@ namespace About.Tests.Ixmelix
 		public void IxmelixOutsourcingEntryApplication_completes_a_shared_file_sent_by_the_outsourcing_request()
 		{
 			string id = SeedSharedFile("F1.jpg", "B1.jpg", "F2.jpg");
-			m_sugar.SetEntry("velmetix2_FileShares", new Dictionary<string, string> { ["id"] = id, ["count_c"] = "3" });
+			m_sugar.SetEntry(FileShares, new Dictionary<string, string> { ["id"] = id, ["count_c"] = "3" });
 
 			// The request: the third row names no image, so Ixmelix refuses that card and the reply is kept under error/.
 			Run(new IxmelixOutsourcingRequestApplication());
