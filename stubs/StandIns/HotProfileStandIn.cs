@@ -6,8 +6,10 @@
 // departments/get_entry_list_nousers (the "departments" records as a tree by parent_id, only those of
 // search[transfer_tools_id] when given, and the "users" records without department_ids as the unassigned group).
 // A list answers under the module's last path segment (business_cards/tags -> "tags").
-// Form fields named "x[]" are lists. Records, files and notifications are kept in memory; every answer comes from them,
-// errors as {"errors": {"flg": true, "messages": [..]}} (401 for a wrong login or token).
+// Form fields named "x[]" are lists. Records and their files are kept in memory per company code, and each login sees
+// only its company's (delete_entry removes a record with its files); notifications are kept too. Every answer comes from
+// them, errors as {"errors": {"flg": true, "messages": [..]}} (401 for a wrong login or token). The MCenter stand-in
+// takes only the tokens this one issued (Issued).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -36,10 +38,10 @@ namespace StandIns
         /// <summary>Users: id, company_code, code, password.</summary>
         public List<Dictionary<string, object>> Users { get; } = new List<Dictionary<string, object>>();
 
-        /// <summary>Records by module, then by id; values are strings or lists of strings (fields "x[]").</summary>
-        public Dictionary<string, Dictionary<string, Dictionary<string, object>>> Records { get; } = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
+        /// <summary>Records by company code, then module, then id; values are strings or lists of strings (fields "x[]").</summary>
+        public Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, object>>>> Records { get; } = new Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, object>>>>();
 
-        /// <summary>Uploaded files by "module|id|image type or field name": file name and bytes.</summary>
+        /// <summary>Uploaded files by "company code|module|id|image type or field name": file name and bytes.</summary>
         public Dictionary<string, KeyValuePair<string, byte[]>> Files { get; } = new Dictionary<string, KeyValuePair<string, byte[]>>();
 
         /// <summary>Notifications received (module, id, display_template_id, notification_method, user_ids).</summary>
@@ -55,10 +57,19 @@ namespace StandIns
             return id;
         }
 
-        public Dictionary<string, Dictionary<string, object>> Module(string module)
+        /// <summary>The records of a company's module, by id.</summary>
+        public Dictionary<string, Dictionary<string, object>> Module(string companyCode, string module)
         {
-            if (!Records.TryGetValue(module, out var records)) Records[module] = records = new Dictionary<string, Dictionary<string, object>>();
+            if (!Records.TryGetValue(companyCode, out var modules)) Records[companyCode] = modules = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
+            if (!modules.TryGetValue(module, out var records)) modules[module] = records = new Dictionary<string, Dictionary<string, object>>();
             return records;
+        }
+
+        /// <summary>Whether this stand-in issued the token at a login of that company code and user code.</summary>
+        public bool Issued(string token, string companyCode, string code)
+        {
+            lock (this)
+                return m_tokens.TryGetValue(token ?? "", out var login) && Equals(login["company_code"], companyCode) && Equals(login["code"], code);
         }
 
         public override void Handle(HttpListenerContext context, string path)
@@ -85,18 +96,19 @@ namespace StandIns
                 Reply(context, JsonConvert.SerializeObject(new { user_token = token, user_id = user["id"], api_version = "1.0" }));
                 return;
             }
-            if (!m_tokens.TryGetValue(Text(form, "user_token") ?? "", out var login) || !Equals(login["company_code"], Text(form, "company_code")) || !Equals(login["code"], Text(form, "code")))
+            if (!Issued(Text(form, "user_token"), Text(form, "company_code"), Text(form, "code")))
             {
                 Reply(context, Error("認証に失敗しました。"), status: 401);
                 return;
             }
+            string company = Text(form, "company_code");
             foreach (var key in new[] { "company_code", "code", "user_token" }) form.Remove(key);
-            var records = Module(module);
+            var records = Module(company, module);
             string id = Text(form, "id") ?? "";
             switch (action)
             {
                 case "set_entry":
-                    Reply(context, SetEntry(module, form, (string)login["company_code"]));
+                    Reply(context, SetEntry(module, form, company));
                     return;
                 case "get_entry_list":
                     int page = Math.Max(1, int.Parse(Text(form, "page[number]") ?? "1"));
@@ -113,12 +125,12 @@ namespace StandIns
                     Reply(context, JsonConvert.SerializeObject(new
                     {
                         departments = Departments(records.Values, null).Where(d => location == null || Equals(records[(string)d["id"]].TryGetValue("transfer_tools_id", out var at) ? at : null, location)),
-                        unassigned = new { name = "未所属", users = Module("users").Values.Where(u => !(u.TryGetValue("department_ids", out var ids) && ((System.Collections.IEnumerable)ids).Cast<object>().Any())) },
+                        unassigned = new { name = "未所属", users = Module(company, "users").Values.Where(u => !(u.TryGetValue("department_ids", out var ids) && ((System.Collections.IEnumerable)ids).Cast<object>().Any())) },
                     }));
                     return;
                 case "get_entry":
                     var entry = records.TryGetValue(id, out var found) ? found
-                        : module == "users" ? Users.FirstOrDefault(u => Equals(u["id"], id))?.Where(p => p.Key != "password").ToDictionary(p => p.Key, p => p.Value) : null;
+                        : module == "users" ? Users.FirstOrDefault(u => Equals(u["id"], id) && Equals(u["company_code"], company))?.Where(p => p.Key != "password").ToDictionary(p => p.Key, p => p.Value) : null;
                     Reply(context, entry == null ? Error("レコードが存在しません。") : JsonConvert.SerializeObject(new Dictionary<string, object> { [module.TrimEnd('s')] = entry }));
                     return;
             }
@@ -132,6 +144,7 @@ namespace StandIns
                 case "delete_entry":
                     records.Remove(id);
                     Deleted.Add(module + "|" + id);
+                    foreach (string key in Files.Keys.Where(k => k.StartsWith(company + "|" + module + "|" + id + "|")).ToList()) Files.Remove(key);
                     break;
                 case "set_image_file":
                 case "set_file":
@@ -141,7 +154,7 @@ namespace StandIns
                         Reply(context, Error("画像ファイルではありません。"));
                         return;
                     }
-                    Files[module + "|" + id + "|" + kind] = file;
+                    Files[company + "|" + module + "|" + id + "|" + kind] = file;
                     break;
                 case "notification":
                     form["module"] = module;
@@ -165,16 +178,16 @@ namespace StandIns
                 if (!string.IsNullOrEmpty(userId) && !Users.Any(u => Equals(u["id"], userId) && Equals(u["company_code"], companyCode)))
                     return Error("ユーザーが存在しません。" + userId);
             }
-            var cards = Module("temporary_business_cards");
+            var cards = Module(companyCode, "temporary_business_cards");
             var cardIds = (form.TryGetValue("temporary_business_card_ids", out var ids) ? (List<string>)ids : new List<string>()).ToList();
             if (!string.IsNullOrEmpty(Text(form, "client_temporary_business_card_id"))) cardIds.Add(Text(form, "client_temporary_business_card_id"));
             if (cardIds.Any(c => !cards.ContainsKey(c)))
                 return Error("仮登録名刺が存在しません。");
             string id = Text(form, "id");
-            if (string.IsNullOrEmpty(id) || !Module(module).ContainsKey(id))
+            if (string.IsNullOrEmpty(id) || !Module(companyCode, module).ContainsKey(id))
                 id = (m_nextId++).ToString();
             form["id"] = id;
-            Module(module)[id] = form;
+            Module(companyCode, module)[id] = form;
             object confirmation;
             form.TryGetValue("confirmation_user_ids", out confirmation);
             return JsonConvert.SerializeObject(new { id, errors = new { flg = false, messages = new string[0] }, confirmation_user_ids = confirmation ?? new List<string>() });

@@ -1,5 +1,6 @@
 // Stand-in for the HOT Profile MCenter upload API (POST <api>/mcenter/set_request_file, multipart/form-data), which
-// 018 HotProfile.MeishiCenter.Request calls. It checks the fields and the file's MD5, keeps the file under the object
+// 018 HotProfile.MeishiCenter.Request calls. It takes only a user_token that the HOT Profile stand-in of its host issued
+// to that company_code and code (else HTTP 401), checks the fields and the file's MD5, keeps the file under the object
 // path it answers with, and answers errors with the status codes of the API (401, 403, 413, 501) in the JSON body.
 using System;
 using System.Collections.Generic;
@@ -52,9 +53,14 @@ namespace StandIns
             }
             Requests.Add(new Dictionary<string, string>(fields) { ["request_file"] = fileName });
 
+            fields.TryGetValue("company_code", out string company);
+            fields.TryGetValue("code", out string code);
+            fields.TryGetValue("user_token", out string token);
             string md5;
             fields.TryGetValue("request_file_md5_hash", out md5);
-            if (file == null)
+            if (!Host.Get<HotProfileStandIn>().Issued(token, company, code))
+                Reply(context, Answer(null, 401, "認証に失敗しました。"), status: 401);
+            else if (file == null)
                 Reply(context, Answer(null, 401, "request_file is missing"));
             else if (string.IsNullOrEmpty(md5))
                 Reply(context, Answer(null, 403, "request_file_md5_hash is missing"));
@@ -64,7 +70,6 @@ namespace StandIns
                 Reply(context, Answer(null, 501, "request_file_md5_hash does not match request_file"));
             else
             {
-                fields.TryGetValue("company_code", out string company);
                 string objectPath = "request_files/" + company + "/" + fileName;
                 Files[objectPath] = file;
                 Reply(context, Answer(objectPath, 200, null));

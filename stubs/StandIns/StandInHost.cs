@@ -16,6 +16,9 @@ namespace StandIns
     {
         public abstract string Prefix { get; }
 
+        /// <summary>The host serving this stand-in, through which it reaches the others it serves.</summary>
+        public StandInHost Host { get; internal set; }
+
         public abstract void Handle(HttpListenerContext context, string path);
 
         /// <summary>The users of a stand-in started by hand: the environment variable's comma-separated entries, each split
@@ -118,6 +121,7 @@ namespace StandIns
         {
             Port = port == 0 ? FreePort() : port;
             m_standIns = standIns.OrderByDescending(s => s.Prefix.Length).ToList();
+            foreach (var standIn in m_standIns) standIn.Host = this;
             m_listener.Prefixes.Add(BaseUrl);
             m_listener.Start();
             m_thread = new Thread(Serve) { IsBackground = true };

@@ -112,7 +112,7 @@ namespace About.Tests.AboutApplication
 				Assert.True(File.Exists(folder["work/output/hotprofile/A001/R001/ScannedImage/RT00000002.jpg"]));
 				Assert.False(Directory.Exists(folder["work/temp/hotprofile/R001"]));
 
-				var cards = m_hotProfile.Module("temporary_business_cards");
+				var cards = m_hotProfile.Module("A001", "temporary_business_cards");
 				Assert.Equal(new[] { "山田", "鈴木" }, cards.Values.Select(c => c["family_name"]));
 				var first = cards.Values.First();
 				Assert.Equal(new object[] { "R001", "1", "2024-04-01", "展示会", "展示会2024", "13", "千代田区丸の内1-1　山田ビル" },
@@ -120,14 +120,14 @@ namespace About.Tests.AboutApplication
 				Assert.Equal("27", cards.Values.Last()["pref_id"]);
 				string[] cardIds = cards.Keys.ToArray();
 				Assert.Equal(new[] { cardIds[0] + "|front", cardIds[0] + "|back", cardIds[1] + "|front" },
-					m_hotProfile.Files.Keys.Where(k => k.StartsWith("temporary_business_cards|")).Select(k => k.Substring("temporary_business_cards|".Length)));
+					m_hotProfile.Files.Keys.Where(k => k.StartsWith("A001|temporary_business_cards|")).Select(k => k.Substring("A001|temporary_business_cards|".Length)));
 				Assert.Equal(cardIds, rows.Select(r => r[38]));
 
-				var report = Assert.Single(m_hotProfile.Module("daily_reports")).Value;
+				var report = Assert.Single(m_hotProfile.Module("A001", "daily_reports")).Value;
 				Assert.Equal(new object[] { "1", "展示会の報告", "true", cardIds[0], "false" },
 					new[] { "user_id", "title", "12[select]", "client_temporary_business_card_id", "next_accompany_flg" }.Select(k => report[k]));
 				Assert.Equal(cardIds, (List<string>)report["temporary_business_card_ids"]);
-				Assert.Equal("商談メモ", System.Text.Encoding.UTF8.GetString(m_hotProfile.Files["daily_reports|" + report["id"] + "|attachment1"].Value));
+				Assert.Equal("商談メモ", System.Text.Encoding.UTF8.GetString(m_hotProfile.Files["A001|daily_reports|" + report["id"] + "|attachment1"].Value));
 				var notification = Assert.Single(m_hotProfile.Notifications);
 				Assert.Equal(new object[] { report["id"], "7" }, new[] { notification["id"], notification["display_template_id"] });
 				Assert.Equal(new[] { "1" }, (List<string>)notification["user_ids"]);
@@ -165,8 +165,8 @@ namespace About.Tests.AboutApplication
 			{
 				RunScanData(folder);
 
-				Assert.Empty(m_hotProfile.Module("temporary_business_cards"));
-				Assert.Empty(m_hotProfile.Module("daily_reports"));
+				Assert.Empty(m_hotProfile.Module("A001", "temporary_business_cards"));
+				Assert.Empty(m_hotProfile.Module("A001", "daily_reports"));
 				Assert.Single(m_hotProfile.Deleted);
 				Assert.StartsWith("temporary_business_cards|", m_hotProfile.Deleted[0]);
 				var entry = m_sugar.Entries(Module).Single(e => e["id"] == entryId);
@@ -193,10 +193,10 @@ namespace About.Tests.AboutApplication
 		[Fact]
 		public void RepeatHotProfileApplication_fetches_each_connection_s_module_and_fails_with_the_count_of_failed_ones()
 		{
-			var cards = m_hotProfile.Module("business_cards");
+			var cards = m_hotProfile.Module("A001", "business_cards");
 			cards["1"] = new Dictionary<string, object> { ["id"] = "1", ["family_name"] = "山田" };
 			cards["2"] = new Dictionary<string, object> { ["id"] = "2", ["family_name"] = "鈴木" };
-			m_hotProfile.Module("temporary_business_cards")["3"] = new Dictionary<string, object> { ["id"] = "3", ["family_name"] = "佐藤" };
+			m_hotProfile.Module("A001", "temporary_business_cards")["3"] = new Dictionary<string, object> { ["id"] = "3", ["family_name"] = "佐藤" };
 			using (var folder = new PluginFolder("AboutApplication", "repeat", m_host.BaseUrl))
 			{
 				var app = new RepeatHotProfileApplication();

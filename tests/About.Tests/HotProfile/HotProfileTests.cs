@@ -31,7 +31,7 @@ namespace About.Tests.HotProfile
 		[Fact]
 		public void HotProfileApplication_indexes_the_records_of_its_module_page_by_page()
 		{
-			var cards = m_hotProfile.Module("business_cards");
+			var cards = m_hotProfile.Module("A001", "business_cards");
 			foreach (var name in new[] { "山田", "鈴木", "佐藤" })
 				cards[name] = new Dictionary<string, object> { ["id"] = name, ["family_name"] = name, ["tag_ids"] = new List<string> { "1", "2" } };
 			using (var folder = new PluginFolder("HotProfile", "hotprofile", m_host.BaseUrl))

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using AboutHotProfile.Util;
 using HotProfile.MeishiCenter.Request;
 using HotProfile.MeishiCenter.Request.Core;
 using HotProfile.MeishiCenter.Request.Core.HotProfile;
@@ -19,10 +20,11 @@ namespace About.Tests.MeishiCenterRequest
 {
     public class MeishiRequestTests : IDisposable
     {
-        readonly StandInHost m_host = new StandInHost(0, new MCenterStandIn(), new SugarCrmStandIn("/scanserver/"));
+        readonly StandInHost m_host = new StandInHost(0, new MCenterStandIn(), new HotProfileStandIn(), new SugarCrmStandIn("/scanserver/"));
         readonly MCenterStandIn m_mcenter;
         readonly SugarCrmStandIn m_scanServer;
         readonly string m_scanUserId;
+        readonly string m_userToken;
         readonly DirectoryInfo m_images = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "meishi-images-" + Guid.NewGuid().ToString("N")));
         readonly RecordingLog m_log = new RecordingLog();
 
@@ -31,6 +33,8 @@ namespace About.Tests.MeishiCenterRequest
             m_mcenter = m_host.Get<MCenterStandIn>();
             m_scanServer = m_host.Get<SugarCrmStandIn>();
             m_scanUserId = m_scanServer.AddUser("scan-user", "scan-pass");
+            m_host.Get<HotProfileStandIn>().AddUser("C001", "u001", "u-pass");
+            m_userToken = new HotProfileSession().Login(m_host.BaseUrl + "hotprofile/api/v1/", "C001", "u001", "u-pass").UserToken;
             MeishiRequest.Current.Config = new MeishiRequestConfig
             {
                 ApplicationType = ApplicationType.MeishiTransferTool,
@@ -38,7 +42,7 @@ namespace About.Tests.MeishiCenterRequest
                 HotProfileConnectionConfig = new HotProfileConnectionConfig
                 {
                     ApiUrl = new Uri(m_host.BaseUrl + "hotprofile-mcenter/"), CompanyCode = "C001", CompanyName = "Example Co.",
-                    UserCode = "u001", UserId = "42", UserToken = "token-1",
+                    UserCode = "u001", UserId = "42", UserToken = m_userToken,
                 },
                 ScanServerConnectionConfig = new ScanServerConnectionConfig
                 {
@@ -63,7 +67,7 @@ namespace About.Tests.MeishiCenterRequest
             var upload = Assert.Single(m_mcenter.Requests);
             var stored = Assert.Single(m_mcenter.Files);
             Assert.Equal(MCenterStandIn.Md5(stored.Value), upload["request_file_md5_hash"]);
-            Assert.Equal(new[] { "C001", "u001", "token-1", "false" }, new[] { upload["company_code"], upload["code"], upload["user_token"], upload["privilege_flg"] });
+            Assert.Equal(new[] { "C001", "u001", m_userToken, "false" }, new[] { upload["company_code"], upload["code"], upload["user_token"], upload["privilege_flg"] });
             Assert.Matches(@"^ScannedProfile_C001_\d{17}\.zip$", upload["request_file"]);
 
             var zip = Unzip(stored.Value);

@@ -41,8 +41,8 @@ namespace About.Tests.RenroVan
 		[Fact]
 		public void The_installation_locations_come_from_transfer_tools_after_a_login()
 		{
-			m_hotProfile.Module("transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
-			m_hotProfile.Module("transfer_tools")["8"] = Record("id", "8", "name", "大阪支店");
+			m_hotProfile.Module("A001", "transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
+			m_hotProfile.Module("A001", "transfer_tools")["8"] = Record("id", "8", "name", "大阪支店");
 
 			var token = new LoginTokenGetter().DoLogin(m_config);
 			var locations = new InstillationlocationLoader { OutsideConfig = m_config }.Load(token).ToList();
@@ -55,12 +55,12 @@ namespace About.Tests.RenroVan
 		[Fact]
 		public void The_organization_tree_of_a_location_nests_its_departments_and_decodes_the_unassigned_users()
 		{
-			m_hotProfile.Module("transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
-			var departments = m_hotProfile.Module("departments");
+			m_hotProfile.Module("A001", "transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
+			var departments = m_hotProfile.Module("A001", "departments");
 			departments["1"] = Record("id", "1", "name", "営業部", "transfer_tools_id", "7", "check_flg", "1");
 			departments["2"] = Record("id", "2", "name", "第一課", "parent_id", "1");
 			departments["3"] = Record("id", "3", "name", "総務部", "transfer_tools_id", "8");
-			m_hotProfile.Module("users")["20"] = new Dictionary<string, object>
+			m_hotProfile.Module("A001", "users")["20"] = new Dictionary<string, object>
 			{
 				["id"] = "20", ["enabled"] = true, ["department_ids"] = new List<int>(), ["code"] = "hanako", ["name"] = "鈴木 花子",
 				["business_card_private_flg"] = true,
@@ -82,7 +82,7 @@ namespace About.Tests.RenroVan
 		[Fact]
 		public void A_location_that_is_not_in_the_users_list_is_refused_before_the_departments_are_asked()
 		{
-			m_hotProfile.Module("transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
+			m_hotProfile.Module("A001", "transfer_tools")["7"] = Record("id", "7", "name", "本社受付");
 
 			Assert.Throws<LocationNotFoundException>(() => new OrganizationTreeLoader { OutsideConfig = m_config }.Load(99));
 		}
@@ -90,7 +90,7 @@ namespace About.Tests.RenroVan
 		[Fact]
 		public void The_user_details_are_read_for_the_logged_in_user()
 		{
-			m_hotProfile.Module("users")[m_userId] = new Dictionary<string, object>
+			m_hotProfile.Module("A001", "users")[m_userId] = new Dictionary<string, object>
 			{
 				["id"] = m_userId, ["code"] = "taro", ["name"] = "山田 太郎", ["authority_kbn"] = 2, ["role_ids"] = new[] { 1, 3 }, ["enable_flg"] = true,
 			};
@@ -117,7 +117,7 @@ namespace About.Tests.RenroVan
 
 			new TemporaryTagSender { BcOutsideConfig = m_config }.SendAndModifyIds(long.Parse(m_userId), temporaryTags, data);
 
-			var tags = m_hotProfile.Module("business_cards/tags").Values.ToDictionary(t => (string)t["name"]);
+			var tags = m_hotProfile.Module("A001", "business_cards/tags").Values.ToDictionary(t => (string)t["name"]);
 			Assert.Equal(new[] { "展示会", "2024秋", "未使用" }.OrderBy(n => n), tags.Keys.OrderBy(n => n));
 			Assert.Equal(("2", m_userId), ((string)tags["展示会"]["tag_code"], (string)tags["展示会"]["user_id"]));
 			Assert.Equal(("3", tags["展示会"]["id"]), (tags["2024秋"]["tag_code"], tags["2024秋"]["parent_tag_id"]));

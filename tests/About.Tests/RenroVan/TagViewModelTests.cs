@@ -26,7 +26,7 @@ namespace About.Tests.RenroVan
 			string userId = hotProfile.AddUser("A001", "taro", "secret");
 			m_config = new BcOutsideConfig { Server = m_host.BaseUrl + "hotprofile", CompanyCode = "A001", User = "taro", Password = "secret" };
 			m_owner = new CardOwnerViewModel { Id = long.Parse(userId), Code = "taro", Name = "山田 太郎" };
-			var tags = hotProfile.Module("business_cards/tags");
+			var tags = hotProfile.Module("A001", "business_cards/tags");
 			foreach (var tag in new[]
 			{
 				new[] { "11", "名刺交換会", "1", "", "" }, new[] { "12", "営業", "1", "", "" },
