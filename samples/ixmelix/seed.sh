@@ -19,8 +19,7 @@ answer=$(login outsourcer outpass)
 session=$(echo "$answer" | id)
 user=$(echo "$answer" | sed 's/.*"user_id":{"name":"user_id","value":"\([^"]*\)".*/\1/')
 name=ScannedProfile_20240401_001
-fields="\"filename\":\"$name.zip\",\"status_id\":\"not_verify\",\"assigned_user_id\":\"$user\",\"request_process_count_c\":\"0\""
+fields="\"filename\":\"$name.zip\",\"status_id\":\"not_verify\",\"assigned_user_id\":\"$user\",\"request_process_count_c\":\"0\",\"count_c\":\"2\""
 share=$(call set_entry "{\"session\":\"$session\",\"module_name\":\"hmk2_FileShares\",\"name_value_list\":{$fields}}" | id)
-call set_entry "{\"session\":\"$session\",\"module_name\":\"velmetix2_FileShares\",\"name_value_list\":{\"id\":\"$share\",\"new_with_id\":\"1\",\"count_c\":\"2\"}}" > /dev/null
 call set_shareddata "{\"session\":\"$session\",\"document_revision\":{\"id\":\"$share\",\"filename\":\"$name.zip\",\"file\":\"$(base64 -w0 shared/$name.zip)\"}}" > /dev/null
 echo "shared file $name: $share"
