@@ -1,6 +1,7 @@
 #!/bin/bash
-# Puts the sample scan-data request R001 (R001.zip beside this script: two cards as 018 zips them, with the OCR
-# stand-in's texts) on the SugarCRM stand-in started by hand with SUGARCRM_USERS=batch:batchpass (see README).
+# Puts the sample scan-data request R001 (R001.zip beside this script: two cards as 018 zips them for 004, request.json
+# and trade_on in AdditionalData.xml, with the OCR stand-in's texts and the report's attachment added) on the SugarCRM
+# stand-in started by hand with SUGARCRM_USERS=batch:batchpass (see README).
 set -e
 cd "$(dirname "$0")"
 url=${1:-http://127.0.0.1:8090/sugarcrm/service/v2/rest.php}
