@@ -194,10 +194,9 @@ namespace AboutAggregator.Group
                 double val = 0;
                 foreach (KeyValuePair<string, object> field in row.GetDictionary())
                 {
-                    // Only cells that parse as numbers count toward the sums; the row label is
-                    // skipped. On the second pass the RowSum cell from the first pass is counted
-                    // too, both in the row sum and as a column.
-                    if (field.Value != null && field.Key != m_crossSettings.CrossFormat.Row && double.TryParse(field.Value.ToString(), out val))
+                    // Only cells that parse as numbers count toward the sums; the row label and
+                    // the RowSum cell of the first pass are skipped.
+                    if (field.Value != null && field.Key != m_crossSettings.CrossFormat.Row && field.Key != ROW_SUM_FIELD && double.TryParse(field.Value.ToString(), out val))
                     {
                         // 行の計算
                         rowSum += val;

@@ -88,6 +88,15 @@ namespace About.Tests.Aggregator
 		}
 
 		[Fact]
+		public void CrossTabulationRowThresholdComparesEachRowSumOnce()
+		{
+			// Without ColumnSum the row sums are recomputed on the same rows: Dev's 30 read as 60 passed the threshold 50.
+			var result = m_controller.Aggregate("DeptsOver50", Sales());
+
+			Assert.Equal(new[] { "Dept=Sales,2024/03=100,2024/04=50" }, result.DataList.Select(Row));
+		}
+
+		[Fact]
 		public void TopNKeepsTheBiggestGroupAsAResponse()
 		{
 			IAboutResponse response = m_controller.AggregateResponse("TopDept", Sales());
