@@ -189,11 +189,10 @@ namespace AboutAggregator.Search
                     }
                 }
             }
-            // The index advances by Rows, not by the number kept, so filtered-out documents still
-            // use up their page slots. For example, with Rows = 50 the next start is 50 even if
-            // only 3 matched. Without Rows it advances by the page read (at least 1).
-            int rows = m_searchSetting.SearchCondition.Rows;
-            m_nextStartIndex = m_response.StartIndex + (rows > 0 ? rows : Math.Max(m_response.Documents.Count, 1));
+            // The index advances by the page read (at least 1), not by the number kept, so
+            // filtered-out documents still use up their page slots. The page is the searcher's own
+            // rows, which its caller makes from the condition's Rows.
+            m_nextStartIndex = m_response.StartIndex + Math.Max(m_response.Documents.Count, 1);
             return results;
         }
 

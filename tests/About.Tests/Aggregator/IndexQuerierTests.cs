@@ -61,14 +61,15 @@ namespace About.Tests.Aggregator
 		}
 
 		[Fact]
-		public void SearcherPathWithoutRowsReadsEveryPageOnce()
+		public void SearcherPathWithRowsUnderTheSearchersPageReadsEachDocumentOnce()
 		{
 			m_controller.AddWorker(new AggregationWorkerSetting {
 				Name = "AllS",
-				SearcherSetting = new AggregationSearcherSetting { SearchCondition = new SearchCondition { Query = "Dept:S*" } },
+				SearcherSetting = new AggregationSearcherSetting { SearchCondition = new SearchCondition { Query = "Dept:S*", Rows = 2 } },
 				AggregationSettings = new System.Collections.Generic.List<AggregatorSetting>() });
 
-			var result = m_controller.Aggregate("AllS", m_index.CreateSearcher(2), false);
+			// A searcher with its default rows (5000) reads every document on its first page.
+			var result = m_controller.Aggregate("AllS", new FileSystemIndexManager(m_folder, "text", 0).CreateSearcher(), false);
 
 			Assert.Equal(new[] { "Sales/100", "Sales/20", "Support/45", "Sales/150" }, DeptAmounts(result));
 		}
