@@ -84,7 +84,7 @@ namespace StandIns
             int split = message.Data.IndexOf("\r\n\r\n", StringComparison.Ordinal);
             string head = Regex.Replace(message.Data.Substring(0, split), @"\r\n[ \t]+", " ");
             string body = message.Data.Substring(split + 4);
-            string Header(string name) => Regex.Match(head, "^" + name + @":\s*(.*)$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+            string Header(string name) => Regex.Match(head, "^" + name + @":[ \t]*(.*)$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value.Trim();
             Encoding charset = Charset(Regex.Match(Header("Content-Type"), @"charset=""?([\w-]+)", RegexOptions.IgnoreCase).Groups[1].Value);
             string transfer = Header("Content-Transfer-Encoding").ToLowerInvariant();
             message.Body = transfer == "base64" ? charset.GetString(Convert.FromBase64String(body.Replace("\r\n", "")))
