@@ -1,4 +1,4 @@
-// Starts every stand-in server on 127.0.0.1: StandIns.exe --port N
+// Starts every stand-in server on 127.0.0.1: StandIns.exe --port N [--smtp-port M] (the SMTP stand-in, printing each message)
 using System;
 
 namespace StandIns
@@ -25,13 +25,19 @@ namespace StandIns
 
         public static int Main(string[] args)
         {
-            int port = 8090;
+            int port = 8090, smtpPort = 0;
             for (int i = 0; i + 1 < args.Length; i++)
-                if (args[i] == "--port") port = int.Parse(args[i + 1]);
-            using (var host = new StandInHost(port, All()))
             {
-                Console.WriteLine("stand-ins on " + host.BaseUrl + " (Enter stops)");
-                Console.ReadLine();
+                if (args[i] == "--port") port = int.Parse(args[i + 1]);
+                if (args[i] == "--smtp-port") smtpPort = int.Parse(args[i + 1]);
+            }
+            using (var host = new StandInHost(port, All()))
+            using (var smtp = smtpPort > 0 ? new SmtpStandIn(smtpPort) : null)
+            {
+                Console.WriteLine("stand-ins on " + host.BaseUrl + (smtp == null ? "" : ", SMTP on 127.0.0.1:" + smtp.Port) + " (Enter stops)");
+                if (smtp != null) smtp.Received = message => Console.WriteLine("mail to " + string.Join(", ", message.To) + ": " + message.Subject);
+                // With its input closed (started in the background or piped) it runs until stopped.
+                if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
             return 0;
         }

@@ -23,14 +23,19 @@ namespace StandIns
             public string Body;
         }
 
-        private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener m_listener;
 
         public List<Message> Messages { get; } = new List<Message>();
 
+        /// <summary>Called with each message kept (StandIns.exe prints it).</summary>
+        public Action<Message> Received;
+
         public int Port => ((IPEndPoint)m_listener.LocalEndpoint).Port;
 
-        public SmtpStandIn()
+        /// <summary>Listens on port, or on a free port when it is 0.</summary>
+        public SmtpStandIn(int port = 0)
         {
+            m_listener = new TcpListener(IPAddress.Loopback, port);
             m_listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -68,6 +73,7 @@ namespace StandIns
                     message.Data = data.ToString();
                     Decode(message);
                     lock (Messages) Messages.Add(message);
+                    Received?.Invoke(message);
                     writer.WriteLine("250 OK");
                 }
                 else if (verb == "QUIT") { writer.WriteLine("221 Bye"); return; }
