@@ -142,8 +142,14 @@ namespace AboutPlugin
 		{
 			if (indexWriter != null)
 			{
-				indexWriter.Optimize();
-				indexWriter.Close();
+				try
+				{
+					indexWriter.Optimize();
+				}
+				finally
+				{
+					indexWriter.Close();
+				}
 			}
 			WriteMessage(bw, (int)Status.Working, AppTitle + " : インデックスの作成を終了しました。");
 		}

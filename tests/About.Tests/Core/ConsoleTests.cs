@@ -14,7 +14,7 @@ namespace About.Tests.Core
 	{
 		static string BaseDir => AppDomain.CurrentDomain.BaseDirectory;
 
-		static string RunConsole(string args, string awaitedPrefix)
+		internal static string RunConsole(string args, string awaitedPrefix)
 		{
 			var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(BaseDir, "AboutConsole.exe") + "\" " + args)
 			{

@@ -179,6 +179,31 @@ namespace About.Tests.IndexManager
 			Assert.Equal(5, im.NumDocs);
 		}
 
+		/// <summary>
+		/// All 5,000 in one segment (MaxBufferedDocs), so its terms don't hang on the order the folder lists its files in.
+		/// </summary>
+		[Fact]
+		public void ConsoleIndexesAFolderOf5000FilesAndFindsEach()
+		{
+			string folder = Samples.Copy("index");
+			File.WriteAllText(Path.Combine(folder, "filesystemindexmanager-settings.txt"),
+				"<FileSystemIndexManagerSettings><MaxBufferedDocs>5000</MaxBufferedDocs></FileSystemIndexManagerSettings>");
+			string docs = Path.Combine(folder, "docs");
+			Directory.Delete(docs, true);
+			for (int i = 0; i < 5000; i++)
+			{
+				// 100 a folder: Mono's IOMAP lists the folder at each new file.
+				string sub = Directory.CreateDirectory(Path.Combine(docs, (i / 100).ToString())).FullName;
+				File.WriteAllText(Path.Combine(sub, "f" + i + ".txt"), "文書 " + i);
+			}
+
+			Assert.StartsWith("file count : 5000 ", About.Tests.Core.ConsoleTests.RunConsole("/p:" + folder + " /w:NEW", "file count"));
+			IAboutSearcher searcher = SampleIndexFixture.Open(folder).CreateSearcher();
+			Assert.Equal(5000, searcher.Query("name:docs", "", false).NumFound);
+			Assert.Equal(new[] { "f4321.txt" }, FileNames(searcher.Query("filename:f4321", "", false)));
+			Directory.Delete(folder, true);
+		}
+
 		[Fact]
 		public void QueryThatDoesNotParseGivesNoResponse()
 		{
