@@ -89,6 +89,17 @@ namespace About.Tests.Joint
 		}
 
 		[Fact]
+		public void NumericKeysNarrowTheJoinedSearches()
+		{
+			foreach (string folder in new[] { "jointindexmanager", "complexindexmanager" })
+			{
+				IAboutResponse found = sample.Manager(folder).CreateSearcher().Query("customer:101", "seq", false);
+				Assert.Equal(new[] { "001", "004" }, Column(found, "seq"));
+				Assert.Equal(new[] { "acme", "acme" }, Column(found, "company"));
+			}
+		}
+
+		[Fact]
 		public void JointResponseIsSortedByTheGivenLogField()
 		{
 			IAboutResponse found = sample.Manager("jointindexmanager").CreateSearcher().Query("region:tokyo OR region:osaka", "seq", true);
