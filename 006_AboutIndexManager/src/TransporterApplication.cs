@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace AboutIndexManager
 {
-    internal class TransporterApplication : SimpleApplication
+    internal class TransporterApplication : SimpleApplication, IAboutDocumentCommand
     {
 
         protected TransporterSettings m_settings;
@@ -111,6 +111,34 @@ namespace AboutIndexManager
         public void TransportDocuments(IAboutDocument doc, IAboutWriter indexWriter, BackgroundWorker bw)
         {
             indexWriter.AddDocument(doc);
+        }
+
+        #endregion
+
+        #region IAboutDocumentCommand
+
+        /// <summary>
+        /// As a DocumentCommandIndexManager's command: path is opened as this plug-in's folder.
+        /// </summary>
+        public void Load(PluginModule module, string path)
+        {
+            Load(path);
+        }
+
+        /// <summary>
+        /// As a DocumentCommandIndexManager's command: the documents are added to this plug-in's index.
+        /// </summary>
+        public void TransportDocuments(List<IAboutDocument> docs, BackgroundWorker bw)
+        {
+            IAboutWriter indexWriter = IndexManager.CreateWriter(false);
+            try
+            {
+                TransportDocuments(docs, indexWriter, bw);
+            }
+            finally
+            {
+                indexWriter.Close();
+            }
         }
 
         #endregion

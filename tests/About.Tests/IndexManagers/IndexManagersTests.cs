@@ -145,11 +145,9 @@ namespace About.Tests.IndexManagers
 		}
 
 		[Fact]
-		public void DocumentCommandSearchesTheRootIndexAndHandsTheWrittenDocumentsToItsCommandOnClose()
+		public void DocumentCommandSearchesTheRootIndexAndItsTransporterCommandIndexesTheWrittenDocuments()
 		{
 			string folder = Sample("documentcommand");
-			File.WriteAllText(Path.Combine(folder, "command", "documentcommand-module.txt"),
-				"<PluginModule><Path>About.Tests.dll</Path><Type>" + typeof(RecordingDocumentCommand).FullName + "</Type></PluginModule>");
 			FileSystemIndexManager rootIndex = Plain(folder);
 			IAboutWriter rootWriter = rootIndex.CreateWriter(true);
 			IAboutDocument rootDoc = rootIndex.CreateDocument();
@@ -159,8 +157,8 @@ namespace About.Tests.IndexManagers
 
 			IAboutPlugin app = Run(folder);
 
-			Assert.Equal(Path.Combine(folder, "command"), RecordingDocumentCommand.LoadedFrom);
-			Assert.Equal(new[] { "english.txt", "kaigi.txt", "meishi.txt", "memo.txt" }, RecordingDocumentCommand.Handed.Select(d => d.Get("filename")).OrderBy(n => n));
+			IAboutResponse handed = Plain(Path.Combine(folder, "command")).CreateSearcher().Query("name:docs", "", false);
+			Assert.Equal(new[] { "english.txt", "kaigi.txt", "meishi.txt", "memo.txt" }, FileNames(handed));
 			Assert.Equal(new[] { "root.txt" }, FileNames(app.IndexManager.CreateSearcher().Query("filename:root.txt", "", false)));
 		}
 
@@ -233,23 +231,6 @@ namespace About.Tests.IndexManagers
 
 			// CsvSearcher's fixed development file (C:\public\IndexMnager\...) is not there.
 			Assert.Throws<FileNotFoundException>(() => new CsvIndexManager().CreateSearcher().Query("", "", false));
-		}
-	}
-
-	/// <summary>A document command for the test (the code base has none): keeps what it is handed.</summary>
-	public class RecordingDocumentCommand : IAboutDocumentCommand
-	{
-		public static string LoadedFrom;
-		public static List<IAboutDocument> Handed;
-
-		public void Load(PluginModule module, string path)
-		{
-			LoadedFrom = path;
-		}
-
-		public void TransportDocuments(List<IAboutDocument> docs, System.ComponentModel.BackgroundWorker bw)
-		{
-			Handed = docs;
 		}
 	}
 }
