@@ -6,8 +6,9 @@ using System.Text;
 namespace AboutPlugin.Parsing
 {
 	/// <summary>
-	/// The text of a file for the full-text field: text files are read (UTF-8, or the encoding of
-	/// their byte order mark); other files give no text.
+	/// The text of a file for the full-text field: text files are read (the encoding of their byte
+	/// order mark, else UTF-8, else Shift_JIS when the bytes are not valid UTF-8); other files give
+	/// no text.
 	/// </summary>
 	public static class DocumentFilter
 	{
@@ -21,7 +22,18 @@ namespace AboutPlugin.Parsing
 			{
 				return "";
 			}
-			return File.ReadAllText(path, Encoding.UTF8);
+			byte[] bytes = File.ReadAllBytes(path);
+			try
+			{
+				using (var reader = new StreamReader(new MemoryStream(bytes), new UTF8Encoding(false, true)))
+				{
+					return reader.ReadToEnd();
+				}
+			}
+			catch (DecoderFallbackException)
+			{
+				return Encoding.GetEncoding("shift_jis").GetString(bytes);
+			}
 		}
 	}
 }

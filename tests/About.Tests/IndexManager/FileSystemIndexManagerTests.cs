@@ -205,6 +205,17 @@ namespace About.Tests.IndexManager
 		}
 
 		[Fact]
+		public void ConsoleReadsAShiftJisTextFileAndFindsItsJapaneseWord()
+		{
+			string folder = Samples.Copy("index");
+			File.WriteAllBytes(Path.Combine(folder, "docs", "sjis.txt"), Encoding.GetEncoding("shift_jis").GetBytes("札幌支店の報告"));
+
+			Assert.StartsWith("file count : 5 ", About.Tests.Core.ConsoleTests.RunConsole("/p:" + folder + " /w:NEW", "file count"));
+			Assert.Equal(new[] { "sjis.txt" }, FileNames(SampleIndexFixture.Open(folder).CreateSearcher().Query("札幌", "", false)));
+			Directory.Delete(folder, true);
+		}
+
+		[Fact]
 		public void QueryThatDoesNotParseGivesNoResponse()
 		{
 			IAboutSearcher searcher = SampleIndexFixture.Open(sample.Folder).CreateSearcher();
