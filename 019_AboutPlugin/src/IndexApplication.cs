@@ -86,9 +86,13 @@ namespace AboutPlugin
 			return docs;
 		}
 
+		/// <summary>
+		/// The fields are gathered in a document held in memory, whose Fields the converters that StringFormatter hands it
+		/// to may change, and are then added to the index manager's document, which is written.
+		/// </summary>
 		protected virtual IAboutDocument CreateFileDocument(FileInfo file, DocumentSource source)
 		{
-			IAboutDocument doc = IndexManager.CreateDocument();
+			IAboutDocument doc = new CommonInternalDocument();
 			doc.Add(IndexManager.CreateField("appname", AppTitle, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
 			doc.Add(IndexManager.CreateField("name", source.Name, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
 			doc.Add(IndexManager.CreateField("path", file.FullName, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
@@ -107,7 +111,9 @@ namespace AboutPlugin
 				}
 			}
 			doc.Add(IndexManager.CreateField(defaultField, text, source.TextField.Store, source.TextField.Index));
-			return doc;
+			IAboutDocument written = IndexManager.CreateDocument();
+			doc.Fields.ForEach(written.Add);
+			return written;
 		}
 	}
 }

@@ -95,14 +95,14 @@ namespace About.Tests.TextConverter
         }
 
         [Fact]
-        public void HotProfileMeishiExchangeDateConverter_turns_a_handwritten_note_into_the_exchange_date()
+        public void HotProfileMeishiExchangeDateConverter_writes_the_exchange_date_of_a_handwritten_note_into_the_index()
         {
-            var converter = Load(SampleHome(), "HotProfileMeishiExchangeDate");
-            var doc = Doc("HandwrittenToExchangeDate", "True", "Description", "２０２４年３月５日", "CardExchangeDate", "2020/01/01");
-            string text = "";
+            var app = new IndexApplication();
+            app.Load(SampleHome());
+            app.CreateDocumentIndex(null);
 
-            Assert.True(Convert(converter, doc, new FormatInfo(), ref text));
-            Assert.Equal("2024/03/05", doc.GetFields("CardExchangeDate").Single().Value);
+            var doc = app.IndexManager.CreateSearcher().Query("name:docs", "", false).Documents.Single();
+            Assert.Equal("2024/03/05", doc.Get("CardExchangeDate"));
         }
 
         [Fact]
