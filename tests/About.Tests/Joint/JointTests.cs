@@ -8,7 +8,8 @@ using Xunit;
 namespace About.Tests.Joint
 {
 	/// <summary>
-	/// A copy of samples/joint whose log and master plug-in folders are indexed once (as the console does).
+	/// A copy of samples/joint indexed once by the console (log and master, and the three manager folders, which write the
+	/// log's files to the log index through their managers).
 	/// Log rows seq_action_customer: 001_login_101, 002_order_102, 003_login_104, 004_logout_101;
 	/// master rows code_region_company: 101_tokyo_acme, 102_osaka_globex, 103_tokyo_initech (no 104).
 	/// </summary>
@@ -19,14 +20,17 @@ namespace About.Tests.Joint
 		public JointSampleFixture()
 		{
 			Samples.CopyFolder(Path.Combine(Samples.Folder, "joint"), Root);
-			foreach (string plugin in new[] { "log", "master" })
-			{
-				string folder = Path.Combine(Root, plugin);
-				var cm = new SimpleConfigManager(folder);
-				var app = (IAboutPlugin)cm.CreateModuleInstance(((PluginInfo)cm.Deserialize(typeof(PluginInfo), "module.txt")).Module);
-				app.Load(folder);
-				app.CreateDocumentIndex(null);
-			}
+			About.Tests.Core.ConsoleTests.RunConsole("/p:" + Root + " /w:NEW", "file count");
+		}
+
+		/// <summary>The plug-in of the folder's module.txt, loaded as the console and the containers load it.</summary>
+		public IAboutPlugin Plugin(string folder)
+		{
+			folder = Path.Combine(Root, folder);
+			var cm = new SimpleConfigManager(folder);
+			var app = (IAboutPlugin)cm.CreateModuleInstance(((PluginInfo)cm.Deserialize(typeof(PluginInfo), "module.txt")).Module);
+			app.Load(folder);
+			return app;
 		}
 
 		/// <summary>The index manager that index-module.txt of the folder names, made as a plug-in's is.</summary>
@@ -86,6 +90,20 @@ namespace About.Tests.Joint
 			IAboutResponse login = im.CreateSearcher().Query("action:login", "seq", false);
 			Assert.Equal(new[] { "001", "003" }, Column(login, "seq"));
 			Assert.Equal(new[] { "acme", null }, Column(login, "company"));
+		}
+
+		[Fact]
+		public void EachManagerFolderIsAPlugInThatSearchesThroughItsManager()
+		{
+			Assert.IsType<JointIndexManagerWithOuterLog>(sample.Plugin("jointindexmanagerwithouterlog").IndexManager);
+			foreach (string folder in new[] { "jointindexmanager", "complexindexmanager" })
+			{
+				IAboutPlugin app = sample.Plugin(folder);
+				Assert.Equal("アクセスログ", app.AppTitle);
+				IAboutResponse tokyo = app.IndexManager.CreateSearcher().Query("region:tokyo", "seq", false);
+				Assert.Equal(new[] { "001", "004" }, Column(tokyo, "seq"));
+				Assert.Equal(new[] { "acme", "acme" }, Column(tokyo, "company"));
+			}
 		}
 
 		[Fact]
