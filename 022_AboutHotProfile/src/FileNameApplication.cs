@@ -87,7 +87,8 @@ namespace AboutHotProfile
         private IAboutDocument CreateFileDocument(FileInfo file, DocumentSource source)
         {
             string text = Path.GetFileNameWithoutExtension(file.Name);
-            IAboutDocument doc = indexManager.CreateDocument();
+            // Gathered in memory, so that what the converters change through Fields is written (see IndexApplication).
+            IAboutDocument doc = new CommonInternalDocument();
             doc.Add(indexManager.CreateField("appname", AppTitle, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
             doc.Add(indexManager.CreateField("name", source.Name, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
             doc.Add(indexManager.CreateField("path", file.FullName, DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
@@ -108,7 +109,9 @@ namespace AboutHotProfile
             doc.Add(indexManager.CreateField(defaultField, text,
                 source.TextField == null ? DocumentField.FieldStore.NO : source.TextField.Store,
                 source.TextField == null ? DocumentField.FieldIndex.ANALYZED : source.TextField.Index));
-            return doc;
+            IAboutDocument written = indexManager.CreateDocument();
+            doc.Fields.ForEach(written.Add);
+            return written;
         }
 
         /// <summary>
