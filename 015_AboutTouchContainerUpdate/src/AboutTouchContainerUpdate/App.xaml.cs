@@ -41,20 +41,11 @@ namespace AboutTouchContainerUpdate
 
         private void ShowError(Exception ex)
         {
-            if (ex is AboutTouchContainerUpdate.Exceptions.DisconnectedException
-                disconnectedException)
-            {
-                MessageBox.Show(Application.Current.MainWindow, disconnectedException.Message,
-                    MainWindowResource.WindowTitle,
-                    MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-            else
-            {
-                MessageBox.Show(Application.Current.MainWindow,
-                                                    string.Format(MainWindowResource.UnhandledException, Path.GetFullPath(LogWriter.GetLogFilePath())),
-                                                    MainWindowResource.WindowTitle,
-                                                    MessageBoxButton.OK, MessageBoxImage.Error);
-            }
+            // As MainWindowViewModel shows an update's error: a lost connection by its message, else where the log is.
+            MessageBox.Show(Application.Current.MainWindow,
+                ex is AboutTouchContainerUpdate.Exceptions.DisconnectedException ? ex.Message
+                    : string.Format(MainWindowResource.UnhandledException, Path.GetFullPath(LogWriter.GetLogFilePath())),
+                MainWindowResource.WindowTitle, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
