@@ -41,11 +41,11 @@ namespace AboutAggregator.Group
             for (int i = 0; i < rsCnt; i++)
             {
                 AggregationData tempAggrData = new AggregationData();
-                for(int j=0;j<fieldName.Count;j++)
+                for(int j=0;j<fieldName.Count && j<fieldCnt;j++)
                 {
                     // Column j of the row is stored under configured field j, and the number of
-                    // columns read is the count parsed from the query, so Fields must hold at
-                    // least that many names.
+                    // columns read is the count parsed from the query, capped at the result width,
+                    // so Fields must hold at least that many names.
                     tempAggrData.Add(m_accelSetting.Fields[j], rsBook[i, j]);
                 }
                 result.Add(tempAggrData);
