@@ -127,16 +127,19 @@ namespace AboutApplication
                         LogWriter.Write(LogLevel.Information, "ファイル：" + fileName + " " + log, String.Format("{0}.{1}", MethodInfo.GetCurrentMethod().DeclaringType.FullName, MethodInfo.GetCurrentMethod().Name));
 
                         // A rejected image goes to FailedPath and replaces any file of the same
-                        // name there. This needs Directories to be set; otherwise it throws.
-                        string moveToPath = Path.Combine(m_fileSettings.Directories.FailedPath, fileName);
-                        if (File.Exists(moveToPath))
+                        // name there. Without Directories it stays where it is.
+                        if (m_fileSettings.Directories != null)
                         {
-                            File.Delete(moveToPath);
-                        }
+                            string moveToPath = Path.Combine(m_fileSettings.Directories.FailedPath, fileName);
+                            if (File.Exists(moveToPath))
+                            {
+                                File.Delete(moveToPath);
+                            }
 
-                        // File.Move does not overwrite, so the existing file has to be deleted
-                        // first.
-                        File.Move(target, moveToPath);
+                            // File.Move does not overwrite, so the existing file has to be deleted
+                            // first.
+                            File.Move(target, moveToPath);
+                        }
 
                         this.WriteMoveLog("依頼できませんでした。", fileName, log);
 
