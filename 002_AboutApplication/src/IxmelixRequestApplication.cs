@@ -733,7 +733,7 @@ namespace AboutApplication
                 {
                     strRow += ",";
                 }
-                strRow += string.Format("\"{0}\"", rowData[i]);
+                strRow += string.Format("\"{0}\"", (rowData[i] ?? string.Empty).Replace("\"", "\"\""));
             }
             return strRow;
         }
