@@ -29,7 +29,7 @@ namespace
 
       /// <summary>
       /// In create mode the first added document first wipes every existing contact. A failure
-      /// there is swallowed and m_create stays false, so the wipe is retried on the next document.
+      /// there is passed on to the caller and m_create stays false.
       /// </summary>
       public override void AddDocument(IAboutDocument doc)
       {
@@ -44,6 +44,7 @@ namespace
          }
          catch (Exception)
          {
+            throw;
          }
 
          BlaynMailIndexManager
