@@ -66,13 +66,14 @@ namespace Hammock.TransferTool.ViewModel
 				try
 				{
 					this._nowLoading = true;
-					// Only starts the task and returns, so the flag clears right away; a second
-					// Load after that still runs a concurrent load.
+					// Only starts the task and returns; the flag is cleared when the background
+					// load completes, so a second Load in the meantime is ignored.
 					LoadInternal(outsideConfig);
 				}
-				finally
+				catch
 				{
 					this._nowLoading = false;
+					throw;
 				}
 			}
 		}
@@ -88,6 +89,10 @@ namespace Hammock.TransferTool.ViewModel
 			Task.Factory.StartNewWithSameCulture(() => LoadTags(outsideConfig))
 				.ContinueWith(task =>
 				{
+					lock (this.sync)
+					{
+						this._nowLoading = false;
+					}
 					// Any failure, including retries exhausted on WebException, becomes a failed
 					// state with one message line per inner exception.
 					if (task.Exception != null)
