@@ -97,6 +97,10 @@ namespace Hammock.TransferTool.ViewModel
 		/// <param name="parentTags"></param>
 		private void AppendTemporaryChildren(IEnumerable<TagViewModel> parentTags)
 		{
+			if (this.TemporaryTags == null)
+			{
+				return;
+			}
 			// Temporary children attach only to top-level parents; a child whose parent is not in
 			// the list is dropped from the tree.
 			foreach (var temp in this.TemporaryTags.Where(t => t.Parent != null))
