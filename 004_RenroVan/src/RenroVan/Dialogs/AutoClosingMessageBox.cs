@@ -51,9 +51,9 @@ namespace RenroVan.Dialogs
                 text = text.Substring(0, TEXT_MAX_LENGTH);
             }
             m_caption = caption;
-            // Due time is passed straight to Timer, so it is in milliseconds; it fires once and
+            // Due time is given in seconds and converted for Timer; it fires once and
             // never repeats.
-            m_timeoutTimer = new Timer(OnTimerElapsed, null, timeout, Timeout.Infinite);
+            m_timeoutTimer = new Timer(OnTimerElapsed, null, TimeSpan.FromSeconds(timeout), Timeout.InfiniteTimeSpan);
             // Show blocks until the dialog closes, so the timer must be started first to close it.
             _ = CustomMessageBox.Show(text, caption, btn, image);
         }
