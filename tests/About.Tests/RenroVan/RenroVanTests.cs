@@ -123,16 +123,15 @@ namespace About.Tests.RenroVan
 		}
 
 		[Fact]
-		public void A_refused_SugarCRM_login_leaves_no_session_and_listing_the_applications_fails_with_the_invalid_session_error_in_the_tasks_exception()
+		public void A_refused_SugarCRM_login_leaves_no_session_and_listing_the_applications_fails_with_the_invalid_session_error()
 		{
 			SeedApplication();
 			var session = new SugarCrmSession();
 			var login = session.Login(m_url, "admin", "wrong");
 
-			var error = Assert.Throws<AggregateException>(() => new ApplicationsLoader(session).GetApplications(0));
+			Assert.Throws<SugarCrmInvalidException>(() => new ApplicationsLoader(session).GetApplications(0));
 
 			Assert.Equal(10, login.ErrorNumber);
-			Assert.IsType<SugarCrmInvalidException>(error.InnerException);
 		}
 	}
 

@@ -68,14 +68,21 @@ namespace RenroVan.Lib
                 "encrypt"
                 }, null, false);
             });
-            // Wait blocks the caller and rethrows a failed request wrapped in AggregateException.
-            requestTask.Wait();
-            SugarCrmGetEntryListResponse result = requestTask.Result;
+            // Wait blocks the caller; its AggregateException is caught, so a failed request is
+            // rethrown below as its own exception.
+            try
+            {
+                requestTask.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             if (requestTask.Exception != null)
             {
                 ThrowException(requestTask);
-                ThrowSugarCrmApiException(result);
             }
+            SugarCrmGetEntryListResponse result = requestTask.Result;
+            ThrowSugarCrmApiException(result);
             Dictionary<string, string> variables = new Dictionary<string, string>();
             foreach (SugarCrmEntry entry in result.Entries)
             {
@@ -164,7 +171,13 @@ namespace RenroVan.Lib
                 ThrowSugarCrmApiException(result);
                 return result;
             });
-            requestTask.Wait();
+            try
+            {
+                requestTask.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             // 例外ハンドルを行う。
             if (requestTask.Exception != null)
             {
