@@ -233,7 +233,7 @@ namespace AboutSugarCrm
       string sPostData = string.Format(@"{{""session"":{0},""note_attachment"":{{""id"":{1},""filename"":{2},""file"":{3},""related_module_id"":{4},""related_module_name"":{5}}}}}"
         , EncodeJsonString(Id), EncodeJsonString(id), EncodeJsonString(filename), EncodeJsonString(file), EncodeJsonString(relatedModuleId), EncodeJsonString(relatedModule)
       );
-      string sPostString = @"method=set_note_attachment&input_type=JSON&response_type=JSON&rest_data=" + sPostData;
+      string sPostString = @"method=set_note_attachment&input_type=JSON&response_type=JSON&rest_data=" + WebUtility.UrlEncode(sPostData);
 
       return new SugarCrmSetNoteAttachmentResponse(HttpPost(m_server, sPostString));
     }
@@ -420,7 +420,7 @@ namespace AboutSugarCrm
       {
         // Each pair ends with '&', so the posted string has a trailing '&'. Pairs come out in
         // Hashtable enumeration order, not insertion order.
-        postdata += string.Format("{0}={1}&", param, postparams[param]);
+        postdata += string.Format("{0}={1}&", param, WebUtility.UrlEncode(postparams[param].ToString()));
       }
 
       var response = new SugarCrmSetEntryResponse(HttpPost(m_server, postdata));
@@ -655,6 +655,7 @@ namespace AboutSugarCrm
     public static string EscapeJsonString(string s)
     {
       return s
+        .Replace("\\", "\\\\")
         .Replace("<", "\\u003C")
         .Replace(">", "\\u003E")
         .Replace("&", "\\u0026")
@@ -711,13 +712,19 @@ namespace AboutSugarCrm
     {
       IList list1 = new ArrayList();
       Regex regex = new Regex(@"(\\u){1}[0-9a-fA-F]{4}"); //Unicode编码的正则表达式   
+      IList plain = new ArrayList();
+      int pos = 0;
       for (Match m = regex.Match(str); m.Success; m = m.NextMatch())
       {
+        plain.Add(str.Substring(pos, m.Index - pos));
         list1.Add(m.Groups[0].Value.Replace(@"\u", ""));
+        pos = m.Index + m.Length;
       }
       StringBuilder rst = new StringBuilder();
+      int n = 0;
       foreach (string s in list1)
       {
+        rst.Append((string)plain[n++]);
         char[] bts = s.ToCharArray();
         // j is the high byte and k the low byte. They are passed low byte first because
         // Encoding.Unicode is little-endian. For example, "3042" gives j=0x30, k=0x42 and then
@@ -726,6 +733,7 @@ namespace AboutSugarCrm
         int k = Convert.ToByte(bts[2].ToString(),16) * 16 + Convert.ToByte(bts[3].ToString(),16);
         rst.Append(Encoding.Unicode.GetString(new byte[]{(byte)k, (byte)j}));
       }
+      rst.Append(str.Substring(pos));
 
       return rst.ToString();
     }
