@@ -58,14 +58,14 @@ namespace RenroVan.Model.CanonScanner
             {
                 foreach (var doc in documents)
                 {
-                    // A document matches a pair only if its field values contain both the front
-                    // and back full paths; a pair with a missing side makes FullName throw.
+                    // A document matches a pair only if its field values contain the full path of
+                    // every side the pair has; a missing side is not required.
                     var filePaths = doc.Fields?.Select(i => i.Value);
                     if (filePaths == null || filePaths.Count() == 0)
                     {
                         continue;
                     }
-                    var item = CanonScanImages.FirstOrDefault(i => filePaths.Contains(i.Front.FullName) && filePaths.Contains(i.Back.FullName));
+                    var item = CanonScanImages.FirstOrDefault(i => (i.Front == null || filePaths.Contains(i.Front.FullName)) && (i.Back == null || filePaths.Contains(i.Back.FullName)));
                     if (item != null)
                     {
                         // If deleting a file throws, the pair stays in the collection.
