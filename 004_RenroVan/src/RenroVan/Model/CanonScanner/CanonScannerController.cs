@@ -74,7 +74,12 @@ namespace RenroVan.Model.CanonScanner
 				await _scanTaskCompletionSource.Task;
 				// The collected list is read only after the batch finishes, so files reported by
 				// the watcher up to that point are included.
-				return CanonScanImageManager.Current.Move(m_scanResultFileInfo, "\\d+");
+				List<FileInfo> files;
+				lock (m_scanResultFileInfo)
+				{
+					files = new List<FileInfo>(m_scanResultFileInfo);
+				}
+				return CanonScanImageManager.Current.Move(files, "\\d+");
 			}
 
 			/// <summary>
@@ -103,7 +108,10 @@ namespace RenroVan.Model.CanonScanner
 			/// </summary>
 			public void MoveScanResult(object sender, FileSystemEventArgs e)
 			{
-				m_scanResultFileInfo.Add(new FileInfo(e.FullPath));
+				lock (m_scanResultFileInfo)
+				{
+					m_scanResultFileInfo.Add(new FileInfo(e.FullPath));
+				}
 			}
 		}
 
