@@ -148,7 +148,7 @@ namespace RenroVan.Model
         /// </summary>
         public struct COPY_DATA_STRUCT
         {
-            public int dwData;
+            public IntPtr dwData;
             public int cbData;
             public IntPtr lpData;
         }
@@ -202,7 +202,7 @@ namespace RenroVan.Model
         private int SendControlCommand(IntPtr hWnd, int mode)
         {
             COPY_DATA_STRUCT send;
-            send.dwData = 2;
+            send.dwData = new IntPtr(2);
             SS_NOTIFY ssNotify;
             ssNotify.Mode = mode;
             ssNotify.AppName = new Byte[255];
@@ -227,7 +227,7 @@ namespace RenroVan.Model
         private static int SendStartScan(IntPtr hWnd)
         {
             COPY_DATA_STRUCT send;
-            send.dwData = 3;
+            send.dwData = new IntPtr(3);
             SS_SCAN ssScan;
             // Mode 0 with ScanningSide false is the fixed scan request this code sends.
             ssScan.Mode = 0;
@@ -247,7 +247,7 @@ namespace RenroVan.Model
         int SendAutoConnect(IntPtr hWnd)
         {
             COPY_DATA_STRUCT send;
-            send.dwData = 1;
+            send.dwData = new IntPtr(1);
             SS_NOTIFY_AUTOCONNECT ssNotify;
             ssNotify.Mode = 0;
             ssNotify.AppName = new Byte[255];
