@@ -194,7 +194,7 @@ namespace RenroVan.Service
                 new UriParameter() {Name = "user_token", Value = _token},
                 new UriParameter() {Name = "id", Value = userId.ToString()},
             };
-            var result = HotProfileRestClient.Post<GetEntryResult>(_server, "/users/get_entry_wip", param);
+            var result = HotProfileRestClient.Post<GetEntryResult>(_server, "/users/get_entry", param);
 
             // A missing enable flag reads as false.
             return new UserModel(result.User.Id, result.User.Code, result.User.Enable.GetValueOrDefault(), result.User.Name, result.User.DepartmentIds);
