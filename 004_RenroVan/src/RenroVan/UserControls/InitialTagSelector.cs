@@ -56,10 +56,11 @@ namespace RenroVan.UserControls
 
         private static void ClearSelection(IEnumerable<TagViewModel> tagsForSelect)
         {
+            var wasStopped = TagViewModel.Observer.Stop;
             try
             {
-                // The tag observer is stopped while clearing and restarted even if clearing
-                // throws.
+                // The tag observer is stopped while clearing and restored to its previous state
+                // even if clearing throws.
                 TagViewModel.Observer.Stop = true; 
                 foreach (var tag in tagsForSelect)
                 {
@@ -69,7 +70,7 @@ namespace RenroVan.UserControls
             }
             finally
             {
-                TagViewModel.Observer.Stop = false;
+                TagViewModel.Observer.Stop = wasStopped;
             }
         }
 
