@@ -186,7 +186,8 @@ namespace AboutIndexManager
         /// <summary>
         /// Each step wraps everything so far in parentheses, then adds the operator taken from the
         /// next clause's Occur. For clauses a, b (MUST), c (SHOULD) the result is ((a) AND b) OR c.
-        /// The first clause's Occur is never used, and an empty list gives an empty string.
+        /// The first clause's Occur is used only when it is MUST_NOT, which is written as (*:*) NOT
+        /// the clause, and an empty list gives an empty string.
         /// </summary>
         private String MakeQueryFromQueryList(List<LuceneQuerySet> queryList)
         {
@@ -194,6 +195,10 @@ namespace AboutIndexManager
             Int32 i = 0;
             while (i < queryList.Count)
             {
+                if (i == 0 && queryList[i].Occur == BooleanClause.Occur.MUST_NOT)
+                {
+                    returnValue = "(*:*) NOT ";
+                }
                 returnValue += queryList[i].Query;
                 returnValue = "(" + returnValue + ")";
                 i++;
