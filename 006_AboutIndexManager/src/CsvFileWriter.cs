@@ -62,7 +62,9 @@ namespace AboutIndexManager
             if (m_documentFields == null)
                 throw new Exception("フィールドの設定が不足しています。");
 
-            m_addHeader = m_setting.AddHeader;
+            // When appending, the header goes only into a file that holds no line yet (at most
+            // the encoding's byte order mark, which an earlier run without documents leaves).
+            m_addHeader = m_setting.AddHeader && (create || !File.Exists(m_csvOutputPath) || new FileInfo(m_csvOutputPath).Length <= Encoding.GetEncoding(m_encode).GetPreamble().Length);
 
             // CSV出力先ファイルを開く
             m_writer = new StreamWriter(m_csvOutputPath, !create, Encoding.GetEncoding(m_encode));
