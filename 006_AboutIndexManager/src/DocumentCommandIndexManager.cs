@@ -164,18 +164,19 @@ namespace AboutIndexManager
 
         /// <summary>
         /// Both overloads still open the root writer, but wrap it so that added documents are
-        /// gathered and sent to DocumentCommand on Close.
+        /// gathered and sent to DocumentCommand on Close. The root writer opens in append mode,
+        /// as no document reaches it, so closing it keeps the root index that searches go to.
         /// </summary>
         public AboutPlugin.IAboutWriter CreateWriter(bool create, string subFolder, string backupRoot)
         {
-            AboutPlugin.IAboutWriter wr = RootIndexManager.CreateWriter(create, subFolder, backupRoot);
-            return new DocumentCommandWriter(this, wr);
+            AboutPlugin.IAboutWriter wr = RootIndexManager.CreateWriter(false, subFolder, backupRoot);
+            return new DocumentCommandWriter(this, wr, create);
         }
 
         public AboutPlugin.IAboutWriter CreateWriter(bool create)
         {
-            AboutPlugin.IAboutWriter wr = RootIndexManager.CreateWriter(create);
-            return new DocumentCommandWriter(this, wr);
+            AboutPlugin.IAboutWriter wr = RootIndexManager.CreateWriter(false);
+            return new DocumentCommandWriter(this, wr, create);
         }
     }
 }

@@ -5,19 +5,22 @@ namespace AboutIndexManager
 {
     /// <summary>
     /// Writer that gathers added documents in memory and sends them to the transfer command on
-    /// Close. Deletes and CreateMode go straight to the root writer.
+    /// Close. Deletes go straight to the root writer; CreateMode is the mode the writer was asked
+    /// for.
     /// </summary>
     public class DocumentCommandWriter : AboutPlugin.IAboutWriter
     {
         protected DocumentCommandIndexManager m_indexManager;
         protected AboutPlugin.IAboutWriter m_rootWriter;
+        protected bool m_createMode;
 
         public List<AboutPlugin.IAboutDocument> Documents { get; protected set; }
 
-        public DocumentCommandWriter(DocumentCommandIndexManager indexManager, AboutPlugin.IAboutWriter rootWriter)
+        public DocumentCommandWriter(DocumentCommandIndexManager indexManager, AboutPlugin.IAboutWriter rootWriter, bool create)
         {
             m_indexManager = indexManager;
             m_rootWriter = rootWriter;
+            m_createMode = create;
             Documents = new List<IAboutDocument>();
         }
 
@@ -37,11 +40,13 @@ namespace AboutIndexManager
         }
 
         /// <summary>
-        /// With no documents gathered, the transfer command is not called. Documents is not
-        /// cleared, so calling Close again sends the same list again.
+        /// The root writer is closed first. With no documents gathered, the transfer command is not
+        /// called. Documents is not cleared, so calling Close again sends the same list again.
         /// </summary>
         public void Close()
         {
+            m_rootWriter.Close();
+
             if (Documents != null && Documents.Count == 0)
             {
                 return;
@@ -52,7 +57,7 @@ namespace AboutIndexManager
 
         public bool CreateMode
         {
-            get { return m_rootWriter.CreateMode; }
+            get { return m_createMode; }
         }
 
         public void DeleteDocuments(string field, string text)
