@@ -306,15 +306,16 @@ namespace AboutIndexManager
 		{
 			LogWriter.Write(LogLevel.FULL_LOG, "CreateWriter Start", MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + MethodInfo.GetCurrentMethod().Name);
 
-			// With a backup root set, every folder directly under databasePath except subFolder is
-			// moved into backupRoot before the writer opens. The name match ignores case. Only the
-			// folder being written stays in place.
+			// With a backup root set, every folder directly under databasePath except the top
+			// folder of subFolder is moved into backupRoot before the writer opens. The name match
+			// ignores case. Only the folder being written stays in place.
 			if(!string.IsNullOrEmpty(backupRoot))
 			{
 				var basefolder = new DirectoryInfo(databasePath);
+				string topFolder = subFolder == null ? null : subFolder.Split('\\')[0];
 				foreach (var item in basefolder.GetDirectories())
 				{
-					if(string.Compare(item.Name,subFolder,true) != 0)
+					if(string.Compare(item.Name,topFolder,true) != 0)
 					{
 						try
 						{
@@ -456,9 +457,17 @@ namespace AboutIndexManager
 		public virtual System.Collections.Generic.ICollection<string> GetFieldNames()
 		{
 			LogWriter.Write(LogLevel.FULL_LOG, "GetFieldNames Start", MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + MethodInfo.GetCurrentMethod().Name);
-			Lucene.Net.Index.IndexReader ir = new Lucene.Net.Search.IndexSearcher(databasePath).GetIndexReader();
-			LogWriter.Write(LogLevel.FULL_LOG, "GetFieldNames End", MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + MethodInfo.GetCurrentMethod().Name);
-			return ir.GetFieldNames(Lucene.Net.Index.IndexReader.FieldOption.ALL);
+			Lucene.Net.Search.IndexSearcher searcher = new Lucene.Net.Search.IndexSearcher(databasePath);
+			try
+			{
+				Lucene.Net.Index.IndexReader ir = searcher.GetIndexReader();
+				LogWriter.Write(LogLevel.FULL_LOG, "GetFieldNames End", MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + MethodInfo.GetCurrentMethod().Name);
+				return ir.GetFieldNames(Lucene.Net.Index.IndexReader.FieldOption.ALL);
+			}
+			finally
+			{
+				searcher.Close();
+			}
 		}
 
 		public List<IAboutIndexUtil> IndexUtilities
