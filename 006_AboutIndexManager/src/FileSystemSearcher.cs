@@ -363,7 +363,12 @@ namespace AboutIndexManager
 			}
 			if (this.indexSearcher != null)
 			{
+				IndexReader reader = this.indexSearcher.GetIndexReader();
 				this.indexSearcher.Close();
+				if (reader != null)
+				{
+					reader.Close();
+				}
 				return;
 			}
 			if (this.multiSearcher != null)
@@ -381,6 +386,11 @@ namespace AboutIndexManager
 			AboutUtil.LogWriter.Write(LogLevel.Debug, "QueryCount Start", string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
 			QueryCountTable table = new QueryCountTable();
 			table.Records = new List<QueryCountRecord>();
+			if (this.indexSearcher == null)
+			{
+				AboutUtil.LogWriter.Write(LogLevel.Debug, "IndexSearcherが見つかりません。", string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
+				return null;
+			}
 			// An empty text counts against all documents.
 			Query baseQuery = this.queryParser.Parse(string.IsNullOrEmpty(text) ? "*:*" : text);
 			foreach (CounterRage range in info.Ranges)
