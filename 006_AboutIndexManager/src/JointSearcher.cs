@@ -359,10 +359,10 @@ namespace AboutIndexManager
             {
                 //  それ以外
                 string queryString = query.ToString();
-                // Any other query type, such as a phrase, wildcard or prefix query, is only
-                // logged. Nothing is added to any table, so that condition does not reach any
-                // searcher.
+                // Any other query type, such as a phrase, wildcard or prefix query, is logged
+                // and passed to the log table as it stands.
                 LogWriter.Write(LogLevel.STOPWATCH, "対応していないLuceneQuery(" + queryString + ")が投げられました。ログのデータ源にそのまま渡します", string.Format("{0}.{1}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name));
+                data[settings.LogIndex.TableName].Add(new LuceneQuerySet(queryString, occur));
             }
         }
 
