@@ -1017,6 +1017,7 @@ namespace AboutIndexManager
 						}
 						// The same pass-and-retry scheme closes each writer exactly once.
 						infos.ElementAt(i).Value.Server.IndexWriter.Close();
+						infos.ElementAt(i).Value.Server.IndexWriter = null;
 						infos[infos.ElementAt(i).Key] = null;
 					}
 				}
