@@ -73,8 +73,7 @@ namespace AboutIndexManager
             int docCount = resp.Documents.Count;
             posFrom += docCount;
             TransportDocuments(resp.Documents, indexWriter, bw);
-            // If a page comes back empty, posFrom stops growing and the loop never ends unless
-            // cancelled.
+            // If a page comes back empty, posFrom would stop growing, so the loop ends there.
             while (posFrom < numFound)
             {
                 // Cancellation is checked before each page and before each document, so the
@@ -85,6 +84,10 @@ namespace AboutIndexManager
                 }
                 resp.StartIndex = posFrom;
                 docCount = resp.Documents.Count;
+                if (docCount == 0)
+                {
+                    break;
+                }
                 posFrom += docCount;
                 TransportDocuments(resp.Documents, indexWriter, bw);
             }
