@@ -488,7 +488,10 @@ namespace AboutQueryPackage
 			// Term nodes add one more clause, e.g. "(q) AND (field:term)", with the term escaped.
 			if (this.m_source != null)
 			{
-				this.queryOption = String.Format("({0}) AND ({1}:{2})", this.queryOption, this.m_source.Text, AboutPlugin.SimpleApplication.EscapeQueryValue(this.m_value));
+				string termClause = String.Format("{0}:{1}", this.m_source.Text, AboutPlugin.SimpleApplication.EscapeQueryValue(this.m_value));
+				this.queryOption = String.IsNullOrEmpty(this.queryOption)
+					? termClause
+					: String.Format("({0}) AND ({1})", this.queryOption, termClause);
 			}
 		}
 
