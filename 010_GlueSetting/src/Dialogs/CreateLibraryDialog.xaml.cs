@@ -79,9 +79,10 @@ namespace GlueSetting.Dialogs
                 MessageBox.Show("設定テンプレートを選択してください。", CommonVariables.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            // TemplateDirectory is the parent of the templates here; once the checks below pass,
-            // it is overwritten with this full template path.
-            string templatePath = Path.Combine(TemplateDirectory, templateComboBox.SelectedValue.ToString());
+            // TemplateDirectory is the parent of the templates here, unless a template folder was
+            // chosen with the select button; once the checks below pass, it is overwritten with
+            // this full template path.
+            string templatePath = m_isSelectedTemplate ? TemplateDirectory : Path.Combine(TemplateDirectory, templateComboBox.SelectedValue.ToString());
 
             //書庫項目をチェックする
             string targetName = libraryTextBox.Text;
