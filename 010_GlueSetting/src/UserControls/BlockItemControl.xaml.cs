@@ -37,7 +37,7 @@ namespace GlueSetting.UserControls
                 else if (BlockItem.ItemType == BlockItemType.PASSWORD_BOX)
                     return TextEncrypter.EncryptString(valuePasswordBox.Password);
                 else
-                    return valueComboBox.SelectedValue.ToString();
+                    return valueComboBox.SelectedValue != null ? valueComboBox.SelectedValue.ToString() : valueComboBox.Text;
             }
         }
 
@@ -95,7 +95,7 @@ namespace GlueSetting.UserControls
             }
             else
             {
-                BlockItem.FieldValue = valueComboBox.SelectedValue.ToString();
+                BlockItem.FieldValue = valueComboBox.SelectedValue != null ? valueComboBox.SelectedValue.ToString() : valueComboBox.Text;
             }
 
             LogWriter.Write(LogLevel.TRACE, "設定値の取得 End", string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
@@ -178,6 +178,7 @@ namespace GlueSetting.UserControls
                     // Editable combo types skip the list check and take any text; exceptions from
                     // setting it are swallowed.
                     if (setValueResult) valueComboBox.SelectedValue = text;
+                    if (setValueResult && valueComboBox.IsEditable && valueComboBox.SelectedItem == null) valueComboBox.Text = text;
                 }
                 catch
                 {
