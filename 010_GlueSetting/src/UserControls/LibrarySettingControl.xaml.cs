@@ -137,6 +137,7 @@ namespace GlueSetting.UserControls
         /// </summary>
         private void StockShowingInfo()
         {
+            if (this.m_activeApplication == null) return;
             // Collects only tables that each editor reports as edited; tabs without an editor,
             // such as the empty-state tab, are skipped.
             List<OutPutFileInfo> infoList = new List<OutPutFileInfo>();
