@@ -236,6 +236,8 @@ namespace AboutTextConverter
                 return SearchGeometryValueFromCache(address.FullAddress);
 
             var value = SearchGeometryValueFromCache(address.WithoutBuildingName);
+            if (value != null && Math.Abs(value.Latitude) <= 0 && Math.Abs(value.Longitude) <= 0)
+                return SearchGeometryValueFromCache(address.FullAddress) ?? value;
             return value ?? SearchGeometryValueFromCache(address.FullAddress);
         }
 
