@@ -189,7 +189,7 @@ namespace AboutTextConverter
             // for that value.
             if (doc == null)
             {
-                return String.Empty;
+                return m_settings.FixedValue;
             }
 
             String baseString = String.Empty;
