@@ -57,6 +57,7 @@ namespace AboutTransferTool.Dialogs
                     this.TextBoxVisibility = Visibility.Collapsed;
                 }
                 RaisePropertyChanged("Text");
+                RaisePropertyChanged("WindowHeight");
             }
         }
 
@@ -69,14 +70,15 @@ namespace AboutTransferTool.Dialogs
             {
                 m_width = value;
                 RaisePropertyChanged("ImageWidth");
+                RaisePropertyChanged("WindowWidth");
             }
         }
 
         /// <summary>ウィンドウの幅</summary>
         public Double WindowWidth
         {
-            // WindowWidth raises no change event of its own, so the binding picks up the image
-            // width only when read.
+            // The change event for WindowWidth is raised by the ImageWidth setter, so the binding
+            // follows the image width.
             get { return this.ImageWidth + 15; }
         }
 
@@ -102,6 +104,7 @@ namespace AboutTransferTool.Dialogs
             {
                 m_height = value;
                 RaisePropertyChanged("ImageHeight");
+                RaisePropertyChanged("WindowHeight");
             }
         }
 
