@@ -808,8 +808,7 @@ namespace AboutTouchContainer
             // Spanning both rows lets the result page cover both the title text and the tile
             // panel.
             Grid.SetRowSpan(m_pageControl, 2);
-            // BackHomeScreen relies on this being the last child of gridMain and removes that
-            // child to return to the menu.
+            // BackHomeScreen removes this child from gridMain to return to the menu.
             gridMain.Children.Add(m_pageControl);
             m_pageControl.LoadContents(menuItem, commandline);
 
@@ -876,9 +875,9 @@ namespace AboutTouchContainer
         {
             textStatus.Text = string.Empty;
             wrapPanel.Visibility = Visibility.Visible;
-            if (gridMain.Children.Count > 0)
+            if (m_pageControl != null && gridMain.Children.Contains(m_pageControl))
             {
-                gridMain.Children.RemoveAt(gridMain.Children.Count - 1);
+                gridMain.Children.Remove(m_pageControl);
             }
         }
 
