@@ -242,13 +242,21 @@ namespace AboutTouchContainer.UserControls
             }
 
 
-            // All four buttons stay disabled until OnViewerLoaded, so the user cannot reload, save
-            // or leave mid-query.
+            // All four buttons stay disabled until OnViewerLoaded or a failed query, so the user
+            // cannot reload, save or leave mid-query.
             this.ChangeTriggerButtonsState(false);
 
             //初回検索を実施する
             var queryOption = string.IsNullOrEmpty(menuItem.MenuSetting.QueryOption) ? "*:*" : menuItem.MenuSetting.QueryOption;
-            viewer.QueryDocuments3(queryOption, null, null, false, null, app);
+            try
+            {
+                viewer.QueryDocuments3(queryOption, null, null, false, null, app);
+            }
+            catch
+            {
+                this.ChangeTriggerButtonsState(true);
+                throw;
+            }
 
             if (viewer is IViewerSearchCompleted)
             {
