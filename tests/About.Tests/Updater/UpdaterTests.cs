@@ -132,8 +132,11 @@ namespace About.Tests.Updater
             Assert.Equal(new[] { typeof(ScheduleUpdate), typeof(StopProgramState), typeof(DownloadInstallerState), typeof(RunUpdateState), typeof(SaveInstallResultState) }, await Run(viewModel));
 
             Assert.Equal(1, target.ShutdownRequests);
+            // The installer was unzipped into a folder of its own and is deleted after its run.
             var installer = viewModel.ViewModelContext.InstallerFile;
-            Assert.Equal("stand-in installer", File.ReadAllText(installer.FullName));
+            Assert.Equal("zaltaLixTransferToolSetup.msi", installer.Name);
+            Assert.True(installer.Directory.Exists);
+            Assert.False(File.Exists(installer.FullName));
             installer.Directory.Delete(true);
             // msiexec can't be started here: the installer step records why, with no exit code and no new version.
             var result = ReadResult();

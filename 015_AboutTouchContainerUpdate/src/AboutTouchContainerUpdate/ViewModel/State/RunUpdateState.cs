@@ -54,9 +54,9 @@ namespace AboutTouchContainerUpdate.ViewModel.State
                 context.UpdateResult.AfterUpdateVersion = context.UpdateNecessityChecker.GetLatestVersion().Result.ToString();
             }
 
-            // Deletes the configured installer process file, not context.InstallerFile, and runs
+            // Deletes the downloaded installer file, context.InstallerFile, and runs
             // on every path.
-            File.Delete( FileName );
+            File.Delete( context.InstallerFile.FullName );
 
             context.UpdateResult.ExitCode = installerResult.ExitCode;
 
