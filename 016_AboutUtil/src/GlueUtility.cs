@@ -23,7 +23,8 @@ namespace AboutUtil
                 // Returns null on null input or any failure, never throws; failures are only
                 // logged.
                 if( image == null ) return null;
-                var originalBitmap = new System.Drawing.Bitmap( image );
+                using( var originalBitmap = new System.Drawing.Bitmap( image ) )
+                {
                 if(originalBitmap == null ) return null;
 				var bitmapImage = new BitmapImage();
                 // bitmapImageはImageのSourceにセットできるだけで、pictureBoxのImageプロパティで使用すると例外出るから、MemoryStreamを経由させる
@@ -38,6 +39,7 @@ namespace AboutUtil
                     bitmapImage.EndInit();
                 }
 				return bitmapImage;
+                }
 			}
 			catch(Exception ex )
 			{
