@@ -222,11 +222,14 @@ namespace AboutUtil
 
                 foreach ( string f in fs )
                 {
-                    // IndexOf finds the first BaseName occurrence in the full path; if the
-                    // directory path also contains it, the wrong characters are read. A name
-                    // shorter than eight characters after the prefix throws and stops pruning for
-                    // all remaining files.
-                    string yyyymmdd = f.Substring( f.IndexOf( m_config.BaseName, 0 ) + m_config.BaseName.Length + 1, "yyyymmdd".Length );
+                    // The date is read from the file name only; a name shorter than eight
+                    // characters after the prefix is skipped.
+                    string fileName = Path.GetFileName( f );
+                    if ( fileName.Length < m_config.BaseName.Length + 1 + "yyyymmdd".Length )
+                    {
+                        continue;
+                    }
+                    string yyyymmdd = fileName.Substring( m_config.BaseName.Length + 1, "yyyymmdd".Length );
 
                     string dateStr = string.Format( "{0}/{1}/{2}", yyyymmdd.Substring( 0, 4 ), yyyymmdd.Substring( 4, 2 ), yyyymmdd.Substring( 6, 2 ) );
 
