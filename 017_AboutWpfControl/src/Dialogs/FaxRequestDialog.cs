@@ -509,7 +509,7 @@ namespace AboutWpfControl.Dialogs
             }
 
             List<string> insertInfos = new List<string>();
-            foreach (string fieldName in lineSettings.Fields)
+            foreach (string fieldName in lineSettings.Fields ?? new List<string>())
             {
                 // Empty names add no value, so later placeholders move down by one index.
                 if (!string.IsNullOrEmpty(fieldName))
