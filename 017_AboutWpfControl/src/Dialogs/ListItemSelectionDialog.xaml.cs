@@ -197,6 +197,10 @@ namespace AboutWpfControl.Dialogs
                 dataRow[DOCUMENT_COLUMN_NAME] = doc;
                 foreach (ColumnItem item in this.m_columns)
                 {
+                    if (string.IsNullOrEmpty(item.Name))
+                    {
+                        continue;
+                    }
                     string strText = string.Empty;
                     string text = doc.Get(item.Name);
                     if (item.FormatOption == null)
