@@ -581,6 +581,7 @@ namespace AboutWpfControl.Dialogs
             {
                 // Blackout is sent only when the settings enable it and the box is ticked. An
                 // unset (null) check state counts as unticked.
+                m_voiceRequest.BlackoutScheduleType = null;
                 return;
             }
 
