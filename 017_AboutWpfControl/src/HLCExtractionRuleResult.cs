@@ -97,7 +97,7 @@ namespace AboutWpfControl
             get
             {
                 List<string> matchingValues = null;
-                var selectionValues = this.GetCosmeticSelectionValues();
+                var selectionValues = this.GetCosmeticSelectionValues() ?? new List<string>();
 
                 if (this.Rule.ManualSelections == null || this.Rule.ManualSelections.Count <= 0)
                 {
