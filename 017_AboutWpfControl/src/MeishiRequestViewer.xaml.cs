@@ -32,6 +32,21 @@ namespace AboutWpfControl
 			InitializeComponent();
 			wpfNarrowDownTree.SearchViewerList = new List<PluginModuleSetting>();
 			wpfNarrowDownTree.DocumentQueried += new EventHandler(wpfNarrowDownTree_DocumentQueried);
+			wpfNarrowDownTree.DocumentQueried += (s, e) =>
+			{
+				EventHandler handler = DocumentQueried;
+				if (handler != null) handler(this, e);
+			};
+			((IAboutSearchedDocumentsViewer)wpfNarrowDownTree).SelectedDocumentChanged += (s, e) =>
+			{
+				EventHandler handler = SelectedDocumentChanged;
+				if (handler != null) handler(this, e);
+			};
+			((IAboutSearchedDocumentsViewer)wpfNarrowDownTree).SelectedDocumentCollectionChanged += (s, e) =>
+			{
+				EventHandler handler = SelectedDocumentCollectionChanged;
+				if (handler != null) handler(this, e);
+			};
 		}
 
 		/// <summary>
@@ -151,7 +166,8 @@ namespace AboutWpfControl
 		{
 			wpfNarrowDownTree.TitleVisibility = false;
 
-			SetThemeColor(m_settings.Theme);
+			if (m_settings != null)
+				SetThemeColor(m_settings.Theme);
 		}
 
 		private void SetThemeColor(MeishiRequestThemeColors color)
@@ -316,6 +332,9 @@ namespace AboutWpfControl
 
 			inputValueBypassedCountNone.Value = "0枚";
 			inputValueBypassedCountCompleted.Value = "0枚";
+
+			if (m_settings == null)
+				return;
 
 			foreach (var g in groupBy)
 			{
