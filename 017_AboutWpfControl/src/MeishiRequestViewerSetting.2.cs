@@ -123,9 +123,9 @@ namespace AboutWpfControl
                     queryResultSpan = Span.QueryFormat.Replace("%To%", target_To.ToString(Span.FormatTo)).Replace("%From%", target_From.ToString(Span.FormatFrom));
                 }
             }
-            // The connector is added only when a direct query already exists, so a span-only query
-            // gets no leading connector.
-            if (0 < queryResult.Length)
+            // The connector is added only when both a direct query and a span query exist, so a
+            // single query gets no leading or trailing connector.
+            if ((0 < queryResult.Length) && !string.IsNullOrEmpty(queryResultSpan))
                 queryResult += " " + this.QueryConnector + " ";
             // The span query is wrapped in parentheses so its own operators stay grouped when
             // joined with the direct query.
