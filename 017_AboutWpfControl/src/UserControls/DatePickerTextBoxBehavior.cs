@@ -168,7 +168,7 @@ namespace AboutWpfControl.UserControls
             DatePickerTextBox textbox = sender as DatePickerTextBox;
             string text = e.DataObject.GetData(typeof(string)) as string;
 
-            if (textbox != null)
+            if (textbox != null && text != null)
             {
                 // 日付文字列を入力した時点でTextBoxへ格納
                 string afterText = textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength).Insert(textbox.SelectionStart, text);
