@@ -28,14 +28,14 @@ namespace AboutWpfControl.UserControls.EditUiControls
                 return;
 
             fieldTextBlock.Text = config.Label;
-            // The list keeps Definition's key/value pairs; a missing Definition gives an empty
-            // list.
+            // The list keeps Definition's pairs reversed (value as key, key as value); a missing
+            // Definition gives an empty list.
             var itemsSource = new System.Collections.Generic.Dictionary<string, object>();
             if (config.Definition != null)
             {
                 foreach (var item in config.Definition)
                 {
-                    itemsSource.Add(item.Key, item.Value);
+                    itemsSource[item.Value] = item.Key;
                 }
             }
             multiSelectComboBox.ItemsSource = itemsSource;
