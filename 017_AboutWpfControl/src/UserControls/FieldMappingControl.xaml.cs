@@ -407,7 +407,8 @@ namespace AboutWpfControl.UserControls
                 string right = GetFieldNameFromColumn(column);
 
                 // 追加
-                mappingDictionary.Add(left, right);
+                if (!mappingDictionary.ContainsKey(left))
+                    mappingDictionary.Add(left, right);
             }
 
             return mappingDictionary;
