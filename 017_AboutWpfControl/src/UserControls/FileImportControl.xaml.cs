@@ -228,7 +228,10 @@ namespace AboutWpfControl.UserControls
                             // "ColumnN" must match the name CreateDataGridColumn gave the column,
                             // which counts from 1. For example, the third grid column maps to
                             // "Column3".
-                            fieldMap.Add(fieldName, string.Format("Column{0}", columnIndex + 1));
+                            if (fieldMap.ContainsKey(fieldName) == false)
+                            {
+                                fieldMap.Add(fieldName, string.Format("Column{0}", columnIndex + 1));
+                            }
                         }
                     }
                     columnIndex++;
