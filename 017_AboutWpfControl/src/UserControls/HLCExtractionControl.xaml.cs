@@ -163,9 +163,12 @@ namespace AboutWpfControl.UserControls
             {
                 rule.FormatFields = viewFields;
             }
-            foreach (HLCExtractionRule rule in setting.ActionExtractionRules.SelectMany(selm => selm.ExtractionRules))
+            if (setting.ActionExtractionRules != null)
             {
-                rule.FormatFields = viewFields;
+                foreach (HLCExtractionRule rule in setting.ActionExtractionRules.SelectMany(selm => selm.ExtractionRules))
+                {
+                    rule.FormatFields = viewFields;
+                }
             }
 #endregion
 
@@ -1119,7 +1122,7 @@ namespace AboutWpfControl.UserControls
                     // 保存
                     this.SaveRegisteredExtractionSetting();
                     // 再読込
-                    this.LoadRegisteredRules(this.m_registeredSetting.Rules);
+                    this.LoadRegisteredExtractionRulesWithNarrowDown(this.m_registeredSetting);
                     try
                     {
                         // Selecting a non-null item raises SelectionChanged, which fires
