@@ -15,9 +15,11 @@ namespace AboutWpfControl.UserControls
         private HLCExtractionModelDateRange m_vm;
 
         /// <summary>
-        /// Last valid date from either picker; both pickers share this one field.
+        /// Last valid date of the picker being handled; each picker's date is kept in m_prevDates.
         /// </summary>
         private DateTime? PrevDate;
+
+        private readonly Dictionary<DatePicker, DateTime?> m_prevDates = new Dictionary<DatePicker, DateTime?>();
 
         public HLCExtractionDateRange(HLCExtractionRule rule)
         {
@@ -65,12 +67,12 @@ namespace AboutWpfControl.UserControls
 
             if (null == datepicker) return;
 
-            // A cleared or unparsable entry leaves PrevDate as it was, so LostFocus can restore
-            // it.
+            // A cleared or unparsable entry leaves the picker's stored date as it was, so LostFocus
+            // can restore it.
             if (datepicker.SelectedDate.HasValue == true)
             {
                 // 正常な日付が選択されているばあ
-                PrevDate = datepicker.SelectedDate;
+                m_prevDates[datepicker] = datepicker.SelectedDate;
             }
 
             datepicker.UpdateLayout();
@@ -87,6 +89,10 @@ namespace AboutWpfControl.UserControls
             var datepicker = sender as DatePicker;
 
             if (null == datepicker) return;
+
+            DateTime? stored;
+            m_prevDates.TryGetValue(datepicker, out stored);
+            PrevDate = stored;
 
             // 初回の日付のみ更新
             if (PrevDate == null)
@@ -117,6 +123,7 @@ namespace AboutWpfControl.UserControls
                 PrevDate = selectdDate;
             }
 
+            m_prevDates[datepicker] = PrevDate;
         }
     }
 }
