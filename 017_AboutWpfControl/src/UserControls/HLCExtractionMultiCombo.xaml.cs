@@ -120,8 +120,7 @@ namespace AboutWpfControl.UserControls
             {
                 try
                 {
-                    // Any exception from LoadItem is swallowed, e.g. when two entries become the
-                    // same key after conversion.
+                    // Any exception from LoadItem is swallowed.
                     LoadItem(value);
                 }
                 catch
@@ -151,9 +150,8 @@ namespace AboutWpfControl.UserControls
             {
                 foreach (string s in mayItems)
                 {
-                    // Add throws on a repeated key, so duplicates in the converted list abort the
-                    // load.
-                    dic.Add(s, s);
+                    // A repeated key in the converted list is kept once.
+                    dic[s] = s;
                 }
             }
             // Kept so Clear can restore the default selection for the current list.
