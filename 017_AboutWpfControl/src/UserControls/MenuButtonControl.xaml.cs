@@ -35,7 +35,7 @@ namespace AboutWpfControl.UserControls
 
                 if (System.IO.File.Exists(value))
                 {
-                    m_image = new BitmapImage(new Uri(value));
+                    m_image = new BitmapImage(new Uri(System.IO.Path.GetFullPath(value)));
                 }
                 else
                 {
