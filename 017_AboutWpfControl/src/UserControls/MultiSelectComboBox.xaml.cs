@@ -258,7 +258,7 @@ namespace AboutWpfControl.UserControls
             if (double.IsNaN(ActualWidthPopup) || ActualWidthPopup > maxWidth)
             {
                 WidthPopup = maxWidth;
-                MaxWidthPopup = MaxWidthPopup;
+                MaxWidthPopup = maxWidth;
             }
             else
             {
