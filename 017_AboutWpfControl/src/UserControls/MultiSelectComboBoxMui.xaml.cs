@@ -180,10 +180,11 @@ namespace AboutWpfControl.UserControls
         // ItemsSource が変わったら呼ばれる
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Rebuilding the nodes does not reapply SelectedItems or refresh Text, so new nodes
-            // start unchecked.
+            // After rebuilding the nodes, SelectedItems is reapplied to them and Text is refreshed.
             MultiSelectComboBoxMui combobox = (MultiSelectComboBoxMui)d;
             combobox.DisplayInControl();
+            combobox.SelectNodes();
+            combobox.SetText();
         }
 
         // SelectedItemsが変わったら呼ばれる
