@@ -96,12 +96,12 @@ namespace AboutWpfControl.UserControls
 
         private void StartFlashingText()
         {
-            _textFlashAnimation.Begin();
+            this.Dispatcher.Invoke(new Action(() => _textFlashAnimation.Begin()));
         }
 
         private void StopFlashingText()
         {
-            _textFlashAnimation.Stop();
+            this.Dispatcher.Invoke(new Action(() => _textFlashAnimation.Stop()));
         }
 
         #endregion
@@ -110,8 +110,11 @@ namespace AboutWpfControl.UserControls
 
         private void InitializeProgressValue()
         {
-            this.progressBar.Value = 0;
-            this.progressBar.Maximum = 100;
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                this.progressBar.Value = 0;
+                this.progressBar.Maximum = 100;
+            }));
         }
 
         #endregion
