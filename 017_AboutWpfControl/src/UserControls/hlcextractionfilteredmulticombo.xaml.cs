@@ -117,39 +117,45 @@ namespace AboutWpfControl.UserControls
         {
             checkTitle.Click -= checkTitle_Click;
             multiCombo.ItemSelectionChanged -= multiCombo_ItemSelectionChanged;
-            if (value == null)
+            try
             {
-                return;
-            }
-            // SetValue uses the same conversion with false, so preset values produce the same keys
-            // as the loaded items.
-            var allData = HLCCommonFunctions.ConvertListBlankToBlankMark(value, false);
-            Dictionary<string, Object> datas = new Dictionary<string, Object>();
-            foreach (var item in allData)
-            {
-                // Key and value are the same string. A duplicate after conversion makes Add throw,
-                // and SelectionItems swallows it.
-                datas.Add(item, item);
-            }
-            m_lastLoadedItemDic = datas;
-            multiCombo.ItemsSource = datas;
-            // Selection is reset only while the title is unticked. An active filter keeps its
-            // current selection across a reload.
-            if (checkTitle.IsChecked == false)
-            {
-                if (m_rule.IsAllSelect)
+                if (value == null)
                 {
-                    // A separate copy, so the selection is never the same instance as the item
-                    // dictionary.
-                    multiCombo.SelectedItems = new Dictionary<string, object>(datas);
+                    return;
                 }
-                else
+                // SetValue uses the same conversion with false, so preset values produce the same keys
+                // as the loaded items.
+                var allData = HLCCommonFunctions.ConvertListBlankToBlankMark(value, false);
+                Dictionary<string, Object> datas = new Dictionary<string, Object>();
+                foreach (var item in allData)
                 {
-                    multiCombo.SelectedItems = new Dictionary<string, object>();
+                    // Key and value are the same string. A duplicate after conversion makes Add throw,
+                    // and SelectionItems swallows it.
+                    datas.Add(item, item);
+                }
+                m_lastLoadedItemDic = datas;
+                multiCombo.ItemsSource = datas;
+                // Selection is reset only while the title is unticked. An active filter keeps its
+                // current selection across a reload.
+                if (checkTitle.IsChecked == false)
+                {
+                    if (m_rule.IsAllSelect)
+                    {
+                        // A separate copy, so the selection is never the same instance as the item
+                        // dictionary.
+                        multiCombo.SelectedItems = new Dictionary<string, object>(datas);
+                    }
+                    else
+                    {
+                        multiCombo.SelectedItems = new Dictionary<string, object>();
+                    }
                 }
             }
-            multiCombo.ItemSelectionChanged += multiCombo_ItemSelectionChanged;
-            checkTitle.Click += checkTitle_Click;
+            finally
+            {
+                multiCombo.ItemSelectionChanged += multiCombo_ItemSelectionChanged;
+                checkTitle.Click += checkTitle_Click;
+            }
 
         }
         private void multiCombo_ItemSelectionChanged(object sender, EventArgs e)
