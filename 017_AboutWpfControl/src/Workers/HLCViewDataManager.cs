@@ -1195,8 +1195,16 @@ namespace AboutWpfControl.Workers
                 {
                     // Single quotes are doubled so a key value containing an apostrophe still
                     // forms a valid DataTable filter literal; the field name itself is not
-                    // escaped.
-                    filterExpression += string.Format("{0} = '{1}' AND ", groupField.Field, this.GetKeyValue(keyRow, groupField.Field).ToString().Replace("'", "''"));
+                    // escaped. A DBNull key (an empty number) is matched with IS NULL.
+                    object keyValue = this.GetKeyValue(keyRow, groupField.Field);
+                    if (keyValue == DBNull.Value)
+                    {
+                        filterExpression += string.Format("{0} IS NULL AND ", groupField.Field);
+                    }
+                    else
+                    {
+                        filterExpression += string.Format("{0} = '{1}' AND ", groupField.Field, keyValue.ToString().Replace("'", "''"));
+                    }
                 }
                 // Removes the trailing " AND " (5 characters). With no group fields the expression
                 // is empty and this throws, matching the requirement in GetGroupingKeyRows.
@@ -1305,8 +1313,14 @@ namespace AboutWpfControl.Workers
                 foreach (NPFieldInfo groupField in this.m_viewerSetting.FieldSetting.GroupFields)
                 {
                     // Grouped key values are strings here, so the key columns of these rows hold
-                    // text, and numeric columns get the converted value.
-                    newRow[groupField.Field] = this.GetKeyValue(outerResult as DynamicClass, groupField.Field);
+                    // text, and numeric columns get the converted value; an empty key in a
+                    // non-text column is stored as DBNull.
+                    object keyValue = this.GetKeyValue(outerResult as DynamicClass, groupField.Field);
+                    if (keyValue is string && ((string)keyValue).Length == 0 && this.LeadDataTable.Columns[groupField.Field].DataType != typeof(string))
+                    {
+                        keyValue = DBNull.Value;
+                    }
+                    newRow[groupField.Field] = keyValue;
                 }
                 rowList.Add(newRow);
             }
