@@ -13,7 +13,7 @@ namespace HotProfile.MeishiCenter.Request.Extensions
         public static async Task<FileInfo> ZipAsync(this DirectoryInfo directory)
         {
             var zipFile = new FileInfo(directory.FullName + ".zip");
-            using (var stream = zipFile.OpenWrite())
+            using (var stream = zipFile.Create())
             using (var zip = new ZipOutputStream(stream))
             {
                 // Level 9 is the highest compression, keeping the archive as small as possible for
