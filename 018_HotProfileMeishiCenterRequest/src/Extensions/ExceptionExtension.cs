@@ -32,8 +32,15 @@ namespace HotProfile.MeishiCenter.Request.Extensions
                             var resContent = await webRes.GetContentStringAsync().ConfigureAwait(false);
                             if (!string.IsNullOrEmpty(resContent))
                             {
-                                var response = DeserializeExtension.FromJson<MCenterApiSetRequestFilesResponse>(resContent);
-                                message = response.Message;
+                                try
+                                {
+                                    var response = DeserializeExtension.FromJson<MCenterApiSetRequestFilesResponse>(resContent);
+                                    message = response?.Message;
+                                }
+                                catch (Exception)
+                                {
+                                    message = string.Empty;
+                                }
                             }
                         }
                         if (string.IsNullOrEmpty(message))
