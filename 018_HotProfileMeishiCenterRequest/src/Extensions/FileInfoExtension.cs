@@ -9,12 +9,11 @@ namespace HotProfile.MeishiCenter.Request.Extensions
     internal static class FileInfoExtension
     {
         /// <summary>
-        /// OpenWrite does not truncate, so a shorter text over an existing longer file leaves old
-        /// bytes at the end.
+        /// Writes the text as UTF-8, replacing any existing content of the file.
         /// </summary>
         public static async Task WriteAsync(this FileInfo file, string content)
         {
-            using (var writer = file.OpenWrite())
+            using (var writer = file.Open(FileMode.Create, FileAccess.Write))
             {
                 var bytes = Encoding.UTF8.GetBytes(content);
                 await writer.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
