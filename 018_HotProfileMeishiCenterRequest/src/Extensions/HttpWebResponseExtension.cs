@@ -9,9 +9,9 @@ namespace HotProfile.MeishiCenter.Request.Extensions
     {
         public static async Task<string> GetContentStringAsync(this HttpWebResponse httpWebResponse)
         {
-            // An unknown length is reported as -1, so a body sent without a Content-Length is also
-            // treated as empty.
-            if (httpWebResponse.ContentLength < 1)
+            // An unknown length is reported as -1, so a body sent without a Content-Length is still
+            // read; only an explicit zero length is treated as empty.
+            if (httpWebResponse.ContentLength == 0)
                 return string.Empty;
 
             using (var resStream = httpWebResponse.GetResponseStream())
