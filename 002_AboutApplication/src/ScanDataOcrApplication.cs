@@ -1585,7 +1585,7 @@ namespace AboutApplication
                     result += delimiter;
                 }
 
-                result += string.Format("{0}{1}{2}", quote, item, quote);
+                result += string.Format("{0}{1}{2}", quote, hasFieldsEnclosedInQuotes && item != null ? item.Replace(quote, quote + quote) : item, quote);
 
                 count++;
             }

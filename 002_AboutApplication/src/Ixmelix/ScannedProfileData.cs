@@ -703,7 +703,7 @@ namespace AboutApplication.Ixmelix
                 {
                     builder += ",";
                 }
-                builder += string.Format("\"{0}\"", rowData[i]);
+                builder += string.Format("\"{0}\"", (rowData[i] ?? string.Empty).Replace("\"", "\"\""));
             }
             return builder;
         }
