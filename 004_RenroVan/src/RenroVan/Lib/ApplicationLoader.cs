@@ -126,7 +126,13 @@ private List<string> m_unsearchable = null;
 
             // All three requests must finish before any result is read; the module fields request
             // runs alongside the other two.
-            System.Threading.Tasks.Task.WaitAll(appTask, fieldsTask, templateTask);
+            try
+            {
+                System.Threading.Tasks.Task.WaitAll(appTask, fieldsTask, templateTask);
+            }
+            catch (AggregateException)
+            {
+            }
 
             // Task exceptions are rethrown for all three, but only the application and module
             // field results are checked for API errors. A template API error does not stop the
