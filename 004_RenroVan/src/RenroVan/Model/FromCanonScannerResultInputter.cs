@@ -44,18 +44,18 @@ namespace RenroVan.Model
                 // おもて面が表面の設定以外の場合、おもて面データをUpperSideFieldにセットする。
                 if (userSetting != ScannerReadingSurfaceType.FrontSideIsUpside)
                 {
-                    topSideFilePath = scanImage.Front.FullName;
-                    backSideFilePath = scanImage.Back.FullName;
+                    topSideFilePath = scanImage.Front?.FullName;
+                    backSideFilePath = scanImage.Back?.FullName;
                 }
                 else
                 {
-                    topSideFilePath = scanImage.Back.FullName;
-                    backSideFilePath = scanImage.Front.FullName;
+                    topSideFilePath = scanImage.Back?.FullName;
+                    backSideFilePath = scanImage.Front?.FullName;
                 }
 
                 document.Add(new CommonInternalField(m_setting.UpperSideField, topSideFilePath));
-                // An empty back path adds no under-side field, so a document may hold only the
-                // upper field. A null Back or Front object would throw before this point.
+                // A missing side gives an empty path; an empty back path adds no under-side field,
+                // so a document may hold only the upper field.
                 if (!string.IsNullOrEmpty(backSideFilePath))
                 {
                     document.Add(new CommonInternalField(m_setting.UnderSideField, backSideFilePath));
