@@ -32,6 +32,10 @@ namespace RenroVan.ViewModel
 
         private void MergeTemporaryParents(string searchText, List<TagViewModel> searchedResults)
         {
+            if (TemporaryTags == null)
+            {
+                return;
+            }
             // Every temporary tag starts hidden. Only those matching this search are made visible
             // below.
             foreach (var temporaryTag in TemporaryTags)
