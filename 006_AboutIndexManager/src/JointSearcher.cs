@@ -483,11 +483,10 @@ namespace AboutIndexManager
                     tempData.Add(doc.Get(setting.PrimaryKeyFieldName));
                 }
                 int count = tempData.Count;
-                // An empty page makes count 0 and numFind never drops, so the loop ends only when
-                // NumFound reaches 0 or setting StartIndex throws.
+                // An empty page ends the loop too, as numFind would stop dropping.
                 numFind -= count;
 
-                if (numFind <= 0)
+                if (numFind <= 0 || count == 0)
                 {
                     break;
                 }
