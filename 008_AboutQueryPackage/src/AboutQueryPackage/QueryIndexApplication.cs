@@ -66,7 +66,7 @@ namespace AboutQueryPackage
 				queryOption = (m_parent as IAboutPlugin2).QueryOption;
 				if (m_source != null)
 				{
-					this.queryOption = string.Format("({0}) AND ({1}:{2})", this.queryOption, this.m_source.Text, EscapeQueryValue(this.m_value));
+					this.queryOption = string.Format(string.IsNullOrEmpty(this.queryOption) ? "({1}:{2})" : "({0}) AND ({1}:{2})", this.queryOption, this.m_source.Text, EscapeQueryValue(this.m_value));
 				}
 			}
 			else
