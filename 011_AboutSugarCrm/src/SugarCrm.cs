@@ -485,7 +485,7 @@ namespace AboutSugarCrm
       postparams["rest_data"] = jsonparam;
       foreach (string param in postparams.Keys)
       {
-        postdata += string.Format("{0}={1}&", param, postparams[param]);
+        postdata += string.Format("{0}={1}&", param, WebUtility.UrlEncode(postparams[param].ToString()));
       }
 
       // The response constructor writes the returned IDs back into the same SugarCrmSetEntry

@@ -69,7 +69,7 @@ namespace AboutSugarCrm
       string sPostData = string.Format(@"{{""session"":{0},""document_revision"":{{""id"":{1},""filename"":{2},""file"":{3},""revision"":{4}}}}}"
         , EncodeJsonString(Id), EncodeJsonString(id), EncodeJsonString(filename), EncodeJsonString(file), EncodeJsonString(revision)
       );
-      string sPostString = @"method=" + method + "&input_type=JSON&response_type=JSON&rest_data=" + sPostData;
+      string sPostString = @"method=" + method + "&input_type=JSON&response_type=JSON&rest_data=" + WebUtility.UrlEncode(sPostData);
 
       return HttpPost(m_server, sPostString);
     }
