@@ -124,13 +124,15 @@ namespace AboutWpfControl.UserControls
         }
 
         /// <summary>
-        /// Rebuilding makes new nodes that all start unchecked. The current SelectedItems is not
-        /// applied to them again. ItemsSource is expected to be a non-null dictionary.
+        /// After rebuilding the nodes, SelectedItems is reapplied to them and Text is refreshed.
+        /// ItemsSource is expected to be a non-null dictionary.
         /// </summary>
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MultiSelectComboBox control = (MultiSelectComboBox)d;
             control.DisplayInControl();
+            control.SelectNodes();
+            control.SetText();
         }
 
         /// <summary>

@@ -384,7 +384,7 @@ namespace AboutWpfControl.UserControls
             if (double.IsNaN(ActualWidthPopup) || ActualWidthPopup > width)
             {
                 WidthPopup = width;
-                MaxWidthPopup = MaxWidthPopup;
+                MaxWidthPopup = width;
             }
             else
             {
