@@ -129,9 +129,9 @@ namespace AboutWpfControl.UserControls
                 Dictionary<string, Object> datas = new Dictionary<string, Object>();
                 foreach (var item in allData)
                 {
-                    // Key and value are the same string. A duplicate after conversion makes Add throw,
-                    // and SelectionItems swallows it.
-                    datas.Add(item, item);
+                    // Key and value are the same string. A repeated key after conversion is kept
+                    // once.
+                    datas[item] = item;
                 }
                 m_lastLoadedItemDic = datas;
                 multiCombo.ItemsSource = datas;
