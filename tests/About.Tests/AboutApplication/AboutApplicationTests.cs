@@ -234,6 +234,24 @@ namespace About.Tests.AboutApplication
 		}
 
 		[Fact]
+		public void HotProfileImageApplication_without_a_failed_folder_leaves_an_image_breaking_the_MFP_rule_in_place()
+		{
+			using (var folder = new PluginFolder("AboutApplication", "hotprofileimage", m_host.BaseUrl))
+			{
+				File.Delete(folder["filename-settings.txt"]);
+				Directory.CreateDirectory(folder["images"]);
+				File.WriteAllText(folder["images/b.txt"], "not an image");
+				var app = new HotProfileImageApplication();
+				app.Load(folder.Path);
+				app.CreateDocumentIndex(null);
+
+				Assert.Null(Assert.Single(app.Results).e);
+				Assert.True(File.Exists(folder["images/b.txt"]));
+				Assert.Contains("\t依頼できませんでした。\tb.txt\t", File.ReadAllText(folder["move-log.txt"]));
+			}
+		}
+
+		[Fact]
 		public void IndexFilterApplication_keeps_only_documents_newer_than_latest_txt_and_stores_the_newest_date()
 		{
 			using (var folder = new PluginFolder("AboutApplication", "indexfilter", null))
