@@ -106,6 +106,15 @@ namespace About.Tests.IndexManagers
 			IAboutResponse both = app.IndexManager.CreateSearcher().Query("memo", "", false);
 			Assert.Equal(2, both.NumFound);
 			Assert.Equal(new[] { "A001", "B002" }, both.Documents.Select(d => d.Get("contract")).OrderBy(c => c).ToArray());
+
+			// A second writer of the same manager opens the server's index again instead of reusing the closed writer.
+			IAboutWriter writer = app.IndexManager.CreateWriter(false);
+			IAboutDocument doc = app.IndexManager.CreateDocument();
+			doc.Add(app.IndexManager.CreateField("service", "meishi", DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
+			doc.Add(app.IndexManager.CreateField("contract", "A001", DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
+			writer.AddDocument(doc);
+			writer.Close();
+			Assert.Equal(5, Plain(Path.Combine(folder, "A001")).NumDocs);
 		}
 
 		[Fact]
@@ -123,6 +132,7 @@ namespace About.Tests.IndexManagers
 			string output = Path.Combine(folder, "CsvFileIndexManagerOutput");
 			string[] lines = File.ReadAllLines(Path.Combine(output, "result.csv"));
 			Assert.Equal("ファイル名,サイズ,画像", lines[0]);
+			Assert.Single(lines, l => l == lines[0]);
 			var files = Directory.GetFiles(Path.Combine(root, "index", "docs"), "*", SearchOption.AllDirectories).Select(f => new FileInfo(f));
 			Assert.Equal(files.Select(f => f.Name + "," + f.Length + ",").OrderBy(l => l), lines.Skip(1).Take(4).OrderBy(l => l));
 			Assert.Equal("\"card, front\",," + Path.Combine(output, "card.jpg"), lines.Last());
