@@ -145,6 +145,20 @@ namespace About.Tests.Ixmelix
 		}
 
 		[Fact]
+		public void IxmelixRequestApplication_doubles_a_quote_of_a_result_value_in_ScannedProfile_csv()
+		{
+			SeedScanData("in_progress", "0");
+			File.WriteAllText(m_folder["work/data/hotprofile/A001/R001/cardid_list.txt"], "0\tuid-a\r\n1\tuid-b\r\n");
+			WriteResult(m_folder["work/response/A001/R001"], "uid-a", "lastname|山田\r\ncompany|ABC\"山田\"商事\r\n");
+			WriteResult(m_folder["work/response/A001/R001"], "uid-b", "lastname|鈴木\r\n");
+
+			Run(new IxmelixRequestApplication());
+
+			string csv = File.ReadAllText(m_folder["work/data/hotprofile/A001/R001/ScannedProfile.csv"]);
+			Assert.Contains("\"山田\",\"\",\"\",\"\",\"ABC\"\"山田\"\"商事\",", csv);
+		}
+
+		[Fact]
 		public void IxmelixOutsourcingRequestApplication_refuses_a_shared_file_holding_a_non_image_file()
 		{
 			string id = SeedSharedFile("F1.jpg", "memo.txt");
