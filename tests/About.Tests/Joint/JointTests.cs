@@ -150,6 +150,9 @@ namespace About.Tests.Joint
 			Assert.Equal(new[] { "acme", "acme" }, Column(tokyo, "company"));
 			Assert.Equal(new[] { "101", "101" }, Column(tokyo, "master.code"));
 
+			// An excluded master condition keeps the log rows of the other master rows.
+			Assert.Equal(new[] { "001", "004" }, Column(im.CreateSearcher().Query("NOT region:osaka", "seq", false), "seq"));
+
 			IAboutResponse login = im.CreateSearcher().Query("action:login", "seq", false);
 			Assert.Equal(new[] { "001", "003" }, Column(login, "seq"));
 			Assert.Equal(new[] { "acme", null }, Column(login, "company"));
