@@ -91,6 +91,24 @@ namespace About.Tests.QueryPackage
 		}
 
 		[Fact]
+		public void TermPackagesAndNodesOfAPackageWithoutAQueryOptionQueryTheirFieldAlone()
+		{
+			string folder = Path.Combine(sample.Folder, "querypackage", "noquery");
+			Directory.CreateDirectory(folder);
+			foreach (string file in new[] { "index-module.txt", "saved.tsv" })
+				File.Copy(Path.Combine(sample.Folder, "querypackage", "query", file), Path.Combine(folder, file));
+			File.WriteAllText(Path.Combine(folder, "queryindexpackage-settings.txt"), File.ReadAllText(Path.Combine(sample.Folder, "querypackage", "query", "queryindexpackage-settings.txt"))
+				.Replace("<QueryOption>name:docs</QueryOption>", "").Replace("<QueryPackageSource><Path>bycsv</Path></QueryPackageSource>", ""));
+			var package = new QueryIndexPackage();
+			package.Load(folder);
+
+			Assert.Equal("filename:kaigi.txt", package.Applications.OfType<QueryIndexPackage>().Single(p => p.AppTitle == "kaigi.txt").Comment);
+			var node = package.Applications.OfType<QueryIndexApplication>().Last();
+			Assert.Equal("(text:打ち合わせ)", node.Comment);
+			Assert.Equal(1, node.DocumentCount);
+		}
+
+		[Fact]
 		public void FactoryRowsBuildPackagesMergedByValueWithTheirNodes()
 		{
 			var csv = (QueryIndexPackage)sample.Query.Applications.Single(a => a.AppTitle == "bycsv");
