@@ -183,6 +183,36 @@ namespace About.Tests.RenroVan
 			Assert.Equal(documents.Skip(2), requests[1].Documents);
 		}
 
+		[Fact]
+		public void Sent_documents_delete_their_scanned_images_also_of_a_card_scanned_on_one_side_only()
+		{
+			var manager = CanonScanImageManager.Current;
+			manager.Delete();
+			var scanned = Enumerable.Range(1, 3).Select(n => new FileInfo(Path.Combine(m_folder, "image" + n + ".png"))).ToList();
+			scanned.ForEach(f => File.WriteAllText(f.FullName, ""));
+			var images = manager.Move(scanned, "\\d+").ToList();
+			var sides = images.SelectMany(i => new[] { i.Front, i.Back }).Where(f => f != null).ToList();
+			var documents = images.Select(image =>
+			{
+				var document = new CommonInternalDocument();
+				foreach (var side in new[] { image.Front, image.Back }.Where(f => f != null))
+					document.Add(new CommonInternalField("UpperSide", side.FullName));
+				return (IAboutDocument)document;
+			}).ToList();
+
+			try
+			{
+				manager.Delete(documents);
+
+				Assert.Null(images[1].Back);
+				Assert.DoesNotContain(sides, f => File.Exists(f.FullName));
+			}
+			finally
+			{
+				manager.Delete();
+			}
+		}
+
 		static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "RenroVan", name);
 	}
 }
