@@ -85,6 +85,19 @@ namespace About.Tests.SugarCrm
             Assert.Equal("Login attempt failed please check the username and password", e.Message);
         }
 
+        [Fact]
+        public void SetEntry_saves_a_windows_path_and_a_phone_number_unchanged()
+        {
+            using (var session = new SugarCrmSession())
+            {
+                session.Login(m_url, "admin", "secret");
+                session.SetEntry("Documents", new Dictionary<string, object> { ["filename"] = @"C:\temp\new\scan.pdf", ["phone_work"] = "+81 3-1234-5678" });
+            }
+
+            var entry = Assert.Single(m_sugar.Entries("Documents"));
+            Assert.Equal(new[] { @"C:\temp\new\scan.pdf", "+81 3-1234-5678" }, new[] { entry["filename"], entry["phone_work"] });
+        }
+
         class Item : IAboutMonitorItem
         {
             public Item(string name, params string[] keys)
