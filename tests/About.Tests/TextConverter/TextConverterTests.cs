@@ -184,6 +184,31 @@ namespace About.Tests.TextConverter
         }
 
         [Fact]
+        public void GoogleGeometryConverterWithCache_answers_from_the_cached_full_address_when_the_address_without_the_building_had_no_result()
+        {
+            var home = SampleHome();
+            var table = new Dictionary<string, double[]> { { "東京都千代田区丸の内1-9-1　丸の内ビル", new[] { 35.68, 139.76 } } };
+            using (var host = new StandInHost(0, new GeocodingStandIn(table)))
+            {
+                var settings = Path.Combine(home, "googlegeometryconverterwithcache-settings.txt");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("http://127.0.0.1:8090/", host.BaseUrl)
+                    .Replace("<CachePath>", "<CacheCount>1</CacheCount><CachePath>"));
+                var fi = new FormatInfo { Type = "GoogleGeometryWithCache", New = "Geometry" };
+                var converter = Load(home, "GoogleGeometryWithCache");
+                var first = Doc();
+                var second = Doc();
+                string text = "東京都千代田区丸の内1-9-1　丸の内ビル", again = text;
+
+                Assert.True(Convert(converter, first, fi, ref text));
+                Assert.True(Convert(converter, second, fi, ref again));
+                converter.UnloadPlugin();
+                Assert.Equal("Geometry=35.68,139.76;Lat=35.68;Lng=139.76", Fields(first));
+                Assert.Equal("Geometry=35.68,139.76;Lat=35.68;Lng=139.76", Fields(second));
+                Assert.Equal(new[] { "東京都千代田区丸の内1-9-1", "東京都千代田区丸の内1-9-1　丸の内ビル" }, host.Get<GeocodingStandIn>().Requests);
+            }
+        }
+
+        [Fact]
         public void MeishiAdditionalDataConverter_adds_the_request_s_additional_data_the_document_lacks()
         {
             var converter = Load(SampleHome(), "MeishiAdditionalData");
