@@ -118,6 +118,37 @@ namespace About.Tests.WpfControl
 		}
 
 		/// <summary>
+		/// The lead list merged by a number group field: a lead whose number is blank (DBNull in the table) forms its own
+		/// group, beside the group of the number.
+		/// </summary>
+		[Fact]
+		public void HLCViewDataManager_merges_the_leads_by_a_number_group_field_with_a_blank_number()
+		{
+			var setting = new HLCViewSetting
+			{
+				FieldSetting = new HLCFieldSetting
+				{
+					GroupFields = new List<AboutWpf.NPGroupField> { new AboutWpf.NPGroupField { Field = "amount", FieldType = AboutWpf.NPFieldInfo.NPFieldType.Number } },
+					ViewFields = new List<AboutWpf.NPFieldInfo> { new AboutWpf.NPFieldInfo { Field = "name" } },
+					BringFields = new List<HLCBringFieldInfo>(),
+					MergeSetting = new HLCMergeSetting { MergeTargetField = "name" },
+				},
+			};
+			var manager = new HLCViewDataManager(setting, new List<ColumnItem> { new ColumnItem { Name = "name", Type = ColumnItem.ColumnTypes.String } });
+			manager.InitializeDataTables();
+			foreach (var lead in new[] { new object[] { "山田", 10.0 }, new object[] { "佐藤", DBNull.Value } })
+			{
+				System.Data.DataRow row = manager.LeadDataTable.NewRow();
+				row["name"] = lead[0];
+				row["amount"] = lead[1];
+				manager.LeadDataTable.Rows.Add(row);
+			}
+
+			manager.UpdateMergedTable();
+			Assert.Equal(new[] { "10|山田", "|佐藤" }, manager.MergedResultDataTable.Rows.Cast<System.Data.DataRow>().Select(r => r["amount"] + "|" + r["name"]));
+		}
+
+		/// <summary>
 		/// The viewer's query option read from meishirequest-settings.txt: the direct query joined by its connector
 		/// with the span, whose %From%/%To% are the first and last moments (UTC) of the span's days.
 		/// </summary>
@@ -138,6 +169,17 @@ namespace About.Tests.WpfControl
 			DateTime first = new DateTime(today.Year, today.Month, 1).AddMonths(-1);
 			Assert.StartsWith("(insertDate:[" + TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(first, DateTimeKind.Local)).ToString("yyyy-MM-ddTHH:mm:ssZ") + " TO " + to,
 				setting.QueryOption.GetQuery());
+		}
+
+		/// <summary>
+		/// A direct query with no span configured is the whole query, with no connector after it.
+		/// </summary>
+		[Fact]
+		public void MeishiRequestQueryOption_gives_a_direct_query_without_a_span_as_it_is()
+		{
+			var option = new MeishiRequestQueryOption { Query = "bypass_option_c:1" };
+
+			Assert.Equal("bypass_option_c:1", option.GetQuery());
 		}
 
 		/// <summary>
