@@ -161,19 +161,19 @@ namespace AboutAggregator
                     continue;
                 }
 
-                List<AboutPlugin.IAboutDocument> tekitou = null;
+                List<AboutPlugin.IAboutDocument> nextDocuments = null;
 
                 // Pages are pulled until the searcher returns null; an empty page does not end the
                 // loop. Documents from all searchers are appended in order and not de-duplicated.
                 while (true)
                 {
-                    tekitou = aggregateSearcher.GetNextDocuments();
-                    if (tekitou == null)
+                    nextDocuments = aggregateSearcher.GetNextDocuments();
+                    if (nextDocuments == null)
                     {
                         break;
                     }
 
-                    baseDocs.AddRange(tekitou);
+                    baseDocs.AddRange(nextDocuments);
                 }
             }
 

@@ -8,8 +8,8 @@ namespace AboutConsole
 	{
 		static void Main(string[] args)
 		{
-			var icrt = new IndexCreator(args);
-			icrt.Run();
+			var indexCreator = new IndexCreator(args);
+			indexCreator.Run();
 			// Keeps the process alive while the worker runs in the background; the second read
 			// needs another Enter to exit.
 			Console.ReadLine();

@@ -489,16 +489,16 @@ namespace AboutIndexManager
 		public IAboutIndexUtil GetIndexUtil(IndexUtilType type)
 		{
 			if (indexUtilities == null) return null;
-			IAboutIndexUtil iaiu = null;
+			IAboutIndexUtil indexUtil = null;
 			for (int i = 0; i < indexUtilities.Count; i++)
 			{
 				if (type == indexUtilities[i].Type)
 				{
-					iaiu = indexUtilities[i];
+					indexUtil = indexUtilities[i];
 					break;
 				}
 			}
-			return iaiu;
+			return indexUtil;
 		}
 
 		private void LoadIndexUtilities(string databasePath)
@@ -535,10 +535,10 @@ namespace AboutIndexManager
 						// Each module is loaded, then given the database path. A module that fails
 						// at any step is logged and not added, and the remaining modules still
 						// load.
-						var iiu = (this.configManafer.CreateModuleInstance(s.IndexUtilityModules[i]) as IAboutIndexUtil);
-						iiu.Load(configManafer);
-						iiu.SetDatabase(string.Empty, databasePath);
-						IndexUtilities.Add(iiu);
+						var indexUtil = (this.configManafer.CreateModuleInstance(s.IndexUtilityModules[i]) as IAboutIndexUtil);
+						indexUtil.Load(configManafer);
+						indexUtil.SetDatabase(string.Empty, databasePath);
+						IndexUtilities.Add(indexUtil);
 					}
 					catch (Exception e)
 					{

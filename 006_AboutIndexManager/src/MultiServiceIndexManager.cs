@@ -333,11 +333,11 @@ namespace AboutIndexManager
                 foreach( var t in newserver.Templates )
                 {
                     // テンプレートを複製する
-                    var newt = new TemplateSettings(t.Template);
+                    var newTemplate = new TemplateSettings(t.Template);
                     // Block names get a service and contract prefix so that blocks from different
                     // servers stay distinct. For example, service "svc", id "42" and block "Main"
                     // give "svc_42_Main".
-                    foreach( MergingBlock block in newt.Blocks )
+                    foreach( MergingBlock block in newTemplate.Blocks )
                     {
                         if( block.UserList != null && String.IsNullOrEmpty(block.UserList.Path) == false )
                         {
@@ -348,7 +348,7 @@ namespace AboutIndexManager
                         }
                         block.Name = String.Format("{0}_{1}_{2}",service,id,block.Name);
                     }
-                    cm.AddTemplate(t.Name,newt);
+                    cm.AddTemplate(t.Name,newTemplate);
                 }
 
                 // インデックスマネージャーを作る。

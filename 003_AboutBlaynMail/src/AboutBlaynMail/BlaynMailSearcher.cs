@@ -32,9 +32,9 @@ namespace AboutBlaynMail
 
 			for (int i = 0; i < response.Count; ++i) {
 				LogWriter.Write(LogLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}",i), "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
-				BlaynMailContactEnrty ene = response.GetEntry(i);
-				for (int j = 0; j < ene.Count; ++j) {
-					string value = ene.GetKeyValue(j).ToString();
+				BlaynMailContactEnrty entry = response.GetEntry(i);
+				for (int j = 0; j < entry.Count; ++j) {
+					string value = entry.GetKeyValue(j).ToString();
 					LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.QueryXZ");
 				}
 			}
@@ -62,9 +62,9 @@ namespace AboutBlaynMail
 			if (response != null) {
 				for (int i = 0; i < response.Count; ++i) {
 					LogWriter.Write(LogLevel.Debug, string.Format("BlaynMailSearcher -->  entry= {0}", i), "AboutBlaynMail.BlaynMailSearcher.Query");
-					BlaynMailContactEnrty ene = response.GetEntry(i);
-					for (int j = 0; j < ene.Count; ++j) {
-						string value = ene.GetKeyValue(j).ToString();
+					BlaynMailContactEnrty entry = response.GetEntry(i);
+					for (int j = 0; j < entry.Count; ++j) {
+						string value = entry.GetKeyValue(j).ToString();
 						LogWriter.Write(LogLevel.Debug, value, "AboutBlaynMail.BlaynMailSearcher.Query");
 					}
 				}

@@ -72,11 +72,11 @@ namespace AboutWpfControl.UserControls {
         private IntPtr GetHwnd(Popup popup) {
             var border = popup.Child as Border;
             var g = border.Child as Grid;
-            var gg = (g.Children[0] as Grid).Children[1];
+            var filterTextBox = (g.Children[0] as Grid).Children[1];
 
-            var ss = (HwndSource)PresentationSource.FromVisual(gg);
+            var source = (HwndSource)PresentationSource.FromVisual(filterTextBox);
 
-            return ss.Handle;
+            return source.Handle;
         }
 
         /// <summary>
@@ -285,8 +285,8 @@ namespace AboutWpfControl.UserControls {
 
             // メインウィンドウ幅からトグルボタン座標を引いた値を求めて、  ToggleButton を適切なサイズに調整する。
             // ToggleButton が開く Popup の横幅は ToggleButton の幅以上にはならないため、余りを調べて Popup に割り当てる
-            var xx = Math.Abs(mainWindow.PointToScreen(new Point()).X - this.TogglePointToScreenXPrevios) + 100;
-            var extendSize = mainWindowWidth - xx;
+            var toggleOffset = Math.Abs(mainWindow.PointToScreen(new Point()).X - this.TogglePointToScreenXPrevios) + 100;
+            var extendSize = mainWindowWidth - toggleOffset;
 
             // NaN or 0 means the drop-down has not been measured yet; in that case, or when it is
             // too wide, the available room is used instead.

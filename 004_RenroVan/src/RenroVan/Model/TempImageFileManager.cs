@@ -25,8 +25,8 @@ namespace RenroVan.Model
         {
             // The folder sits beside the entry executable, under temp\i.
             var application = new DirectoryInfo(Assembly.GetEntryAssembly().Location);
-            var psth = Path.Combine(application.Parent.FullName, "temp", "i");
-            Directory = new DirectoryInfo(psth);
+            var tempPath = Path.Combine(application.Parent.FullName, "temp", "i");
+            Directory = new DirectoryInfo(tempPath);
             // Creating the manager empties the folder by deleting it recursively and recreating
             // it, so leftovers from a previous run go away, along with files another instance is
             // still using.

@@ -133,8 +133,8 @@ namespace RenroVan.Model.CanonScanner
         /// </remarks>
         public CanonScanImage MoveFileItem(FileInfo sourceFile, int imageIdx)
         {
-            var (flg, number) = CaluculateMeihiNumber(imageIdx);
-            var sideNm = flg ? "front" : "back";
+            var (isFront, number) = CaluculateMeihiNumber(imageIdx);
+            var sideNm = isFront ? "front" : "back";
             var fileNm = $"image{number:D4}_{sideNm}{sourceFile.Extension}";
 
             var scanImage = new FileInfo(Path.Combine(GetImagesDirectoryInfo().FullName, fileNm));
@@ -146,7 +146,7 @@ namespace RenroVan.Model.CanonScanner
                 Number = number,
             };
 
-            if (flg)
+            if (isFront)
             {
                 item.Front = scanImage;
             }
@@ -161,22 +161,22 @@ namespace RenroVan.Model.CanonScanner
         /// Odd indexes are fronts, even are backs: 1 and 2 give card 1, 3 and 4 give card 2. The
         /// highest existing card number is added on, so with card 5 held, index 3 gives card 7.
         /// </summary>
-        public (bool flg, int number) CaluculateMeihiNumber(int imageIdx)
+        public (bool isFront, int number) CaluculateMeihiNumber(int imageIdx)
         {
-            var frnBakFlg = false;
-            var worj = imageIdx;
+            var isFront = false;
+            var evenIndex = imageIdx;
             if (imageIdx % 2 != 0)
             {
-                worj = imageIdx + 1;
-                frnBakFlg = true;
+                evenIndex = imageIdx + 1;
+                isFront = true;
             }
-            var meishiNum = worj / 2;
+            var meishiNum = evenIndex / 2;
 
             if (CanonScanImages.Any())
             {
                 meishiNum += CanonScanImages.Max(i => i.Number);
             }
-            return (frnBakFlg, meishiNum);
+            return (isFront, meishiNum);
         }
 
         /// <summary>
