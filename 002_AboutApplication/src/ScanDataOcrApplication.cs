@@ -168,7 +168,7 @@ namespace AboutApplication
                 // CSV読み込みクラスの準備
                 InputCsvFileReader.columnNumbers = columnNumbers;
 
-                string input_lang = ((object)entry.Get(SCAN_FIELD_INPUT_PRIORITY_LANGUAGE)).ToString();
+                string input_lang = entry.Get(SCAN_FIELD_INPUT_PRIORITY_LANGUAGE).ToString();
                 if (string.IsNullOrWhiteSpace(input_lang))
                 {
                     OcrRunner.MdCardReader.PriorityLanguage = (int)(BcTransferUserSettings.BcTransferLanguageType.JAPANESE);

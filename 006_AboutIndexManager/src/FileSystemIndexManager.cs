@@ -231,7 +231,7 @@ namespace AboutIndexManager
 				// If MeCab cannot be created for any reason, a SimpleAnalyzer is used instead, so
 				// writer creation does not fail.
 				LogWriter.WriteException("例外が発生したのでSimpleAnalyzerを使用します。", e, MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + MethodInfo.GetCurrentMethod().Name);
-				return new AboutAnalyzer.SimpleAnalyzer((string)null);
+				return new AboutAnalyzer.SimpleAnalyzer(null);
 			}
 		}
 

@@ -182,14 +182,14 @@ namespace GlueSetting
                 
                 //幅の調整
                 if (m_toolConfig.InitialTreeWidth > 100)
-                    this.columnDefinition_Tree.Width = new GridLength((double)m_toolConfig.InitialTreeWidth);
+                    this.columnDefinition_Tree.Width = new GridLength(m_toolConfig.InitialTreeWidth);
 
                 if (m_toolConfig.InitialWidth > 100)
-                    this.Width = (double)m_toolConfig.InitialWidth;
+                    this.Width = m_toolConfig.InitialWidth;
                 
 
                 if (m_toolConfig.InitialHeight > 100)
-                    this.Height = (double)m_toolConfig.InitialHeight;
+                    this.Height = m_toolConfig.InitialHeight;
                 
                 if (!string.IsNullOrEmpty(m_toolConfig.WindowTitle))
                 {

@@ -688,7 +688,7 @@ namespace AboutSugarCrm
       StringBuilder rst = new StringBuilder();
       for (int i = 0; i < bts.Length; i += 2)
       {
-        if (0 == (int)bts[i + 1])
+        if (0 == bts[i + 1])
         {
           string a = Encoding.UTF8.GetString(bts, i, 1);
           rst.Append(a);

@@ -249,9 +249,7 @@ namespace AboutWpfControl.UserControls
             {
                 this.buttonCancelLoading.IsEnabled = showControl;
             };
-            // The bool is boxed to match the Dispatcher.Invoke overload that takes an object
-            // argument.
-            this.Dispatcher.Invoke(actionSetText, (object)show);
+            this.Dispatcher.Invoke(actionSetText, show);
         }
 
         private void SetStatusProgressBar(bool show)
@@ -260,7 +258,7 @@ namespace AboutWpfControl.UserControls
             {
                 this.progressBar.Visibility = showControl ? Visibility.Visible : Visibility.Collapsed;
             };
-            this.Dispatcher.Invoke(actionSetText, (object)show);
+            this.Dispatcher.Invoke(actionSetText, show);
         }
 
         public void StopWaiting()
