@@ -24,8 +24,7 @@ namespace AboutIndexManager
 
         protected override AboutPlugin.IAboutField CreateField(Field f)
         {
-            CryptoField field = new CryptoField(f);
-            return field;
+            return new CryptoField(f);
         }
 
         public override void Add(AboutPlugin.IAboutField field)

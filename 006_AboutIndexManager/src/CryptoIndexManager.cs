@@ -132,9 +132,7 @@ namespace AboutIndexManager
             byte[] strBytes = Encoding.UTF8.GetBytes(sourceString);
 
             // 暗号化された byte[]
-            byte[] encryptBytes = m_encryptor.TransformFinalBlock(strBytes, 0, strBytes.Length);
-
-            return encryptBytes;
+            return m_encryptor.TransformFinalBlock(strBytes, 0, strBytes.Length);
 
         }
 

@@ -37,8 +37,7 @@ namespace AboutIndexManager
         {
             if (Fields == null) return null;
 
-            var field = Fields.FindAll(t => t.Name == name);
-            return field;
+            return Fields.FindAll(t => t.Name == name);
         }
         public override List<IAboutBinaryFile> GetFiles()
         {

@@ -423,9 +423,7 @@ namespace AboutSugarCrm
         postdata += string.Format("{0}={1}&", param, WebUtility.UrlEncode(postparams[param].ToString()));
       }
 
-      var response = new SugarCrmSetEntryResponse(HttpPost(m_server, postdata));
-
-      return response;
+      return new SugarCrmSetEntryResponse(HttpPost(m_server, postdata));
     }
 
     public SugarCrmSetEntriesResponse SetEntries(string module, List<SugarCrmSetEntry> entries)

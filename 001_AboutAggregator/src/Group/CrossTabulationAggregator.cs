@@ -263,9 +263,7 @@ namespace AboutAggregator.Group
             sortInfo.Direction = rowSumInfo.Direction;
             sortSetting.SortSettings = new List<AggregationSortInfo>();
             sortSetting.SortSettings.Add(sortInfo);
-            List<AggregationData> result = AggregationFunction.GetSortedData(data, sortSetting);
-
-            return result;
+            return AggregationFunction.GetSortedData(data, sortSetting);
         }
 
         /// <summary>

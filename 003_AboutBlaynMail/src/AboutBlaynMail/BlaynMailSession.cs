@@ -319,9 +319,7 @@ namespace AboutBlaynMail
 				return null;
 			}
 
-			BlaynMailCreateContactResponse cresp = new BlaynMailCreateContactResponse(resp);
-
-			return cresp;
+			return new BlaynMailCreateContactResponse(resp);
 		}
 
 

@@ -42,8 +42,7 @@ namespace AboutUtil.UpdateTool
         /// <returns></returns>
         public static UpdateConfig FromJson(string json)
         {
-            var config = JsonConvert.DeserializeObject<UpdateConfig>(json, Settings);
-            return config;
+            return JsonConvert.DeserializeObject<UpdateConfig>(json, Settings);
         }
 
         /// <summary>
@@ -133,9 +132,7 @@ namespace AboutUtil.UpdateTool
         public static UpdateConfigManager Create(System.IO.DirectoryInfo workDir)
         {
             var configFileInfo = CreateFileInfo(workDir);
-            var updateConfigManager = new UpdateConfigManager(configFileInfo);
-
-            return updateConfigManager;
+            return new UpdateConfigManager(configFileInfo);
         }
 
         /// <summary>
@@ -157,8 +154,7 @@ namespace AboutUtil.UpdateTool
                 using (var sr = this.ConfigFileInfo.OpenText())
                 {
                     var json = sr.ReadToEnd();
-                    var retryConfig = UpdateConfig.Create(this, json);
-                    return retryConfig;
+                    return UpdateConfig.Create(this, json);
                 }
 
             }

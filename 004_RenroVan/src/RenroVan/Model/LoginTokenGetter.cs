@@ -23,8 +23,7 @@ namespace RenroVan.Model
         public LoggedInTokens DoLogin(BcOutsideConfig connectionSettings)
         {
             // The result is whatever the client returns; no check is made here for a failed login.
-            var result = HotProfileRestClient.Post<LoggedInTokens>(connectionSettings.Server, "tokens", this.CreatePostData(connectionSettings));
-            return result;
+            return HotProfileRestClient.Post<LoggedInTokens>(connectionSettings.Server, "tokens", this.CreatePostData(connectionSettings));
         }
 
         private IEnumerable<UriParameter> CreatePostData(BcOutsideConfig connectionSettings)

@@ -59,8 +59,7 @@ namespace RenroVan.Service
                 new UriParameter() {Name = "code", Value = _userCode},
                 new UriParameter() {Name = "password", Value = _password},
             };
-            var result = HotProfileRestClient.Post<TokensResult>(_server, "/tokens", param);
-            return result;
+            return HotProfileRestClient.Post<TokensResult>(_server, "/tokens", param);
         }
 
         /// <summary>

@@ -62,9 +62,7 @@ namespace AboutWpfControl.UserControls.EditUiControls
         /// </summary>
         public string GetText()
         {
-            var val = this.GetValue();
-
-            return val;
+            return this.GetValue();
         }
 
         #endregion
