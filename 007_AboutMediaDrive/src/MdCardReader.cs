@@ -32,8 +32,8 @@ namespace AboutMediaDrive
         /// </summary>
         public MdCardReader()
         {
-            // 1 equals CR_JAPANESE, so Japanese is the default priority language for RcgCard.
-            PriorityLanguage = 1;
+            // Japanese is the default priority language for RcgCard.
+            PriorityLanguage = MdCardOcr7.CR_JAPANESE;
             OcrResultReader = new OcrResultReader();
             MdCardOcr7 = new MdCardOcr7();
         }

@@ -234,11 +234,11 @@ namespace RenroVan.Dialogs
         private void LoadDocumentImages()
         {
             //現在表示しているページ（currentPage）から最大件数（50件）分のドキュメント情報をRemainingDocumentsから抜き出す
-            int skipStart = ((currentPage - 1) * 50);
-            // The page size of 50 is hard-coded here and must agree with ThumbnailPager. Example:
+            int skipStart = ((currentPage - 1) * ThumbnailPager.PageSize);
+            // The page size is ThumbnailPager's, 50. Example:
             // page 3 skips 100 and takes documents 101 to 150. This query is lazy and is
             // enumerated again by the extension check below.
-            var takeDocs = RemainingDocuments.Skip(skipStart).Take(50);
+            var takeDocs = RemainingDocuments.Skip(skipStart).Take(ThumbnailPager.PageSize);
             List<ImageListItem> images = new List<ImageListItem>();
             foreach (var doc in takeDocs)
             {

@@ -258,11 +258,11 @@ namespace RenroVan.Model.CanonScanner
 			LogAndThrowExceptionIfError($"PIXTAGS.TAG.BITSPERSAMPLE", result, nameof(SetScanParam));
 			result = CPAPI.SetParamNumber(PIXTAGS.TAG.SAMPLESPERPIXEL, 3, 0);
 			LogAndThrowExceptionIfError($"PIXTAGS.TAG.SAMPLESPERPIXEL", result, nameof(SetScanParam));
-			result = CPAPI.SetParamNumber(PIXTAGS.TAG.DETECTPAGESIZE, 1, 0);
+			result = CPAPI.SetParamNumber(PIXTAGS.TAG.DETECTPAGESIZE, PIXTAGS.TAG.DETECTPAGESIZE_ON, 0);
 			LogAndThrowExceptionIfError($"PIXTAGS.TAG.DETECTPAGESIZE", result, nameof(SetScanParam));
 
-			// 0x0004 is SCANTYPE_DUPLEX, so both sides of every card are scanned.
-			result = CPAPI.SetParamNumber(PIXTAGS.TAG.SCANTYPE, 0x0004, 0);
+			// Both sides of every card are scanned.
+			result = CPAPI.SetParamNumber(PIXTAGS.TAG.SCANTYPE, PIXTAGS.TAG.SCANTYPE_DUPLEX, 0);
 			LogAndThrowExceptionIfError($"PIXTAGS.TAG.SCANTYPE", result, nameof(SetScanParam));
 
 			// dLVL機能無効
