@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AboutAggregator.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using AboutPlugin;
 using System.Reflection;
 using System.Xml.Serialization;
