@@ -1,4 +1,4 @@
-/* Stand-in for MdCardOcr7.dll, the business-card OCR engine that 007_AboutMediaDrive (MdCardOcr7.cs) calls by P/Invoke.
+/* Stand-in for MdCardOcr7.dll, the business-card OCR engine that AboutMediaDrive (MdCardOcr7.cs) calls by P/Invoke.
  * It exports the entry points the code calls, with UTF-16 strings and 4-byte BOOLs as declared there. It recognises
  * nothing: for an image "x.jpg" it reads "x.txt" beside the image, which stands for what the engine would recognise
  * (lines "FamilyName=山田", UTF-8, keys named as OcrResultValue's properties), and writes the engine's 43-line result
