@@ -165,7 +165,7 @@ namespace AboutWpfControl.UserControls
             }
             if (setting.ActionExtractionRules != null)
             {
-                foreach (HLCExtractionRule rule in setting.ActionExtractionRules.SelectMany(selm => selm.ExtractionRules))
+                foreach (HLCExtractionRule rule in setting.ActionExtractionRules.SelectMany(actionRule => actionRule.ExtractionRules))
                 {
                     rule.FormatFields = viewFields;
                 }

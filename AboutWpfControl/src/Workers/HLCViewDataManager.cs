@@ -706,7 +706,7 @@ namespace AboutWpfControl.Workers
             // is, so the result can be the same instance rather than a copy.
             if (actionResults == null
                 || (tmpRuleResults.Count() <= 0 &&
-                    (actionResults.SelectMany(selm => selm.Value).Where(w => w != null).Count() <= 0)))
+                    (actionResults.SelectMany(pair => pair.Value).Where(w => w != null).Count() <= 0)))
             {
                 return baseTable;
             }
