@@ -32,11 +32,6 @@ namespace AboutWpfControl
 			InitializeComponent();
 			wpfNarrowDownTree.SearchViewerList = new List<PluginModuleSetting>();
 			wpfNarrowDownTree.DocumentQueried += new EventHandler(wpfNarrowDownTree_DocumentQueried);
-			wpfNarrowDownTree.DocumentQueried += (s, e) =>
-			{
-				EventHandler handler = DocumentQueried;
-				if (handler != null) handler(this, e);
-			};
 			((IAboutSearchedDocumentsViewer)wpfNarrowDownTree).SelectedDocumentChanged += (s, e) =>
 			{
 				EventHandler handler = SelectedDocumentChanged;
@@ -51,6 +46,7 @@ namespace AboutWpfControl
 
 		/// <summary>
 		/// Runs after every query in the tree, so the figures always follow the latest result set.
+		/// The viewer's own DocumentQueried is raised after them.
 		/// </summary>
 		private void wpfNarrowDownTree_DocumentQueried(object sender, EventArgs e)
 		{
@@ -68,6 +64,9 @@ namespace AboutWpfControl
 					MethodBase.GetCurrentMethod().Name));
 				CustomMessageBox.Show("集計処理に失敗しました。" + ex.Message, CommonVariables.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
+
+			EventHandler handler = DocumentQueried;
+			if (handler != null) handler(this, e);
 		}
 
 		#region IAboutView スインターフェースレイアウト
