@@ -95,7 +95,7 @@ namespace GlueSetting.UserControls
             }
             else
             {
-                BlockItem.FieldValue = valueComboBox.SelectedValue != null ? valueComboBox.SelectedValue.ToString() : valueComboBox.Text;
+                BlockItem.FieldValue = FieldValue;
             }
 
             LogWriter.Write(LogLevel.TRACE, "設定値の取得 End", string.Format("{0}.{1}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name));
