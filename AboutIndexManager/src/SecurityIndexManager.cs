@@ -113,7 +113,7 @@ namespace AboutIndexManager
     {
       securityIndexManager = indexManager as SecurityIndexManager;
 
-      if (securityIndexManager.SecuritySettings.SecurityFile == null) return;
+      if (securityIndexManager.SecuritySettings == null || securityIndexManager.SecuritySettings.SecurityFile == null) return;
 
       securityList = new Dictionary<string, List<string>>();
 
@@ -182,11 +182,11 @@ namespace AboutIndexManager
         if (securityIndexManager.SecuritySettings.Type == SecurityIndexType.BlackList)
         {
           // ブラックリストのとき
-          if (HitSecurityItem(securityList, doc)) base.AddDocument(doc);
+          if (!HitSecurityItem(securityList, doc)) base.AddDocument(doc);
         }
         else if(securityIndexManager.SecuritySettings.Type == SecurityIndexType.WhiteList)
         {
-          if (!HitSecurityItem(securityList, doc)) base.AddDocument(doc);
+          if (HitSecurityItem(securityList, doc)) base.AddDocument(doc);
         }
       }
       else

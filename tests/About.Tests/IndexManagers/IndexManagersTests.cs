@@ -65,11 +65,21 @@ namespace About.Tests.IndexManagers
 		[Fact]
 		public void SecurityWriterIndexesOnlyTheDocumentsItsListSelects()
 		{
-			IAboutPlugin app = Run(Sample("security"));
+			string folder = Sample("security");
+			IAboutPlugin app = Run(folder);
 
 			Assert.IsType<SecurityIndexManager>(app.IndexManager);
 			Assert.Equal(2, app.IndexManager.NumDocs);
-			Assert.Equal(new[] { "kaigi.txt", "meishi.txt" }, FileNames(app.IndexManager.CreateSearcher().Query("name:docs", "", false)));
+			Assert.Equal(new[] { "english.txt", "memo.txt" }, FileNames(app.IndexManager.CreateSearcher().Query("name:docs", "", false)));
+
+			// A white list indexes the listed documents only.
+			string settings = Path.Combine(folder, "securityindexmanager-settings.txt");
+			File.WriteAllText(settings, File.ReadAllText(settings).Replace("BlackList", "WhiteList"));
+			Assert.Equal(new[] { "kaigi.txt", "meishi.txt" }, FileNames(Run(folder).IndexManager.CreateSearcher().Query("name:docs", "", false)));
+
+			// Without its settings file the writer indexes every document.
+			File.Delete(settings);
+			Assert.Equal(4, Run(folder).IndexManager.NumDocs);
 		}
 
 		[Fact]
