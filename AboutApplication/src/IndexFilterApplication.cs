@@ -152,8 +152,8 @@ namespace AboutApplication
                 }
 
                 // The threshold is written before indexing runs; if indexing then throws, the
-                // catch below logs the error and those documents are still skipped on the next
-                // run.
+                // catch below puts the previous value back, so those documents are tried again on
+                // the next run.
                 SetLatestValue(nextLatestValue.ToString("yyyyMMdd HHmmss"));
 
                 base.AddIndexToIndexDocuments(filteredDocs, indexWriter, directory, source, parentSettings, recursive, bw, ref result);
@@ -163,6 +163,7 @@ namespace AboutApplication
                 // Every exception is swallowed here, so the caller never sees a failure from
                 // filtering or indexing.
                 LogWriter.WriteException("差分取得処理中に例外が発生しました。", ex, MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name);
+                SetLatestValue(latestValue);
             }
             LogWriter.Write(LogLevel.TRACE, "AddIndexToIndexDocuments End", MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name);
         }

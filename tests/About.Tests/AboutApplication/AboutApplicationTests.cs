@@ -264,7 +264,20 @@ namespace About.Tests.AboutApplication
 				var doc = Assert.Single(((MemoryIndexManager)app.IndexManager).Documents);
 				Assert.Equal("b.txt", doc.Get("filename"));
 				Assert.Equal("20240301 090000", File.ReadAllText(folder["latest.txt"]).Trim());
+
+				// A writer that fails leaves the previous date, so the next run tries the document again.
+				File.WriteAllText(folder["latest.txt"], "20240201 000000");
+				File.WriteAllText(folder["index-module.txt"], File.ReadAllText(folder["index-module.txt"]).Replace("Core.MemoryIndexManager", "AboutApplication.FailingIndexManager"));
+				app.Load(folder.Path);
+				app.CreateDocumentIndex(null);
+				Assert.Equal("20240201 000000", File.ReadAllText(folder["latest.txt"]).Trim());
 			}
 		}
+	}
+
+	/// <summary>An index manager whose writer fails on every document.</summary>
+	public class FailingIndexManager : MemoryIndexManager, IAboutWriter
+	{
+		void IAboutWriter.AddDocument(IAboutDocument doc) { throw new IOException("書き込みに失敗しました。"); }
 	}
 }
