@@ -67,12 +67,12 @@ namespace AboutApplication
                     continue;
                 }
 
-                // Called outside the try, so a TIFF decode or read failure here escapes RunOcr
-                // instead of being counted as a row error; with devideOption set it returns null
-                // and the reader gets the file path instead.
-                byte[] imageBytes = OcrRunner.GetImageBytes(devideOption, targetImageFilePath);
                 try
                 {
+                    // Inside the try, so a TIFF decode or read failure is counted as a row error;
+                    // with devideOption set it returns null and the reader gets the file path
+                    // instead.
+                    byte[] imageBytes = OcrRunner.GetImageBytes(devideOption, targetImageFilePath);
                     List<OcrResultValue> ocrResultList;
                     if (devideOption)
                     {

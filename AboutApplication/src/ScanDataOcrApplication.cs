@@ -639,6 +639,7 @@ namespace AboutApplication
                                 MeishiLogWriter.Write("ダウンロードOCRバッチ", "ダウンロード/解凍・復号", "失敗", "", strId, -1, -1,
                                     string.Format("依頼データのダウンロードまたは解凍・復号に失敗しました。"));
                                 MeishiRequestMonitor.SetStatus(session, scanDataEntry.Id, resultValue, RequestSerializeApplicationType.Step1);
+                                WriteScanDataLog(indexWriter, source, scanDataEntry, resultValue, ref result);
                                 // 次の考慮へ
                                 continue;
                             }
@@ -1000,7 +1001,7 @@ namespace AboutApplication
                                 TimeMeasure tempRecordMeasure = new TimeMeasure(true);
                                 HotProfileSetEntryResponse recordResponse = session.SetEntry("temporary_business_cards", ofields);
                                 tempRecordMeasure.Stop();
-                                tempIdList.Add(new Tuple<string, string>(new System.IO.FileInfo(oFields[32]).Name, recordResponse.Id));
+                                tempIdList.Add(new Tuple<string, string>(Path.GetFileName(oFields[32]), recordResponse.Id));
 
                                 m_logData.ImageFile = oFields[32];
                                 m_logData.RecordId = recordResponse.Id;
@@ -1245,7 +1246,7 @@ namespace AboutApplication
                 {
                     // バージョン反映では仮登録時には戻り値でIdをつけて報告時に入力する処理だったが
                     // 520では仮登録前の値を持った入力情報でIdを除いた状態での保存を行うのでここで入れる
-                    string temporaryBusinessCardId = tempIdList.First().Item2;
+                    string temporaryBusinessCardId = tempIdList.Select(item => item.Item2).FirstOrDefault();
                     ofields.Add("client_temporary_business_card_id", temporaryBusinessCardId);
                 }
                 else
@@ -1255,7 +1256,7 @@ namespace AboutApplication
                     ReportData tempClientData = reportData.Data.Find(data => data.IsFile && data.Name == "client_temporary_business_card_id");
                     if (tempClientData != null)
                     {
-                        string id = tempIdList.Find(item => item.Item1 == tempClientData.Value).Item2;
+                        string id = tempIdList.Where(item => item.Item1 == tempClientData.Value).Select(item => item.Item2).FirstOrDefault();
                         ofields.Add("client_temporary_business_card_id", id);
                     }
                 }

@@ -36,8 +36,11 @@ namespace About.Tests.AboutApplication
 
 		static string Data(string relative) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "AboutApplication", relative);
 
-		/// <summary>A scan-data request R001 of two cards (the first with a back image) on the SugarCRM stand-in, as 018 zips it.</summary>
-		string SeedRequest(string ocrCount, string secondCardEmail = null)
+		/// <summary>
+		/// A scan-data request R001 of two cards (the first with a back image) on the SugarCRM stand-in, as 018 zips it; edit
+		/// changes a text file of it by name (null leaves it out), brokenImage adds an image file that is not an image.
+		/// </summary>
+		string SeedRequest(string ocrCount, string secondCardEmail = null, Func<string, string, string> edit = null, string brokenImage = null)
 		{
 			var zip = new MemoryStream();
 			using (var output = new ZipOutputStream(zip) { IsStreamOwner = false })
@@ -48,8 +51,10 @@ namespace About.Tests.AboutApplication
 					string text = File.ReadAllText(file);
 					if (name == "RT00000003.txt" && secondCardEmail != null)
 						text = text.Replace("ichiro@example.com", secondCardEmail);
-					Add(output, name, System.Text.Encoding.UTF8.GetBytes(text));
+					if (edit != null) text = edit(name, text);
+					if (text != null) Add(output, name, System.Text.Encoding.UTF8.GetBytes(text));
 				}
+				if (brokenImage != null) Add(output, "ScannedImage/" + brokenImage, System.Text.Encoding.ASCII.GetBytes("not an image"));
 				foreach (string image in new[] { "RT00000001.jpg", "RT00000002.jpg", "RT00000003.jpg" })
 				{
 					using (var bitmap = new Bitmap(90, 50))
@@ -182,11 +187,56 @@ namespace About.Tests.AboutApplication
 			m_sugar.Files["scandata"][entryId]["file"] = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("not a zip"));
 			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
 			{
-				RunScanData(folder);
+				var app = RunScanData(folder);
 
 				var entry = m_sugar.Entries(Module).Single(e => e["id"] == entryId);
 				Assert.Equal(new[] { "step1_error", "6" }, new[] { "status2_c", "result_code_c" }.Select(k => entry[k]));
 				Assert.Empty(m_hotProfile.Records);
+				var log = Assert.Single(((MemoryIndexManager)app.IndexManager).Documents);
+				Assert.StartsWith("依頼データが不正です。", log.Get("ErrorDescription"));
+			}
+		}
+
+		[Fact]
+		public void ScanDataOcrApplication_counts_an_unreadable_TIFF_as_a_card_error_and_goes_on()
+		{
+			string entryId = SeedRequest("0", edit: (name, text) => name == "ScannedProfile.csv" ? text.Replace("RT00000001.jpg", "RT00000001.tif") : text, brokenImage: "RT00000001.tif");
+			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
+			{
+				RunScanData(folder);
+
+				var rows = ReadRows(folder["work/output/hotprofile/A001/R001/ScannedProfile.csv"]);
+				Assert.Equal(new[] { "", "鈴木" }, rows.Select(r => r[1]));
+				var entry = m_sugar.Entries(Module).Single(e => e["id"] == entryId);
+				Assert.Equal("1", entry["request_error_count_c"]);
+			}
+		}
+
+		[Fact]
+		public void ScanDataOcrApplication_registers_a_report_of_version_510_without_a_card_when_no_card_is_registered()
+		{
+			// Without AdditionalData.xml no card is registered; the report is registered all the same.
+			SeedRequest("0", edit: (name, text) => name == "AdditionalData.xml" ? null : text);
+			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
+			{
+				RunScanData(folder);
+
+				Assert.Empty(m_hotProfile.Module("A001", "temporary_business_cards"));
+				Assert.Equal("", Assert.Single(m_hotProfile.Module("A001", "daily_reports")).Value["client_temporary_business_card_id"]);
+			}
+		}
+
+		[Fact]
+		public void ScanDataOcrApplication_registers_a_report_of_version_520_whose_card_file_is_not_registered_without_the_card()
+		{
+			SeedRequest("0", edit: (name, text) => name == "ReportData.xml" ? text.Replace("<Version>510</Version>", "<Version>520</Version>")
+				.Replace("</Data>", "<ReportData><IsFile>true</IsFile><Name>client_temporary_business_card_id</Name><Value>RT00000009.jpg</Value></ReportData></Data>") : text);
+			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
+			{
+				RunScanData(folder);
+
+				Assert.Equal(2, m_hotProfile.Module("A001", "temporary_business_cards").Count);
+				Assert.Equal("", Assert.Single(m_hotProfile.Module("A001", "daily_reports")).Value["client_temporary_business_card_id"]);
 			}
 		}
 
