@@ -26,7 +26,7 @@ namespace AboutIndexManager
 
         /// <summary>
         /// For a wrapped field, OmitTermFreqAndPositions always reports false, whatever the stored
-        /// field used. Index recovers only ANALYZED or NOT_ANALYZED.
+        /// field used. Index recovers only ANALYZED or NO.
         /// </summary>
         public FileSystemField(Lucene.Net.Documents.Field field)
         {
@@ -53,7 +53,7 @@ namespace AboutIndexManager
             }
             else
             {
-                this.index = DocumentField.FieldIndex.NOT_ANALYZED;
+                this.index = DocumentField.FieldIndex.NO;
             }
         }
 

@@ -164,6 +164,29 @@ namespace About.Tests.IndexManager
 		}
 
 		[Fact]
+		public void ADocumentReadBackIsWrittenAgainWithoutIndexingItsUnindexedField()
+		{
+			FileSystemIndexManager im = sample.Copy();
+			IAboutWriter writer = im.CreateWriter(false);
+			IAboutDocument doc = im.CreateDocument();
+			doc.Add(im.CreateField("key", "copyme", DocumentField.FieldStore.YES, DocumentField.FieldIndex.NOT_ANALYZED));
+			doc.Add(im.CreateField("memo", "draft", DocumentField.FieldStore.YES, DocumentField.FieldIndex.NO));
+			writer.AddDocument(doc);
+			writer.Close();
+
+			// Its fields handed on to a new document, as MultiServiceIndexManager does.
+			IAboutDocument copy = im.CreateDocument();
+			im.CreateSearcher().Query("key:copyme", "", false).Documents[0].Fields.ForEach(copy.Add);
+			writer = im.CreateWriter(false);
+			writer.AddDocument(copy);
+			writer.Close();
+
+			IAboutSearcher searcher = im.CreateSearcher();
+			Assert.Equal(2, searcher.Query("key:copyme", "", false).NumFound);
+			Assert.Equal(0, searcher.Query("memo:draft", "", false).NumFound);
+		}
+
+		[Fact]
 		public void LicenceLimitRefusesTheDocumentPastWritingDocumentsLimit()
 		{
 			FileSystemIndexManager im = sample.Copy();
