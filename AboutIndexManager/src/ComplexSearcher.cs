@@ -289,8 +289,9 @@ namespace AboutIndexManager
         /// </summary>
         private void ParseLuceneQuery(ComplexSetting settings, Dictionary<String, List<LuceneQuerySet>> data, Query query, BooleanClause.Occur tmpOccur)
         {
-            // The top-level call passes SHOULD. Nested BooleanQuery clauses carry their own Occur,
-            // while the Occur of a BooleanQuery itself is never passed down.
+            // The top-level call passes SHOULD. Only the whole query reaches the BooleanQuery branch;
+            // ParseBooleanQuery joins a parenthesised group into one condition per source, with the
+            // group's Occur.
             BooleanClause.Occur occur = (tmpOccur == null) ? BooleanClause.Occur.SHOULD : tmpOccur;
 
             // *:* has no field, so it always goes to the log source.
@@ -336,6 +337,17 @@ namespace AboutIndexManager
             foreach (BooleanClause item in bq.GetClauses())
             {
                 Query q = item.GetQuery();
+                // 括弧の中は別に分解し、データ源ごとに1つの条件として括弧のOccurで格納する。
+                if (q is BooleanQuery)
+                {
+                    Dictionary<String, List<LuceneQuerySet>> group = data.Keys.ToDictionary(key => key, key => new List<LuceneQuerySet>());
+                    ParseBooleanQuery(settings, group, q as BooleanQuery);
+                    foreach (KeyValuePair<String, List<LuceneQuerySet>> part in group.Where(part => part.Value.Count > 0))
+                    {
+                        data[part.Key].Add(new LuceneQuerySet(MakeQueryFromQueryList(part.Value), item.GetOccur()));
+                    }
+                    continue;
+                }
                 ParseLuceneQuery(settings, data, q, item.GetOccur());
             }
         }

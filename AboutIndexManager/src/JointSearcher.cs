@@ -335,9 +335,9 @@ namespace AboutIndexManager
             }
             else if (query is BooleanQuery)
             {
-                // The nested BooleanQuery's own Occur is dropped: its clauses are flattened into
-                // the same lists with their inner Occurs, so grouping such as A AND (B OR C) is
-                // not preserved.
+                // Only the whole query reaches here: its clauses go into the lists with their own
+                // Occurs, and ParseBooleanQuery joins a parenthesised group into one condition per
+                // table, so grouping such as A AND (B OR C) is kept.
                 ParseBooleanQuery(settings, data, query as BooleanQuery);
             }
             else if (query is TermQuery)
@@ -377,6 +377,18 @@ namespace AboutIndexManager
             foreach (BooleanClause clause in bq.GetClauses())
             {
                 Lucene.Net.Search.Query query = clause.GetQuery();
+
+                //  括弧の中は別に分割し、データ源ごとに1つの条件として括弧のOccurで格納する。
+                if (query is BooleanQuery)
+                {
+                    Dictionary<string, List<LuceneQuerySet>> group = data.Keys.ToDictionary(key => key, key => new List<LuceneQuerySet>());
+                    this.ParseBooleanQuery(settings, group, query as BooleanQuery);
+                    foreach (KeyValuePair<string, List<LuceneQuerySet>> part in group.Where(part => part.Value.Count > 0))
+                    {
+                        data[part.Key].Add(new LuceneQuerySet(this.MakeQueryFromQueryList(part.Value), clause.GetOccur()));
+                    }
+                    continue;
+                }
 
                 //  Clauseを今まで同様解析し、パースが行われていれば、Dataテーブルに分割結果が入る。
                 this.ParseLuceneQuery(settings, data, query, clause.GetOccur());

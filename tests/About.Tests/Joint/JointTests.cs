@@ -118,6 +118,17 @@ namespace About.Tests.Joint
 		}
 
 		[Fact]
+		public void ParenthesisedGroupsKeepTheirMeaningInTheJoinedSearches()
+		{
+			foreach (string folder in new[] { "jointindexmanager", "complexindexmanager" })
+			{
+				IAboutSearcher searcher = sample.Manager(folder).CreateSearcher();
+				Assert.Equal(new[] { "001" }, Column(searcher.Query("action:login AND (region:osaka OR region:tokyo)", "seq", false), "seq"));
+				Assert.Equal(new[] { "004" }, Column(searcher.Query("customer:101 AND NOT (action:login OR action:order)", "seq", false), "seq"));
+			}
+		}
+
+		[Fact]
 		public void JointResponseIsSortedByTheGivenLogField()
 		{
 			IAboutResponse found = sample.Manager("jointindexmanager").CreateSearcher().Query("region:tokyo OR region:osaka", "seq", true);
