@@ -200,6 +200,7 @@ namespace RenroVan.UserControls
         {
             // Clears before the null check, so a null list leaves the panel empty.
             this.wrapItems.Children.Clear();
+            this.m_loadedItems = null;
             bool select = true;
             if (list == null)
             {
@@ -272,6 +273,7 @@ namespace RenroVan.UserControls
         public void Clear()
         {
             this.wrapItems.Children.Clear();
+            this.m_loadedItems = null;
         }
 
         /// <summary>
@@ -325,9 +327,9 @@ namespace RenroVan.UserControls
                 select = false;
             }
 
-            // Remembered only after a full build, so the next call with the same list instance is
-            // skipped.
-            this.m_loadedItems = docs;
+            // A copy is remembered only after a full build, so the next call with the same
+            // documents is skipped, while a list changed since then is built again.
+            this.m_loadedItems = new List<IAboutDocument>(docs);
         }
 
         /// <summary>
