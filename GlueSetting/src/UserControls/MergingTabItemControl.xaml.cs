@@ -79,6 +79,8 @@ namespace GlueSetting.UserControls
                 resultList = m_outPutFileInfoList.Select(CopyOutPutFileInfo).ToList();
                 foreach (MergingBlock block in MergingSetting.Blocks)
                 {
+                    // Hidden blocks were not shifted on load, so they are not shifted back.
+                    if (block.HideTab) continue;
                     string targetFilePath = Path.Combine(ApplicationPath, block.UserList.Path);
                     OutPutFileInfo targetItem = resultList.Find(s => s.FilePath == targetFilePath);
                     if (targetItem != null)
@@ -124,10 +126,8 @@ namespace GlueSetting.UserControls
 
             foreach (MergingBlock block in MergingSetting.Blocks)
             {
-                // Hidden blocks get no tab, and their rows are also never adjusted for display.
-                // This is because ApplyAdjustNumberIfNeed on save runs over every block, hidden or
-                // not, so their numbers would be shifted back without ever having been shifted
-                // forward.
+                // Hidden blocks get no tab, and their rows are never adjusted for display, nor
+                // shifted back on save.
                 if (block.HideTab) continue;       //hide_tab=trueの場合、表示しない
 
                 #region アイテムリストのフィールド
@@ -379,8 +379,7 @@ namespace GlueSetting.UserControls
                             bool columnKeyRead = true;
                             foreach (string readLineData1 in data)
                             {
-                                // Quotes are stripped only from the key field. Value fields are
-                                // stored exactly as read, quotes included.
+                                // Quotes are stripped from the key field and the value fields.
                                 string readLineData = CutOutDoubleQuotation(readLineData1);
 
                                 if (columnKeyRead)
@@ -392,7 +391,7 @@ namespace GlueSetting.UserControls
                                 {
                                     if (table.Columns.Contains(COLUMN_BASE_NAME + field_number.ToString()))
                                     {
-                                        row[COLUMN_BASE_NAME + field_number.ToString()] = readLineData1;
+                                        row[COLUMN_BASE_NAME + field_number.ToString()] = readLineData;
                                     }
                                     field_number++;
                                 }
