@@ -785,6 +785,7 @@ namespace GlueSetting
                     {
                         //パッケージはコンテナの親にいる。
                         package = this.appContainer.ParentNode?.Tag as AboutPlugin.IAboutPlugin;
+                        parentPackage = this.appContainer.ParentNode?.ParentNode?.Tag as AboutPlugin.IAboutPlugin;
                         title = container.Name;
                         image = GetBitmapImage(container.ImagePath, new Uri("../images/29.png", UriKind.Relative));
                     }
