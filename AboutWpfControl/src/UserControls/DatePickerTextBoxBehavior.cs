@@ -111,8 +111,9 @@ namespace AboutWpfControl.UserControls
             if (caretIndex > oldtext.Length) { caretIndex = oldtext.Length; }
             string inputAftertext = oldtext.Insert(caretIndex, pasteText);
             // Input is refused unless the text with the typed characters inserted parses as a
-            // date, so a partial date like "2024/1" is accepted only while TryParse accepts it.
-            if (!DateTime.TryParse(inputAftertext, out valueInt))
+            // date or is still made of digits and slashes, so a date can be typed a character at
+            // a time.
+            if (!DateTime.TryParse(inputAftertext, out valueInt) && !IsDatePattern(inputAftertext))
             {
                 textbox.Text = orgtext;
                 e.Handled = true;
