@@ -100,11 +100,11 @@ namespace AboutTextConverter
             // below.
             List<string> valList = retList[fi.Text];
 
-            // With no New field the first value replaces text in place, and an empty list would
-            // make valList[0] throw.
+            // With no New field the first value replaces text in place; an empty list leaves
+            // text unchanged.
             if (string.IsNullOrEmpty(fi.New) == true)
             {
-                if (valList != null)
+                if (valList != null && valList.Count > 0)
                 {
                     text     = valList[0];
                     bReturn  = true;
