@@ -1114,6 +1114,7 @@ namespace AboutApplication
                         m_logData.Status = -1;
                         HotProfileLog.Write(Path.Combine(outputPath, "result.log"), m_logData);
                         this.DeleteTemporaryData(tempIdList.Select(item => item.Item2).ToList(), session, service, contractId, outputPath, m_logData.Process);
+                        tempIdList.Clear();
                         return false;
                     }
                     finally

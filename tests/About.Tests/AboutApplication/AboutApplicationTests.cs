@@ -171,7 +171,9 @@ namespace About.Tests.AboutApplication
 				RunScanData(folder);
 
 				Assert.Empty(m_hotProfile.Module("A001", "temporary_business_cards"));
-				Assert.Empty(m_hotProfile.Module("A001", "daily_reports"));
+				// The report and ScannedProfile.csv name none of the deleted cards.
+				Assert.Equal("", Assert.Single(m_hotProfile.Module("A001", "daily_reports")).Value["client_temporary_business_card_id"]);
+				Assert.Equal(new[] { "", "" }, ReadRows(folder["work/output/hotprofile/A001/R001/ScannedProfile.csv"]).Select(r => r[38]));
 				Assert.Single(m_hotProfile.Deleted);
 				Assert.StartsWith("temporary_business_cards|", m_hotProfile.Deleted[0]);
 				var entry = m_sugar.Entries(Module).Single(e => e["id"] == entryId);
