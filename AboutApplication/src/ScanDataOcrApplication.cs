@@ -1326,6 +1326,7 @@ namespace AboutApplication
                         this.DeleteTemporaryData(new List<string>() { reportId }, session, service, contractId, outputPath, "daily_reports");
                     }
                     DeleteTemporaryData(tempIdList.Select(item => item.Item2).ToList(), session, service, contractId, outputPath, "temporary_business_cards");
+                    tempIdList.Clear();
 
                     MeishiLogWriter.Write("ダウンロードOCRバッチ", "報告管理への登録", "失敗", measure.Stop(), nowDirectry, -1, -1,
                             "例外が発生しました。" + ex.Message);

@@ -183,6 +183,20 @@ namespace About.Tests.AboutApplication
 		}
 
 		[Fact]
+		public void ScanDataOcrApplication_deletes_the_cards_when_the_report_is_refused_and_leaves_their_ids_out_of_ScannedProfile_csv()
+		{
+			SeedRequest("0", edit: (name, text) => name == "ReportData.xml" ? text.Replace("</Data>", "<ReportData><IsFile>false</IsFile><Name>email</Name><Value>report.example.com</Value></ReportData></Data>") : text);
+			using (var folder = new PluginFolder("AboutApplication", "scandata", m_host.BaseUrl))
+			{
+				RunScanData(folder);
+
+				Assert.Empty(m_hotProfile.Module("A001", "temporary_business_cards"));
+				Assert.Empty(m_hotProfile.Module("A001", "daily_reports"));
+				Assert.Equal(new[] { "", "" }, ReadRows(folder["work/output/hotprofile/A001/R001/ScannedProfile.csv"]).Select(r => r[38]));
+			}
+		}
+
+		[Fact]
 		public void ScanDataOcrApplication_gives_a_request_whose_zip_cannot_be_unpacked_the_error_status()
 		{
 			string entryId = SeedRequest("0");
